@@ -1,0 +1,167 @@
+using System;
+using CERTENROLLLib;
+using XENROLLLib;
+
+namespace TORDALOR.Crypto
+{
+    public static class Enroller
+    {
+        public static String CreateRequest(String CN, String EKU)
+        {
+            String csp = "";
+            return CreateRequest(CN, EKU, ref csp);
+        }
+
+        public static String CreateRequest(String Subject, String EKU, ref String ContainerName)
+        {
+            return CreateRequest(Subject, EKU, ref ContainerName, false, false);           
+        }
+                
+        public static String CreateRequest(String Subject, String EKU, 
+            ref String ContainerName, bool PrivateKeyExportable, bool MachineKeyset = false)
+        {
+            // Provider type 75 is used for both branches, so the legacy and CertEnroll paths
+            // create keys in the same provider type.
+            const Int32 USED_PROVIDER = 75; // PROV_GOST_2001_DH
+
+            String Data = "";
+
+            // Windows 8 and later take the CertEnroll path; older systems use XEnroll, and both
+            // must keep the same key, container and export settings.
+            if(OSInfo.Version() < OSVersion.Windows8)
+            {
+                XENROLLLib.CEnroll enroll = new XENROLLLib.CEnroll();
+                enroll.Reset();
+
+                enroll.ProviderType = USED_PROVIDER;
+                enroll.KeySpec = (Int32)X509KeySpec.XCN_AT_KEYEXCHANGE;
+                enroll.LimitExchangeKeyToEncipherment = 0;
+
+                // An empty or null name means a new key container is generated; otherwise the
+                // existing key set is reused.
+                if (!String.IsNullOrEmpty(ContainerName))
+                {
+                    enroll.UseExistingKeySet = 1;
+                    enroll.ContainerName = ContainerName;
+                }
+
+                if (PrivateKeyExportable)
+                {
+                    enroll.GenKeyFlags = 1; // CRYPT_EXPORTABLE
+                }
+
+                if (MachineKeyset)
+                {
+                    enroll.ProviderFlags = 32; // CRYPT_MACHINE_KEYSET
+                }
+
+                // Data from this call is returned as produced, with no base64 encoding step,
+                // unlike the CertEnroll branch below.
+                Data = enroll.createPKCS10(Subject, EKU);
+
+                // The container actually used is passed back to the caller, so a generated name
+                // can be reused on a later request.
+                ContainerName = enroll.ContainerName;
+            }
+            else
+            {
+                CX509PrivateKey csp = new CX509PrivateKey();
+
+                csp.KeySpec = X509KeySpec.XCN_AT_KEYEXCHANGE;
+                // The key is of the exchange type but also allowed to sign, so one key serves both
+                // signing and encryption.
+                csp.KeyUsage = X509PrivateKeyUsageFlags.XCN_NCRYPT_ALLOW_SIGNING_FLAG;
+                csp.ProviderType = (X509ProviderType)USED_PROVIDER;
+                csp.MachineContext = MachineKeyset;
+
+                if (!String.IsNullOrEmpty(ContainerName))
+                {
+                    csp.Existing = true;
+                    csp.ContainerName = ContainerName;
+                }
+
+                if (PrivateKeyExportable)
+                {
+                    csp.ExportPolicy = X509PrivateKeyExportFlags.XCN_NCRYPT_ALLOW_EXPORT_FLAG;
+                }
+
+                CX509CertificateRequestPkcs10 cert = new CX509CertificateRequestPkcs10();
+
+                // The empty template name means only the extensions added below go into the
+                // request.
+                cert.InitializeFromPrivateKey(MachineKeyset ?
+                    X509CertificateEnrollmentContext.ContextMachine : X509CertificateEnrollmentContext.ContextUser,
+                    csp, "");
+
+                CX509ExtensionKeyUsage cEku = new CX509ExtensionKeyUsage();
+
+                cEku.InitializeEncode(X509KeyUsageFlags.XCN_CERT_DIGITAL_SIGNATURE_KEY_USAGE |
+                    X509KeyUsageFlags.XCN_CERT_NON_REPUDIATION_KEY_USAGE |
+                    X509KeyUsageFlags.XCN_CERT_KEY_ENCIPHERMENT_KEY_USAGE |
+                    X509KeyUsageFlags.XCN_CERT_DATA_ENCIPHERMENT_KEY_USAGE);
+
+                cert.X509Extensions.Add((CX509Extension)cEku);
+
+                CObjectIds ekuHash = new CObjectIds();
+                
+                // EKU is a comma-separated OID list; empty pieces such as from "a,,b" or a
+                // trailing comma are skipped, and a null EKU throws here.
+                foreach (string s in EKU.Split(','))
+                {
+                    if (!String.IsNullOrEmpty(s))
+                    {
+                        CObjectId hash = new CObjectId();
+                        hash.InitializeFromValue(s);
+                        ekuHash.Add(hash);
+                    }                        
+                }
+
+                // The enhanced key usage extension is added only when at least one OID was given.
+                if (ekuHash.Count > 0)
+                {
+                    CX509ExtensionEnhancedKeyUsage cEkuEnh = new CX509ExtensionEnhancedKeyUsage();
+                    cEkuEnh.InitializeEncode(ekuHash);
+                    cert.X509Extensions.Add((CX509Extension)cEkuEnh);
+                }
+
+                CX500DistinguishedName CN;
+
+                CN = new CX500DistinguishedName();
+                // Subject must be an X.500 string; encoding fails on a malformed name.
+                CN.Encode(Subject, X500NameFlags.XCN_CERT_NAME_STR_NONE);
+
+                cert.Subject = CN;
+
+                IX509Enrollment Enrollment = new CX509Enrollment();
+                Enrollment.InitializeFromRequest(cert);
+
+                Data = Enrollment.CreateRequest(EncodingType.XCN_CRYPT_STRING_BASE64);
+                
+                // Read after CreateRequest so the container name reflects the generated key.
+                ContainerName = csp.ContainerName;
+            }
+
+            return Data;
+        }
+        
+        public static void InstallCertificate(String PKCS7Base64)
+        {
+            // Must follow the same OS split as CreateRequest, since each API installs into the
+            // request state it created.
+            if(OSInfo.Version() < OSVersion.Windows8)
+            {
+                CEnroll enroll = new XENROLLLib.CEnroll();
+                enroll.acceptResponse(PKCS7Base64);                
+            }
+            else
+            {
+                CX509Enrollment Enrollment = new CX509Enrollment();
+
+                // Always installs into the user context, even for requests made with
+                // MachineKeyset.
+                Enrollment.Initialize(X509CertificateEnrollmentContext.ContextUser);
+                Enrollment.InstallResponse(InstallResponseRestrictionFlags.AllowUntrustedRoot, PKCS7Base64, EncodingType.XCN_CRYPT_STRING_BASE64, null);               
+            }
+        }
+    }
+}
