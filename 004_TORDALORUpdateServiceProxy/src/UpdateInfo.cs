@@ -9,6 +9,7 @@ namespace TORDALOR.UpdateServiceProxy
 	/// необходимо установить новой версии.
 	/// </summary>
 	[DataContract(Namespace = "http://schemas.datacontract.org/2004/07/TORDALOR.Update.Services")]
+	[KnownType(typeof(Common.UpdateInfoEx))]
 	public class UpdateInfo
 	{
 		/// <summary>
