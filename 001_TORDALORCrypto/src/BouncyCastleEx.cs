@@ -43,7 +43,7 @@ namespace TORDALOR.Crypto
 
 			return certificates;
 		}
-        public static X509Certificate2 ConvertCertificate(X509Certificate Certificate)
+        public static X509Certificate2 ConvertCertificate(this X509Certificate Certificate)
         {
 			if (Certificate == null)
 			{
@@ -56,7 +56,7 @@ namespace TORDALOR.Crypto
 		/// Parses the raw DER bytes, so any private key associated with the .NET certificate is not
 		/// carried over.
 		/// </summary>
-		public static X509Certificate ConvertCertificate(X509Certificate2 Certificate)
+		public static X509Certificate ConvertCertificate(this X509Certificate2 Certificate)
 		{
 			if (Certificate == null)
 			{
@@ -72,7 +72,7 @@ namespace TORDALOR.Crypto
         /// A null store gives an empty list. Any failure while enumerating is rethrown as
         /// CmsException, with the encoding error kept apart from other errors.
         /// </summary>
-        public static List<X509Certificate> GetCertificatesFromStore(Org.BouncyCastle.X509.Store.IX509Store store)
+        public static List<X509Certificate> GetCertificatesFromStore(this Org.BouncyCastle.X509.Store.IX509Store store)
 		{
 			try
 			{
@@ -102,7 +102,7 @@ namespace TORDALOR.Crypto
         /// <summary>
         /// Same contract as GetCertificatesFromStore, but for CRLs.
         /// </summary>
-        public static List<X509Crl> GetCrlsFromStore(Org.BouncyCastle.X509.Store.IX509Store store)
+        public static List<X509Crl> GetCrlsFromStore(this Org.BouncyCastle.X509.Store.IX509Store store)
 		{
 			try
 			{

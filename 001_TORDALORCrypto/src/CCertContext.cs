@@ -145,7 +145,7 @@ namespace TORDALOR.Crypto
             uint cbCertEncoded = (uint)pbCertEncoded.Length;
 
             m_pUserCert = NativeMethods.CertCreateCertificateContext(dwCertEncodingType, pbCertEncoded, (uint)cbCertEncoded);
-            if (m_pUserCert == null)
+            if (m_pUserCert == null || m_pUserCert.IsInvalid)
             {
                 return AtlMethods.AtlHresultFromLastError();
             }
@@ -157,7 +157,7 @@ namespace TORDALOR.Crypto
         /// </summary>
         public int Initialize(byte[] pbCertEncoded)
         {
-            return Initialize(pbCertEncoded, (uint)dwMsgAndCertEncodingType.X509_ASN_ENCODING);
+            return Initialize(pbCertEncoded, WinCrypt.X509_ASN_ENCODING);
         }
 
         /// <summary>
@@ -232,7 +232,7 @@ namespace TORDALOR.Crypto
 
         public int GetKeyProvInfo(out byte[] pbData)
         {
-            return GetProperty((uint)WinCrypt.CERT_KEY_PROV_INFO_PROP_ID, out pbData);
+            return GetProperty((uint)NativeMethods.CERT_KEY_PROV_INFO_PROP_ID, out pbData);
         }
 
         /// <summary>

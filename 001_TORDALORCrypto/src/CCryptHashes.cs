@@ -502,7 +502,7 @@ namespace TORDALOR.Crypto
 
             // Creates the GOST R 34.11 hash with a key that has never been set and without adding
             // any text.
-            int hr = HCRYPTHASH.CryptCreateHash(Prov.GetHandle, WinCrypt.CALG_GR3411, new HCRYPTKEY(), 0, out m_hHash);
+            int hr = HCRYPTHASH.CryptCreateHash(Prov.GetHandle, WinCryptEx.CALG_GR3411, new HCRYPTKEY(), 0, out m_hHash);
             if (WinError.FAILED(hr))
                 return hr;
             return 0;

@@ -9,6 +9,7 @@ using System.Security.Permissions;
 using System.Security;
 using System.Runtime.InteropServices.ComTypes;
 using System.Security.Cryptography.Pkcs;
+using Win32Error = TORDALOR.Crypto.WinError;
 
 namespace TORDALOR.Crypto
 {

@@ -46,7 +46,7 @@ namespace TORDALOR.Crypto
             }
 
             CCryptOidInfo ci = new CCryptOidInfo();
-            int hr = ci.InitializeByOid(oid, (uint)OID_GN.CRYPT_HASH_ALG_OID_GROUP_ID);
+            int hr = ci.InitializeByOid(oid, NativeMethods.CRYPT_HASH_ALG_OID_GROUP_ID);
 
             if (WinError.FAILED(hr))
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
-using TORDALOR.Crypto.Pkix;
 
 namespace TORDALOR.Crypto
 {

@@ -503,7 +503,7 @@ namespace TORDALOR.Crypto {
     // A certificate without a KeyUsage extension is accepted. One that has the extension must
     // include DigitalSignature.
     if( keyUsage != null ) {
-     if( ( keyUsage.KeyUsages & X509KeyUsageFlags.DigitalSignature ) == 0 )
+     if( ( keyUsage.KeyUsages & System.Security.Cryptography.X509Certificates.X509KeyUsageFlags.DigitalSignature ) == 0 )
       throw new CryptographicException( unchecked( (int) 0x800B0110 ) ); // CERT_E_WRONG_USAGE
     }
    }
@@ -593,7 +593,7 @@ namespace TORDALOR.Crypto {
       arrayProv[iCount] = new CCryptProv();
       ThrowIfFailed( arrayProv[iCount].Initialize( certificates[iCount], 0, out encodedSignerInfo.dwKeySpec ) );
       encodedSignerInfo.hCryptProv = arrayProv[iCount].GetHandle;
-      encodedSignerInfo.HashAlgorithm.pszObjId = StringToHGlobalAnsi( GetCryptAlgOID( certificates[iCount], (uint) AlgorithmFlags.AlgorithmFlagsWrap ), pointersToRelease );
+      encodedSignerInfo.HashAlgorithm.pszObjId = StringToHGlobalAnsi( GetCryptAlgOID( certificates[iCount], NativeMethods.CRYPT_HASH_ALG_OID_GROUP_ID ), pointersToRelease );
 
       // Each signer structure is marshalled to unmanaged memory and its bytes are packed into
       // rgSigners, giving the contiguous array that CMSG_SIGNED_ENCODE_INFO expects.

@@ -11,6 +11,7 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using Win32Error = TORDALOR.Crypto.WinError;
 
 namespace TORDALOR.Crypto
 {
@@ -110,7 +111,7 @@ namespace TORDALOR.Crypto
                     }
                     else
                     {
-                        Verify(ref Certificate, HCRYPTMSG, null);
+                        Verify(HCRYPTMSG, (uint)Signature.Index, Certificate);
                     }
                 }
                 else
@@ -222,7 +223,7 @@ namespace TORDALOR.Crypto
                 // CMSG_SIGNER_COUNT_PARAM returns a DWORD, so the output size is fixed at 4 bytes.
                 UInt32 cbData = 4;
 
-                if (!NativeMethods.CryptMsgGetParam(HCRYPTMSG, (uint)WinCrypt.CMSG_SIGNER_COUNT_PARAM, 0, ref cbData_certs, ref cbData))
+                if (!NativeMethods.CryptMsgGetParam(HCRYPTMSG, NativeMethods.CMSG_SIGNER_COUNT_PARAM, 0, ref cbData_certs, ref cbData))
                 {
                     ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
                 }
@@ -234,7 +235,7 @@ namespace TORDALOR.Crypto
                 // signers.
                 for (uint i = 0; i < cbData_certs; i++)
                 {
-                    if (!NativeMethods.CryptMsgControl(HCRYPTMSG, (uint)0, WinCrypt.CMSG_CTRL_DEL_SIGNER, pbData_certs))
+                    if (!NativeMethods.CryptMsgControl(HCRYPTMSG, (uint)0, NativeMethods.CMSG_CTRL_DEL_SIGNER, pbData_certs))
                     {
                         ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
                     }
@@ -245,12 +246,12 @@ namespace TORDALOR.Crypto
                 // The first call passes a null buffer only to learn the encoded size. The second
                 // call fills a buffer of exactly that size.
                 cbData = 4;
-                if (!NativeMethods.CryptMsgGetParam(HCRYPTMSG, (uint)WinCrypt.CMSG_ENCODED_MESSAGE, 0, CONTENT_INFO, ref cbData))
+                if (!NativeMethods.CryptMsgGetParam(HCRYPTMSG, NativeMethods.CMSG_ENCODED_MESSAGE, 0, CONTENT_INFO, ref cbData))
                 {
                     ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
                 }
                 CONTENT_INFO = new Byte[cbData];
-                if (!NativeMethods.CryptMsgGetParam(HCRYPTMSG, (uint)WinCrypt.CMSG_ENCODED_MESSAGE, 0, CONTENT_INFO, ref cbData))
+                if (!NativeMethods.CryptMsgGetParam(HCRYPTMSG, NativeMethods.CMSG_ENCODED_MESSAGE, 0, CONTENT_INFO, ref cbData))
                 {
                     ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
                 }
@@ -603,7 +604,7 @@ namespace TORDALOR.Crypto
                 }
 
                 GC.KeepAlive(ptrsToRelease);
-                throw new Win32Exception((int)NTE.BAD_ALGID);
+                throw new Win32Exception(WinError.NTE_BAD_ALGID);
             }
             /// <summary>
             /// Returns a provider whose algorithm list contains AlgorithmOID in group AlgGroupId.
@@ -671,7 +672,7 @@ namespace TORDALOR.Crypto
                 }
 
                 GC.KeepAlive(ptrsToRelease);
-                throw new Win32Exception((int)NTE.BAD_ALGID);
+                throw new Win32Exception(WinError.NTE_BAD_ALGID);
             }
 
 

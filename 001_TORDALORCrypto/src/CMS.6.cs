@@ -222,7 +222,7 @@ namespace TORDALOR.Crypto
 
                     // Same CERT_INFO offsets as the other overload: SerialNumber at one pointer
                     // width, and Issuer five pointer widths after it.
-                    callbackData.pSerialNumber = new IntPtr(certContext.pCertInfo.ToInt64() + Marshal.SizeOf(new IntPtr()));
+                    callbackData.pSerialNumber = new IntPtr(((IntPtr)certContext.pCertInfo).ToInt64() + Marshal.SizeOf(new IntPtr()));
 
                     callbackData.pIssuer = new IntPtr(callbackData.pSerialNumber.ToInt64() + Marshal.SizeOf(new IntPtr()) + Marshal.SizeOf(new IntPtr()) + Marshal.SizeOf(new IntPtr()) + Marshal.SizeOf(new IntPtr()) + Marshal.SizeOf(new IntPtr()));
 

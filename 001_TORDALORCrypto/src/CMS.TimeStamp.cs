@@ -9,10 +9,8 @@ namespace TORDALOR.Crypto
         /// <summary>
         /// A timestamp attached to a Signature, identified by its parent and index.
         /// </summary>
-        public class TimeStamp : Signature
+        public partial class TimeStamp : Signature
         {
-            public byte[] EncodedTimeStamp;
-
             public bool Ordering { get; set; }
 
             public bool HasNonce { get; set; }

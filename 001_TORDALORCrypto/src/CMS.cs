@@ -27,11 +27,6 @@ using CERTENROLLLib;
 using XENROLLLib;
 using System.Runtime.InteropServices.ComTypes;
 
-using AsnType = TORDALOR.Crypto.BouncyCastle.AsnType;
-using Pkcs9AttributeObject = TORDALOR.Crypto.BouncyCastle.Pkcs9AttributeObject;
-using TORDALORAsn1Object = TORDALOR.Crypto.BouncyCastle.TORDALORAsn1Object;
-using TORDALORAttributeTable = TORDALOR.Crypto.BouncyCastle.TORDALORAttributeTable;
-using TORDALORCms = TORDALOR.Crypto.BouncyCastle.TORDALORCms;
 
 
 namespace TORDALOR.Crypto

@@ -96,7 +96,7 @@ namespace TORDALOR.Crypto
 			try
 			{
 				// считываем запрос на сертификат
-				Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(certificateRequest.ReadCryptoMessage());
+				Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(Helper.ReadCryptoMessage(certificateRequest));
 				// Verify checks the request's self-signature. If it fails, this throws into the
 				// outer catch, and the later comparisons are skipped.
 				request.Verify(); // верифицируем запрос
@@ -319,7 +319,7 @@ namespace TORDALOR.Crypto
 		{
 			// Verify throws if the request signature is invalid, so the subject is returned only
 			// from a request that verifies.
-			Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(certRequest.ReadCryptoMessage());
+			Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(Helper.ReadCryptoMessage(certRequest));
 			request.Verify();
 			return new CertRequestInfo() { Subject = request.GetCertificationRequestInfo().Subject };
 		}
@@ -331,7 +331,7 @@ namespace TORDALOR.Crypto
 		/// <returns></returns>
 		public static X509Name GetCertRequestSubject(byte[] certRequest)
 		{
-			Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(certRequest.ReadCryptoMessage());
+			Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(Helper.ReadCryptoMessage(certRequest));
 			request.Verify();
 			return request.GetCertificationRequestInfo().Subject;
 		}
@@ -351,7 +351,7 @@ namespace TORDALOR.Crypto
 
 			// Parsing and Verify run outside the try, so a bad request throws here instead of
 			// landing in the error list.
-			Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(CertificateRequest.ReadCryptoMessage());
+			Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(Helper.ReadCryptoMessage(CertificateRequest));
 			request.Verify(); // верифицируем запрос
 			var requestInfo = request.GetCertificationRequestInfo();
 
@@ -446,7 +446,7 @@ namespace TORDALOR.Crypto
 			try
 			{
 				// считываем запрос на сертификат
-				Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(certificateRequest.ReadCryptoMessage());
+				Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(Helper.ReadCryptoMessage(certificateRequest));
 				request.Verify(); // верифицируем запрос
 
 				// сравниваем открытые ключи

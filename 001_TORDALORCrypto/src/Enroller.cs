@@ -28,7 +28,7 @@ namespace TORDALOR.Crypto
 
             // Windows 8 and later take the CertEnroll path; older systems use XEnroll, and both
             // must keep the same key, container and export settings.
-            if(OSInfo.Version() < OSVersion.Windows8)
+            if(OSInfo.Version() < OSInfo.OSVersions.Win8)
             {
                 XENROLLLib.CEnroll enroll = new XENROLLLib.CEnroll();
                 enroll.Reset();
@@ -148,7 +148,7 @@ namespace TORDALOR.Crypto
         {
             // Must follow the same OS split as CreateRequest, since each API installs into the
             // request state it created.
-            if(OSInfo.Version() < OSVersion.Windows8)
+            if(OSInfo.Version() < OSInfo.OSVersions.Win8)
             {
                 CEnroll enroll = new XENROLLLib.CEnroll();
                 enroll.acceptResponse(PKCS7Base64);                

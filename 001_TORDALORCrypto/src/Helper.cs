@@ -584,7 +584,7 @@ namespace TORDALOR.Crypto
     /// </summary>
     public static string GetNameComponentBouncyCastle(X509Name name, string oid)
     {
-      var vals = name.GetValues(new Org.BouncyCastle.Asn1.DerObjectIdentifier(oid));
+      var vals = name.GetValueList(new Org.BouncyCastle.Asn1.DerObjectIdentifier(oid));
       if (vals != null && vals.Count > 0)
         return vals[0].ToString();
       return null;

@@ -2,6 +2,8 @@ using System;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Security.Cryptography.X509Certificates;
+using CertContextPropID = TORDALOR.Crypto.NativeMethods;
+using Flags = TORDALOR.Crypto.NativeMethods;
 
 namespace TORDALOR.Crypto
 {
@@ -145,7 +147,7 @@ namespace TORDALOR.Crypto
       uint pcbData = 1024;
       StringBuilder pbData = new StringBuilder((int)pcbData);
 
-      if (!NativeMethods.CryptGetProvParam_LPSTR(htest, ProvParam.PP_CONTAINER, pbData, ref pcbData, 0))
+      if (!NativeMethods.CryptGetProvParam_LPSTR(htest, NativeMethods.PP_CONTAINER, pbData, ref pcbData, 0))
       {
         throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
       }

@@ -151,7 +151,7 @@ namespace TORDALOR.Crypto
                 {
                     // Extensions are a contiguous native array; each element is located by base
                     // address plus index times the marshalled struct size.
-                    var extension = (CERT_EXTENSION)Marshal.PtrToStructure(new IntPtr(info.rgExtension.ToInt64() + Marshal.SizeOf(typeof(CERT_EXTENSION)) * ext), typeof(CERT_EXTENSION));
+                    var extension = (CERT_EXTENSION)Marshal.PtrToStructure(new IntPtr(((IntPtr)info.rgExtension).ToInt64() + Marshal.SizeOf(typeof(CERT_EXTENSION)) * ext), typeof(CERT_EXTENSION));
                     var oid = Marshal.PtrToStringAnsi(extension.pszObjId);
                     if (oid == "1.3.6.1.4.1.311.21.4")
                     {
@@ -184,7 +184,7 @@ namespace TORDALOR.Crypto
                 var info = (CRL_INFO)Marshal.PtrToStructure(Marshal.ReadIntPtr(Handle, IntPtr.Size + IntPtr.Size + IntPtr.Size), typeof(CRL_INFO));
                 for (var ext = 0; ext < info.cExtension; ext++)
                 {
-                    var extension = (CERT_EXTENSION)Marshal.PtrToStructure(new IntPtr(info.rgExtension.ToInt64() + Marshal.SizeOf(typeof(CERT_EXTENSION)) * ext), typeof(CERT_EXTENSION));
+                    var extension = (CERT_EXTENSION)Marshal.PtrToStructure(new IntPtr(((IntPtr)info.rgExtension).ToInt64() + Marshal.SizeOf(typeof(CERT_EXTENSION)) * ext), typeof(CERT_EXTENSION));
                     var oid = Marshal.PtrToStringAnsi(extension.pszObjId);
                     if (oid == "1.3.6.1.4.1.311.21.4")
                     {
@@ -207,7 +207,7 @@ namespace TORDALOR.Crypto
                 var info = (CRL_INFO)Marshal.PtrToStructure(Marshal.ReadIntPtr(Handle, IntPtr.Size + IntPtr.Size + IntPtr.Size), typeof(CRL_INFO));
                 for (var ext = 0; ext < info.cExtension; ext++)
                 {
-                    var extension = (CERT_EXTENSION)Marshal.PtrToStructure(new IntPtr(info.rgExtension.ToInt64() + Marshal.SizeOf(typeof(CERT_EXTENSION)) * ext), typeof(CERT_EXTENSION));
+                    var extension = (CERT_EXTENSION)Marshal.PtrToStructure(new IntPtr(((IntPtr)info.rgExtension).ToInt64() + Marshal.SizeOf(typeof(CERT_EXTENSION)) * ext), typeof(CERT_EXTENSION));
                     var oid = Marshal.PtrToStringAnsi(extension.pszObjId);
 
                     if (oid == "2.5.29.35")

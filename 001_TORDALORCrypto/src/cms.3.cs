@@ -68,7 +68,7 @@ namespace TORDALOR.Crypto {
                 // A dwIdChoice of zero leaves the signer identified by the issuer and serial in
                 // pCertInfo.
                 CMSG_SIGNER_ENCODE_INFO.SignerId.dwIdChoice = 0;
-                CMSG_SIGNER_ENCODE_INFO.HashAlgorithm.pszObjId = StringToHGlobalAnsi(GetCryptAlgOID(Certificate, CryptOIDInfoType.szOID_CMS_DIGEST_ALGORITHM_FOR_SIGNATURE_ALGORITHM_DIGEST), PointersToRelease);
+                CMSG_SIGNER_ENCODE_INFO.HashAlgorithm.pszObjId = StringToHGlobalAnsi(GetCryptAlgOID(Certificate, NativeMethods.CRYPT_HASH_ALG_OID_GROUP_ID), PointersToRelease);
 
                 if (TraceMethod != null) TraceMethod(string.Format("[{0}] < [{1}] - ", MethodBase.GetCurrentMethod().DeclaringType.ToString(), MethodBase.GetCurrentMethod().ToString()));
 
@@ -204,7 +204,7 @@ namespace TORDALOR.Crypto {
                             TimeStamp timeStamp = innerSignature as TimeStamp;
                             if (timeStamp == null || timeStamp.Parent != signature) throw new Exception("GetPtrCMSG_SIGNED_ENCODE_INFO(): timeStamp == null || timeStamp.Parent != signature");
 
-                            if ((timeStamp.Kind & (Signature.SignatureKind.TimeStamp | Signature.SignatureKind.MessageTimeStamp)) == (Signature.SignatureKind.TimeStamp | Signature.SignatureKind.MessageTimeStamp))
+                            if (((Signature.SignatureKind)timeStamp.Kind & (Signature.SignatureKind.TimeStamp | Signature.SignatureKind.MessageTimeStamp)) == (Signature.SignatureKind.TimeStamp | Signature.SignatureKind.MessageTimeStamp))
                             {
                                 // A time stamp that has not been produced yet still takes its
                                 // position in the list as an empty entry, which encodes as an
@@ -212,11 +212,11 @@ namespace TORDALOR.Crypto {
                                 // aligned with its attribute position.
                                 MessageTimeStamp_attributes.Add(timeStamp.EncodedTimeStamp == null ? new byte[0] : timeStamp.EncodedTimeStamp);
                             }
-                            else if ((timeStamp.Kind & (Signature.SignatureKind.TimeStamp | Signature.SignatureKind.SignatureTimeStamp)) == (Signature.SignatureKind.TimeStamp | Signature.SignatureKind.SignatureTimeStamp))
+                            else if (((Signature.SignatureKind)timeStamp.Kind & (Signature.SignatureKind.TimeStamp | Signature.SignatureKind.SignatureTimeStamp)) == (Signature.SignatureKind.TimeStamp | Signature.SignatureKind.SignatureTimeStamp))
                             {
                                 SignatureTimeStamp_attributes.Add(timeStamp.EncodedTimeStamp == null ? new byte[0] : timeStamp.EncodedTimeStamp);
                             }
-                            else if ((timeStamp.Kind & (Signature.SignatureKind.TimeStamp | Signature.SignatureKind.CounterSignature)) != (Signature.SignatureKind.TimeStamp | Signature.SignatureKind.CounterSignature))
+                            else if (((Signature.SignatureKind)timeStamp.Kind & (Signature.SignatureKind.TimeStamp | Signature.SignatureKind.CounterSignature)) != (Signature.SignatureKind.TimeStamp | Signature.SignatureKind.CounterSignature))
                             {
                                 throw new Exception("GetPtrCMSG_SIGNED_ENCODE_INFO(): wrong timeStamp.Kind");
                             }
@@ -267,7 +267,7 @@ namespace TORDALOR.Crypto {
 
                 if (Signature == null) throw new ArgumentNullException("VerifySignature(): Signature == null");
                 // Time-stamp signatures are rejected; this method checks only signer records.
-                if ((Signature.Kind & Signature.SignatureKind.TimeStamp) == Signature.SignatureKind.TimeStamp) throw new ArgumentException("VerifySignature(): Signature.Kind = SignatureKind.TimeStamp");
+                if (((Signature.SignatureKind)Signature.Kind & Signature.SignatureKind.TimeStamp) == Signature.SignatureKind.TimeStamp) throw new ArgumentException("VerifySignature(): Signature.Kind = SignatureKind.TimeStamp");
 
                 switch (SignatureKind)
                 {

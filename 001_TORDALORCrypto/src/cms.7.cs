@@ -8,6 +8,9 @@ using Org.BouncyCastle.Asn1.Ess;
 using Org.BouncyCastle.Asn1.Cms;
 using Org.BouncyCastle.Asn1.X509;
 using System.ComponentModel;
+using CryptMsgParamType = TORDALOR.Crypto.NativeMethods.MessageParameterTypes;
+using CryptMsgFlags = TORDALOR.Crypto.NativeMethods.EncodedMessageTypes;
+using CryptMsgControlType = TORDALOR.Crypto.NativeMethods.MessageControlTypes;
 
 namespace TORDALOR.Crypto
 {

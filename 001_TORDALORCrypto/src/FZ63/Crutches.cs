@@ -117,21 +117,21 @@ namespace TORDALOR.Crypto.FZ63
 
 		public override Asn1.Asn1Object ToAsn1Object()
 		{
-			// Each present field is encoded with an implicit context tag equal to its position, 0
-			// to 3; a null field is left out rather than encoded as empty.
+			// A plain sequence of the four UTF8Strings, the form the constructor above reads; a null
+			// field is left out rather than encoded as empty.
 			Asn1.Asn1EncodableVector av = new Asn1.Asn1EncodableVector();
 
 			if (signTool != null)
-				av.Add(new Asn1.DerTaggedObject(false, 0, signTool));
+				av.Add(signTool);
 
 			if (cATool != null)
-				av.Add(new Asn1.DerTaggedObject(false, 1, cATool));
+				av.Add(cATool);
 
 			if (signToolCert != null)
-				av.Add(new Asn1.DerTaggedObject(false, 2, signToolCert));
+				av.Add(signToolCert);
 
 			if (cAToolCert != null)
-				av.Add(new Asn1.DerTaggedObject(false, 3, cAToolCert));
+				av.Add(cAToolCert);
 
 			return new Asn1.DerSequence(av);
 		}

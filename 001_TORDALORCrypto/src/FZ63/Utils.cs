@@ -1075,11 +1075,10 @@ namespace TORDALOR.Crypto.FZ63
 
             DerObjectIdentifier[] maxPolicies = Oids.CertificatePolicies;
 
-            // maxPolicy is reassigned at every hit, so it ends at the lowest index reached by the
-            // scan.
+            // The first hit of the scan from the end is the highest class.
             for (int i = maxPolicies.Length; i-- > 0; )
                 if (policies.Contains(maxPolicies[i]))
-                    maxPolicy = maxPolicies[i];
+                    maxPolicy = maxPolicy ?? maxPolicies[i];
                 else if (maxPolicy != null)
                     throw new FZ63Exception("Неправильное значение дополнения CertificatePolicies (2.5.29.32).", FZ63Exception.SeverityType.Error);
 

@@ -18,7 +18,7 @@ namespace TORDALOR.Crypto.NET
 
       public GostHash()
       {
-         ThrowIfFailed(_cProv.InitVerifyContext(ProvType));
+         ThrowIfFailed(_cProv.InitVerifyContext(ProvType, null, 0));
          ThrowIfFailed(_cHash.Initialize(_cProv));
       }
 

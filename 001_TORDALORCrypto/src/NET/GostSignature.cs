@@ -35,9 +35,9 @@ namespace TORDALOR.Crypto.NET
          }
          else
          {
-            ThrowIfFailed(_cProv.InitVerifyContext(ProvType));
+            ThrowIfFailed(_cProv.InitVerifyContext(ProvType, null, 0));
             var key = Cipher.ExportPublicKey(certificate);
-            ThrowIfFailed(_cPubKey.Initialize(_cProv, key, new CCryptKey()));
+            ThrowIfFailed(_cPubKey.Initialize(_cProv, key, new CCryptKey(), 0));
          }
          // The hash object is created after the provider branch so that it binds to whichever
          // context was opened.

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Cmp;
+using Org.BouncyCastle.Asn1.Tsp;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Tsp;
 
@@ -46,7 +49,18 @@ namespace TORDALOR.Crypto.Tsp
             
             var generator = new TimeStampResponseGenerator(timeStampTokenGenerator, acceptedAlgorithms, acceptedPolicies, acceptedExtensions);
 
-            return generator.Generate(timeStampRequest, serialNumber, genTime);
+            // BouncyCastle's generator would call the base Generate, which is not virtual, so the
+            // request is checked and the token made here, as it does.
+            try
+            {
+                timeStampRequest.Validate(acceptedAlgorithms, acceptedPolicies, acceptedExtensions);
+                var token = timeStampTokenGenerator.Generate(timeStampRequest, serialNumber, genTime);
+                return new TimeStampResponse(new TimeStampResp(new PkiStatusInfo((int)PkiStatus.Granted, new PkiFreeText(new DerUtf8String("Operation Okay"))), token.ToCmsSignedData().ContentInfo));
+            }
+            catch (TspValidationException e)
+            {
+                return generator.GenerateFailResponse(PkiStatus.Rejection, e.FailureCode, e.Message);
+            }
             }
 
         /// <summary>

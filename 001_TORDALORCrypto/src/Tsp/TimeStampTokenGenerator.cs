@@ -12,12 +12,15 @@ namespace TORDALOR.Crypto.Tsp
     using Org.BouncyCastle.Asn1.X509;
     using Org.BouncyCastle.Cms;
     using Org.BouncyCastle.Crypto;
+    using Org.BouncyCastle.Crypto.Operators;
+    using Org.BouncyCastle.Asn1.Oiw;
     using Org.BouncyCastle.Math;
     using Org.BouncyCastle.Tsp;
     using Org.BouncyCastle.X509;
     using Org.BouncyCastle.X509.Store;
 
     using X509Certificate = Org.BouncyCastle.X509.X509Certificate;
+    using AttributeTable = Org.BouncyCastle.Asn1.Cms.AttributeTable;
 
     /// <summary>
     /// Класс формирования штампов времени.
@@ -25,16 +28,36 @@ namespace TORDALOR.Crypto.Tsp
     public class TimeStampTokenGenerator : Org.BouncyCastle.Tsp.TimeStampTokenGenerator
     {
         protected X509Certificate2 certificate;
+        protected string tsaPolicyOID;
+        protected AttributeTable signedAttr;
+        protected AttributeTable unsignedAttr;
+
+        // BouncyCastle keeps what SetAccuracy*, SetOrdering, SetTsa, SetCertificates and SetCrls set
+        // in private fields of the base generator.
+        int accuracySeconds => BaseField<int>("accuracySeconds");
+        int accuracyMillis => BaseField<int>("accuracyMillis");
+        int accuracyMicros => BaseField<int>("accuracyMicros");
+        bool ordering => BaseField<bool>("ordering");
+        GeneralName tsa => BaseField<GeneralName>("tsa");
+        IX509Store x509Certs => BaseField<IX509Store>("x509Certs");
+        IX509Store x509Crls => BaseField<IX509Store>("x509Crls");
+
+        T BaseField<T>(string name)
+        {
+            return (T)typeof(Org.BouncyCastle.Tsp.TimeStampTokenGenerator).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(this);
+        }
+
         /// <summary>
         /// certificate.ConvertCertificate runs in the base call before the null check below, so a
-        /// null certificate fails there first.
+        /// null certificate fails there first. The base is given no signer: it only keeps the
+        /// settings, and tokens are signed in Generate below.
         /// </summary>
         public TimeStampTokenGenerator(
             X509Certificate2 certificate,
             string tsaPolicyOID,
             AttributeTable signedAttr = null,
             AttributeTable unsignedAttr = null)
-            : base(null, certificate.ConvertCertificate(), null, tsaPolicyOID, null, unsignedAttr)
+            : base(new SignerInfoGeneratorBuilder().Build(null, certificate.ConvertCertificate()), Asn1DigestFactory.Get(OiwObjectIdentifiers.IdSha1), null, false)
         {
             if (certificate == null || !certificate.HasPrivateKey)
             {
@@ -47,6 +70,8 @@ namespace TORDALOR.Crypto.Tsp
             }
 
             this.certificate = certificate;
+            this.tsaPolicyOID = tsaPolicyOID;
+            this.unsignedAttr = unsignedAttr;
             // Signed attributes are kept here and passed to the custom signer, not to the base
             // generator.
             this.signedAttr = signedAttr;
@@ -56,7 +81,7 @@ namespace TORDALOR.Crypto.Tsp
         /// Rebuilds the base TstInfo logic but signs through the CMS helper with the Windows
         /// certificate.
         /// </summary>
-        public override TimeStampToken Generate(TimeStampRequest request, BigInteger serialNumber, DateTime genTime)
+        public new TimeStampToken Generate(TimeStampRequest request, BigInteger serialNumber, DateTime genTime)
         {
             var messageImprint = new MessageImprint(
                     new AlgorithmIdentifier(new DerObjectIdentifier(request.MessageImprintAlgOid), DerNull.Instance),

@@ -1,0 +1,144 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Pkcs;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Cms;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.Tsp;
+using Org.BouncyCastle.X509;
+using Org.BouncyCastle.X509.Store;
+using TORDALOR.Crypto;
+using Xunit;
+using Attr = Org.BouncyCastle.Asn1.Cms.Attribute;
+using X509Certificate2 = System.Security.Cryptography.X509Certificates.X509Certificate2;
+
+namespace Crypto.Tests
+{
+    public class CmsTests
+    {
+        static readonly byte[] Content = { 1, 2, 3, 4, 5 };
+
+        static AsymmetricCipherKeyPair Key()
+        {
+            var g = new RsaKeyPairGenerator();
+            g.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
+            return g.GenerateKeyPair();
+        }
+
+        static X509Certificate Cert(string cn, AsymmetricCipherKeyPair key, bool tsa = false)
+        {
+            var g = new X509V3CertificateGenerator();
+            g.SetSerialNumber(BigInteger.ValueOf(0x8000 + cn.Length));
+            g.SetIssuerDN(new X509Name("CN=" + cn));
+            g.SetSubjectDN(new X509Name("CN=" + cn));
+            g.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            g.SetNotAfter(DateTime.UtcNow.AddDays(1));
+            g.SetPublicKey(key.Public);
+            if (tsa) g.AddExtension(X509Extensions.ExtendedKeyUsage, true, new ExtendedKeyUsage(KeyPurposeID.IdKPTimeStamping));
+            return g.Generate(new Asn1SignatureFactory("SHA256WITHRSA", key.Private));
+        }
+
+        static IX509Store Store(params X509Certificate[] certs)
+        {
+            return X509StoreFactory.Create("Certificate/Collection", new X509CollectionStoreParameters(certs));
+        }
+
+        static byte[] Token(AsymmetricCipherKeyPair key, X509Certificate cert, bool embed)
+        {
+            var g = new TimeStampTokenGenerator(key.Private, cert, TspAlgorithms.Sha256, "1.2.3.4");
+            g.SetCertificates(Store(cert));
+            var r = new TimeStampRequestGenerator();
+            r.SetCertReq(embed);
+            var request = r.Generate(TspAlgorithms.Sha256, DigestUtilities.CalculateDigest("SHA256", Content));
+            return g.Generate(request, BigInteger.One, DateTime.UtcNow).GetEncoded();
+        }
+
+        static Org.BouncyCastle.Asn1.Cms.AttributeTable Table(DerObjectIdentifier oid, byte[] value)
+        {
+            return new Org.BouncyCastle.Asn1.Cms.AttributeTable(new DerSet(new Attr(oid, new DerSet(Asn1Object.FromByteArray(value)))));
+        }
+
+        [Fact]
+        public void GetSignaturesParsesSignerAndCounterSignature()
+        {
+            var key = Key(); var cert = Cert("Signer", key);
+            var key2 = Key(); var cert2 = Cert("Counter signer", key2);
+            var g = new CmsSignedDataGenerator();
+            g.AddSigner(key.Private, cert, CmsSignedGenerator.DigestSha256);
+            g.AddCertificates(Store(cert, cert2));
+            var signed = g.Generate(new CmsProcessableByteArray(Content), true);
+            var signer = signed.GetSignerInfos().GetSigners().Cast<SignerInformation>().Single();
+            var cg = new CmsSignedDataGenerator();
+            cg.AddSigner(key2.Private, cert2, CmsSignedGenerator.DigestSha256);
+            var counter = cg.GenerateCounterSigners(signer);
+            signer = SignerInformation.AddCounterSigners(signer, counter);
+            signed = CmsSignedData.ReplaceSigners(signed, new SignerInformationStore(new ArrayList { signer }));
+
+            var signatures = CMS.GetSignatures(signed.GetEncoded());
+
+            var s = Assert.Single(signatures);
+            var c1 = new X509Certificate2(cert.GetEncoded());
+            Assert.Equal(c1.SerialNumber, s.IssuerSerial.SerialNumber);
+            Assert.Equal(c1.Issuer, s.IssuerSerial.IssuerName);
+            Assert.Equal(c1.Thumbprint, s.Certificate.Thumbprint);
+            Assert.Equal(CmsSignedGenerator.DigestSha256, s.HashAlgorithmOID);
+            Assert.Equal(DigestUtilities.CalculateDigest("SHA256", Content), s.MessageDigest);
+            Assert.Equal(signer.GetSignature(), s.EncryptedHash);
+            Assert.Equal(signer.ToSignerInfo().GetDerEncoded(), s.CMSG_SIGNER_INFO);
+            var cs = Assert.Single(s.GetCounterSignatures());
+            Assert.Equal((uint)CMS.Signature.SignatureKind.CounterSignature, cs.Kind);
+            Assert.Same(s, cs.Parent);
+            Assert.Equal(0, cs.Index);
+            Assert.Equal(new X509Certificate2(cert2.GetEncoded()).Thumbprint, cs.Certificate.Thumbprint);
+            Assert.Equal(counter.GetSigners().Cast<SignerInformation>().Single().ToSignerInfo().GetDerEncoded(), cs.CMSG_SIGNER_INFO);
+            Assert.Empty(cs.InnerSignatures);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void IsDetached(bool detached)
+        {
+            var key = Key(); var cert = Cert("Signer", key);
+            var g = new CmsSignedDataGenerator();
+            g.AddSigner(key.Private, cert, CmsSignedGenerator.DigestSha256);
+            var signed = g.Generate(new CmsProcessableByteArray(Content), !detached);
+            Assert.Equal(detached, CMS.IsDetached(new MemoryStream(signed.GetEncoded())));
+        }
+
+        [Theory]
+        [InlineData(true, false, true)]   // the TSA certificate in the token
+        [InlineData(false, true, true)]   // only in the message: found in the pool
+        [InlineData(false, false, false)] // nowhere: not valid
+        public void GetSignatureTimeStamps(bool inToken, bool inMessage, bool valid)
+        {
+            var key = Key(); var cert = Cert("Signer", key);
+            var tsaKey = Key(); var tsa = Cert("TSA", tsaKey, true);
+            var signed = Table(PkcsObjectIdentifiers.IdAAEtsContentTimestamp, Token(tsaKey, tsa, inToken));
+            var unsigned = Table(PkcsObjectIdentifiers.IdAASignatureTimeStampToken, Token(tsaKey, tsa, inToken));
+            var g = new CmsSignedDataGenerator();
+            g.AddSigner(key.Private, cert, CmsSignedGenerator.DigestSha256, signed, unsigned);
+            g.AddCertificates(inMessage ? Store(cert, tsa) : Store(cert));
+            var message = g.Generate(new CmsProcessableByteArray(Content), false).GetEncoded();
+
+            var result = Assert.Single(CMS.GetSignatureTimeStamps(new MemoryStream(message)));
+
+            var c1 = new X509Certificate2(cert.GetEncoded());
+            Assert.Equal(c1.SerialNumber, result.IssuerSerial.SerialNumber);
+            Assert.Equal(c1.Issuer, result.IssuerSerial.IssuerName);
+            Assert.Equal(new[] { CMS.Signature.SignatureKind.MessageTimeStamp, CMS.Signature.SignatureKind.SignatureTimeStamp }, result.TimeStamps.Select(t => t.Kind).ToArray());
+            foreach (var t in result.TimeStamps)
+            {
+                Assert.Equal(valid, t.Valid);
+                Assert.Equal(valid ? new X509Certificate2(tsa.GetEncoded()).Thumbprint : null, t.TSACertificate?.Thumbprint);
+            }
+        }
+    }
+}
