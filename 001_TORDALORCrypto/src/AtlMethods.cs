@@ -20,7 +20,7 @@ namespace TORDALOR.Crypto
             Debug.Assert(Marshal.GetLastWin32Error() != 0);
 
             return
-                Marshal.GetHRForLastWin32Error();// MAKE_HRESULT(SEVERITY_ERROR, FACILITY_WIN32, (WORD)(::GetLastError()));
+                WinError.HRESULT_FROM_WIN32((uint)Marshal.GetLastWin32Error());// MAKE_HRESULT(SEVERITY_ERROR, FACILITY_WIN32, (WORD)(::GetLastError()));
         }
 
         /// <summary>

@@ -13,12 +13,12 @@ namespace TORDALOR.Crypto
     /// </summary>
     [SecurityPermissionAttribute(SecurityAction.InheritanceDemand, UnmanagedCode = true)]
     [SecurityPermissionAttribute(SecurityAction.Demand, UnmanagedCode = true)]
-    public class HCRYPTHASH : CriticalHandle
+    public class HCRYPTHASH : SafeHandle
     {
         private IntPtr provhandle;
     
         public HCRYPTHASH()
-            : base(IntPtr.Zero)
+            : base(IntPtr.Zero, true)
         {
             this.provhandle = IntPtr.Zero;
         }

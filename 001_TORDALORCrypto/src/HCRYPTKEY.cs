@@ -13,12 +13,12 @@ namespace TORDALOR.Crypto
     /// </summary>
     [SecurityPermissionAttribute(SecurityAction.InheritanceDemand, UnmanagedCode = true)]
     [SecurityPermissionAttribute(SecurityAction.Demand, UnmanagedCode = true)]
-    public class HCRYPTKEY : CriticalHandle
+    public class HCRYPTKEY : SafeHandle
     {
         private IntPtr provhandle;
 
         public HCRYPTKEY()
-            : base(IntPtr.Zero)
+            : base(IntPtr.Zero, true)
         {
             this.provhandle = IntPtr.Zero;
         }

@@ -10,10 +10,10 @@ namespace TORDALOR.Crypto
     /// </summary>
     [SecurityPermissionAttribute(SecurityAction.InheritanceDemand, UnmanagedCode = true)]
     [SecurityPermissionAttribute(SecurityAction.Demand, UnmanagedCode = true)]
-    public class HCRYPTPROV : CriticalHandle
+    public class HCRYPTPROV : SafeHandle
     {
         public HCRYPTPROV()
-            : base(IntPtr.Zero)
+            : base(IntPtr.Zero, true)
         {
         }
 
