@@ -577,9 +577,7 @@ namespace TORDALOR.Crypto
             {
                 lock (this)
                 {
-                    // ToInt32 on a 64-bit handle throws OverflowException when the value does not
-                    // fit in 32 bits.
-                    if ((m_hActCtx).ToInt32() != 0)
+                    if ((m_hActCtx).ToInt64() != 0)
                         ReleaseActCtx(m_hActCtx);
                     m_hActCtx = IntPtr.Zero;
                 }
@@ -603,12 +601,12 @@ namespace TORDALOR.Crypto
                 {
                     // Only one context can be held at a time. Call ReleaseContext or Clear before
                     // creating another.
-                    if ((m_hActCtx).ToInt32() != 0)
+                    if ((m_hActCtx).ToInt64() != 0)
                         throw new Exception("CreateContext(): m_hActCtx.ToInt32() != 0");
                     m_hActCtx = CreateActCtx(ref actctx);
                     // CreateActCtx signals failure with INVALID_HANDLE_VALUE, not zero. The handle
                     // is reset so later calls see "no context".
-                    if ((m_hActCtx).ToInt32() == INVALID_HANDLE_VALUE)
+                    if ((m_hActCtx).ToInt64() == INVALID_HANDLE_VALUE)
                     {
                         m_hActCtx = IntPtr.Zero;
                         int Hr = AtlMethods.AtlHresultFromLastError();
@@ -623,7 +621,7 @@ namespace TORDALOR.Crypto
                 UInt32 Result = 0;
                 lock (this)
                 {
-                    if ((m_hActCtx).ToInt32() == 0)
+                    if ((m_hActCtx).ToInt64() == 0)
                         throw new Exception("ActivateContext(): m_hActCtx.ToInt32() == 0");
                     if (!ActivateActCtx(m_hActCtx, out Result))
                     {
@@ -643,7 +641,7 @@ namespace TORDALOR.Crypto
                 {
                     // Creates the context only if none exists. Otherwise the existing context is
                     // activated and the arguments are ignored.
-                    if ((m_hActCtx).ToInt32() == 0)
+                    if ((m_hActCtx).ToInt64() == 0)
                         CreateContext(manifestPath, rootFolder);
                     // The lock is re-entered by the same thread, which Monitor allows.
                     Result = ActivateContext();
@@ -659,7 +657,7 @@ namespace TORDALOR.Crypto
                     // cookie.
                     if (0 == Cookie)
                         throw new ArgumentException("DeactivateContext(): Cookie == 0");
-                    if ((m_hActCtx).ToInt32() == 0)
+                    if ((m_hActCtx).ToInt64() == 0)
                         throw new Exception("DeactivateContext(): m_hActCtx.ToInt32() == 0");
                     if (!DeactivateActCtx(0, Cookie))
                     {
@@ -674,7 +672,7 @@ namespace TORDALOR.Crypto
             {
                 lock (this)
                 {
-                    if ((m_hActCtx).ToInt32() == 0)
+                    if ((m_hActCtx).ToInt64() == 0)
                         throw new Exception("ReleaseContext(): m_hActCtx.ToInt32() == 0");
                     ReleaseActCtx(m_hActCtx);
                     m_hActCtx = IntPtr.Zero;

@@ -611,7 +611,7 @@ namespace TORDALOR.Crypto
 
                         using (CCryptUniHash hash = new CCryptUniHash())
                         {
-                            ThrowIfFailed(hash.Initialize(Provider, DigestAlgorithmOid));
+                            ThrowIfFailed(hash.Initialize(Provider, Marshal.PtrToStringAnsi(pHashAlgorithm)));
                             ThrowIfFailed(hash.SetValue(Hash));
 
                             byte[] arS;

@@ -264,6 +264,13 @@ namespace TORDALOR.Crypto
 
                 Stack<PtrToRelease> PointersToRelease = new Stack<PtrToRelease>();
                 CCryptProv[] Provs = null;
+                ActivationContextHelper ach = null;
+                uint cookie = 0;
+                if (CAdES && !string.IsNullOrEmpty(CadesManifest))
+                {
+                    ach = new ActivationContextHelper();
+                    cookie = ach.CreateAndActivate(CadesManifest, "");
+                }
                 try
                 {
                     CMSG_SIGNED_ENCODE_INFO SignedEncodeInfo = (CMSG_SIGNED_ENCODE_INFO)Marshal.PtrToStructure(GetPtrCMSG_SIGNED_ENCODE_INFO(Signatures, new X509Certificate2Collection(), out Provs, PointersToRelease), typeof(CMSG_SIGNED_ENCODE_INFO));
@@ -314,6 +321,11 @@ namespace TORDALOR.Crypto
                 finally
                 {
                     if (Provs != null) foreach (CCryptProv prov in Provs) if (prov != null) prov.Dispose();
+                    if (ach != null)
+                    {
+                        ach.DeactivateContext(cookie);
+                        ach.ReleaseContext();
+                    }
                 }
                 GC.KeepAlive(PointersToRelease);
 

@@ -47,7 +47,7 @@ namespace TORDALOR.Crypto
 				return false;
 
 			// строгая проверка значения basicConstraints сертификата
-			X509Extension BasicConstraintsExtensions = Certificate.CertificateStructure.TbsCertificate.Extensions.GetExtension(X509Extensions.BasicConstraints);
+			X509Extension BasicConstraintsExtensions = Certificate.CertificateStructure.TbsCertificate.Extensions?.GetExtension(X509Extensions.BasicConstraints);
 			// The extension must be present and critical, and the path length must be 0.
 			// GetBasicConstraints returns -1 for an end-entity certificate, so that case is
 			// rejected too.

@@ -180,11 +180,8 @@ namespace TORDALOR.Crypto
 
 						using (CCryptUniHash uniHash = new CCryptUniHash())
 						{
-							// The original DigestAlgorithmOid is passed here, not the resolved
-							// pDigestOID, so when it is empty the hash object is initialised with
-							// an empty OID even though the signer info names the certificate's
-							// default.
-							ThrowIfFailed(uniHash.Initialize(prov, DigestAlgorithmOid));
+							// The hash object takes the OID the signer info names.
+							ThrowIfFailed(uniHash.Initialize(prov, Marshal.PtrToStringAnsi(pDigestOID)));
 							ThrowIfFailed(uniHash.SetValue(Hash));
 							byte[] EncryptedHash;
 							// The hash value is set directly, so the private key signs the
