@@ -1,9 +1,7 @@
 using System;
 using TORDALOR.Utility.Reflection;
 using Microsoft.Win32;
-using TORDALOR.Crypto.CSP;
 using TORDALOR.Utility;
-using TORDALOR.Utility.Debug;
 using TORDALOR.UI.WinForms;
 
 namespace TORDALOR.UI.License

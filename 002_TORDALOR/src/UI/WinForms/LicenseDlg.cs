@@ -90,7 +90,7 @@ namespace TORDALOR.UI.WinForms
 			if (LicenseState.NoLicense != status)
 			{
 				// The expiry line is skipped only for an active Evaluation or Special licence.
-				if (status != LicenseState.ActiveLicense || (License.LicenseType.Evaluation != lic.LicenseType && License.LicenseType.Special != lic.LicenseType))
+				if (status != LicenseState.ActiveLicense || (TORDALOR.UI.License.LicenseType.Evaluation != lic.LicenseType && TORDALOR.UI.License.LicenseType.Special != lic.LicenseType))
 				{
 					// DateTime.MinValue marks a licence without an end date.
 					if (DateTime.MinValue == lic.ExpireDate)

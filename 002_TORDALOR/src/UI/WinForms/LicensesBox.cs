@@ -148,7 +148,7 @@ namespace TORDALOR.UI.WinForms
 			else
 			{
 				// Active Evaluation and Special licences show ExpireDateInBlank instead of a date.
-				if (LicenseState.ActiveLicense == status && (License.LicenseType.Evaluation == lic.LicenseType || License.LicenseType.Special == lic.LicenseType))
+				if (LicenseState.ActiveLicense == status && (TORDALOR.UI.License.LicenseType.Evaluation == lic.LicenseType || TORDALOR.UI.License.LicenseType.Special == lic.LicenseType))
 				{
 					productName.Value = UIStrings.ExpireDateInBlank;
 				}

@@ -12,6 +12,6 @@ namespace TORDALOR.UI.WinForms
     {
         View,
         Select,
-        ViewCert
+        Run
     }
 }

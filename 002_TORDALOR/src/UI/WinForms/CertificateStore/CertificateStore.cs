@@ -163,7 +163,6 @@ namespace TORDALOR.UI.WinForms.CertificateStore
             X509Certificate2Collection ExceptCertificates, 
             Oid PublicKeyOid)
         {
-            ExceptCertificates = null;
             X509Certificate2Collection x509Certificate2Collection = new X509Certificate2Collection();
             X509Store x509Store = null;
             try

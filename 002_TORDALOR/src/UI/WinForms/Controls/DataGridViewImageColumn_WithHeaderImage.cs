@@ -20,7 +20,7 @@ namespace TORDALOR.UI.WinForms.Controls
             : base()
         {
             // Header cells created for this column use the image-aware header cell type, which
-            // presumably reads HeaderImage; that type is not defined among these files.
+            // draws HeaderImage.
             DefaultHeaderCellType = typeof(DataGridViewColumnHeaderCell_WithImage);
         }
 

@@ -1,0 +1,82 @@
+namespace TORDALOR.UI.WinForms {
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "15.0.0.0")]
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    public class UIImages {
+        
+        private static global::System.Resources.ResourceManager resourceMan;
+        
+        private static global::System.Globalization.CultureInfo resourceCulture;
+        
+        internal UIImages() {
+        }
+        
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        public static global::System.Resources.ResourceManager ResourceManager {
+            get {
+                if (object.ReferenceEquals(resourceMan, null)) {
+                    resourceMan = new global::System.Resources.ResourceManager("TORDALOR.UI.WinForms.UIImages", typeof(UIImages).Assembly);
+                }
+                return resourceMan;
+            }
+        }
+        
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        public static global::System.Globalization.CultureInfo Culture {
+            get {
+                return resourceCulture;
+            }
+            set {
+                resourceCulture = value;
+            }
+        }
+        
+        public static global::System.Drawing.Bitmap AcceptedImage {
+            get {
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("AcceptedImage", resourceCulture)));
+            }
+        }
+        
+        public static global::System.Drawing.Bitmap ClearImage {
+            get {
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("ClearImage", resourceCulture)));
+            }
+        }
+        
+        public static global::System.Drawing.Bitmap EmptyIcon {
+            get {
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("EmptyIcon", resourceCulture)));
+            }
+        }
+        
+        public static global::System.Drawing.Bitmap ErrorImage {
+            get {
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("ErrorImage", resourceCulture)));
+            }
+        }
+        
+        public static global::System.Drawing.Bitmap filter_02 {
+            get {
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("filter_02", resourceCulture)));
+            }
+        }
+        
+        public static global::System.Drawing.Bitmap PrivateKey {
+            get {
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("PrivateKey", resourceCulture)));
+            }
+        }
+        
+        public static global::System.Drawing.Bitmap SelectImage {
+            get {
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("SelectImage", resourceCulture)));
+            }
+        }
+        
+        public static global::System.Drawing.Bitmap ViewImage {
+            get {
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("ViewImage", resourceCulture)));
+            }
+        }
+    }
+}
