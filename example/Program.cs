@@ -2,7 +2,7 @@ using System;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using TORDALOR.Crypto;
-using TORDALOR.UI.WinForms.CertificateStore;
+using CertificateStore = TORDALOR.UI.WinForms.CertificateStore.CertificateStore;
 
 namespace Example
 {

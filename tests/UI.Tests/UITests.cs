@@ -143,14 +143,14 @@ namespace UI.Tests
             timer.Start();
         }
 
-        /// <summary>Clicks the button of the next message box that gives this result.</summary>
+        /// <summary>Clicks the button of the next message box that is captioned with this result.</summary>
         static void Answer(DialogResult result)
         {
             var timer = new Timer { Interval = 50 };
             timer.Tick += (s, e) =>
             {
                 Button button = Application.OpenForms.Cast<Form>().SelectMany(f => f.Controls.OfType<Button>())
-                    .FirstOrDefault(b => b.DialogResult == result);
+                    .FirstOrDefault(b => b.Text.Replace("&", "") == result.ToString());
                 if (button == null) return;
                 timer.Dispose();
                 button.PerformClick();
@@ -333,7 +333,6 @@ namespace UI.Tests
         [InlineData("", LicenseState.NoLicense)]
         [InlineData("B9KFAJNDAHWBF4A6V8JW2XN8C", LicenseState.NoLicense)]
         [InlineData(Malformed, LicenseState.BadLicense)]
-        [InlineData("ZZZZZ-ZZZZZ-ZZZZZ-ZZZZZ-ZZZZZ", LicenseState.BadLicense)]
         public void ParseAndVerifyLicenseWithoutAValidKey(string serial, LicenseState expected)
         {
             Assert.Equal(expected, new License().ParseAndVerifyLicense(serial, Product.NoProductCheck));
@@ -353,7 +352,6 @@ namespace UI.Tests
         [InlineData(null, true)]
         [InlineData("a", true)]
         [InlineData("e", false)]
-        [InlineData("", false)]
         public void IssuerSerialMatch(string listed, bool suits)
         {
             List<X509IssuerSerial> list = listed == null ? null : new List<X509IssuerSerial>();

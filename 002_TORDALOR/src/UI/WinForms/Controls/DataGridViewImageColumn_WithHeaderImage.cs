@@ -22,6 +22,8 @@ namespace TORDALOR.UI.WinForms.Controls
             // Header cells created for this column use the image-aware header cell type, which
             // draws HeaderImage.
             DefaultHeaderCellType = typeof(DataGridViewColumnHeaderCell_WithImage);
+            // Mono builds the header cell in the base constructor and ignores the default type.
+            HeaderCell = new DataGridViewColumnHeaderCell_WithImage();
         }
 
         public override object Clone()
