@@ -230,6 +230,38 @@ namespace UI.Tests
         }
 
         [Fact]
+        public void U4_KeysCarrierListsTheCertificateAContainerHolds()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "uitest-csp-" + c.Token), name = c.Name("cont");
+            Environment.SetEnvironmentVariable("CSP_CONTAINERS_DIR", dir);
+            using (var prov = new CCryptProv())
+            using (var key = new CCryptUserSigKey())
+            {
+                Assert.Equal(0, prov.InitCreateKeySet(WinCryptEx.PROV_GOST_2001_DH, name, null, 0));
+                Assert.Equal(0, key.Create(prov));
+                Assert.Equal(0, key.SetCertificate(c.A.RawData));
+            }
+            try
+            {
+                using (var dlg = new KeysCarrier())
+                {
+                    dlg.Show();
+                    var grid = Find<CertificatesGridWithContainer>(dlg, "certificatesGrid");
+                    DataGridViewRow row = grid.dataGridView.Rows.Cast<DataGridViewRow>().Single();
+                    Assert.Equal(c.A.Thumbprint, grid.GetCertificate(row).Thumbprint);
+                    Assert.Equal(Helper.GetFioFromNameComponent(c.A.Subject), row.Cells["Column_Subject"].Value);
+                    Assert.Equal(name, row.Cells["Column_Container"].Value);
+                    Assert.Equal(WinCrypt.AT_SIGNATURE, row.Cells["Column_KeySpec"].Value);
+                }
+            }
+            finally
+            {
+                Assert.Equal(0, CCryptProv.DeleteKeySet(WinCryptEx.PROV_GOST_2001_DH, name, null, 0));
+                System.IO.Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void U5_CertificateBoxFindsByThumbprint()
         {
             using (var form = new Form())
