@@ -44,27 +44,31 @@ namespace TORDALOR.UI.WinForms.CertificateStore
                 if (Provider.GetParamLPSTR(PP_ENUMCONTAINERS, out Container, CRYPT_FIRST) != 0) return;
                 do
                 {
-                    AddContainerCertificate(Container, ProviderName, WinCrypt.AT_KEYEXCHANGE);
-                    AddContainerCertificate(Container, ProviderName, WinCrypt.AT_SIGNATURE);
+                    AddContainerCertificates(Container, ProviderName);
                 }
                 while (Provider.GetParamLPSTR(PP_ENUMCONTAINERS, out Container, CRYPT_NEXT) == 0);
             }
         }
 
         /// <summary>
-        /// A container without this key, or a key without a certificate, adds no row.
+        /// Opens the container once; a missing key, or a key without a certificate, adds no row.
         /// </summary>
-        private void AddContainerCertificate(string Container, string ProviderName, uint KeySpec)
+        private void AddContainerCertificates(string Container, string ProviderName)
         {
             using (CCryptProv Provider = new CCryptProv())
-            using (CCryptUserKey UserKey = new CCryptUserKey())
             {
-                byte[] RawData;
-                if (WinError.FAILED(Provider.Initialize(WinCryptEx.PROV_GOST_2001_DH, Container, ProviderName, 0)) ||
-                    WinError.FAILED(UserKey.Initialize(Provider, KeySpec)) ||
-                    WinError.FAILED(UserKey.GetCertificate(out RawData)))
+                if (WinError.FAILED(Provider.Initialize(WinCryptEx.PROV_GOST_2001_DH, Container, ProviderName, 0)))
                     return;
-                this.certificatesGrid.AddCertificate(new X509Certificate2(RawData), KeySpec, Container, ProviderName);
+                foreach (uint KeySpec in new[] { WinCrypt.AT_KEYEXCHANGE, WinCrypt.AT_SIGNATURE })
+                {
+                    using (CCryptUserKey UserKey = new CCryptUserKey())
+                    {
+                        byte[] RawData;
+                        if (WinError.FAILED(UserKey.Initialize(Provider, KeySpec)) || WinError.FAILED(UserKey.GetCertificate(out RawData)))
+                            continue;
+                        this.certificatesGrid.AddCertificate(new X509Certificate2(RawData), KeySpec, Container, ProviderName);
+                    }
+                }
             }
         }
 
