@@ -6,8 +6,6 @@ namespace TORDALOR.UI.WinForms {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
-        private static global::System.Globalization.CultureInfo resourceCulture;
-        
         internal UIImages() {
         }
         
@@ -21,61 +19,51 @@ namespace TORDALOR.UI.WinForms {
             }
         }
         
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        public static global::System.Globalization.CultureInfo Culture {
-            get {
-                return resourceCulture;
-            }
-            set {
-                resourceCulture = value;
-            }
-        }
-        
         public static global::System.Drawing.Bitmap AcceptedImage {
             get {
-                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("AcceptedImage", resourceCulture)));
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("AcceptedImage")));
             }
         }
         
         public static global::System.Drawing.Bitmap ClearImage {
             get {
-                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("ClearImage", resourceCulture)));
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("ClearImage")));
             }
         }
         
         public static global::System.Drawing.Bitmap EmptyIcon {
             get {
-                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("EmptyIcon", resourceCulture)));
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("EmptyIcon")));
             }
         }
         
         public static global::System.Drawing.Bitmap ErrorImage {
             get {
-                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("ErrorImage", resourceCulture)));
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("ErrorImage")));
             }
         }
         
         public static global::System.Drawing.Bitmap filter_02 {
             get {
-                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("filter_02", resourceCulture)));
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("filter_02")));
             }
         }
         
         public static global::System.Drawing.Bitmap PrivateKey {
             get {
-                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("PrivateKey", resourceCulture)));
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("PrivateKey")));
             }
         }
         
         public static global::System.Drawing.Bitmap SelectImage {
             get {
-                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("SelectImage", resourceCulture)));
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("SelectImage")));
             }
         }
         
         public static global::System.Drawing.Bitmap ViewImage {
             get {
-                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("ViewImage", resourceCulture)));
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("ViewImage")));
             }
         }
     }
