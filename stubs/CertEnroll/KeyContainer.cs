@@ -13,6 +13,7 @@ using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Operators;
 using Org.BouncyCastle.Crypto.Parameters;
+using ECPoint = Org.BouncyCastle.Math.EC.ECPoint;
 using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
@@ -50,9 +51,11 @@ namespace CERTENROLLLib
             return key;
         }
 
+        static ECPoint PublicPoint(ECPrivateKeyParameters key) => key.Parameters.G.Multiply(key.D).Normalize();
+
         internal static string CreatePkcs10(ECPrivateKeyParameters key, X509Name subject, X509Extensions extensions)
         {
-            ECPublicKeyParameters pub = new ECPublicKeyParameters("ECGOST3410", key.Parameters.G.Multiply(key.D).Normalize(), key.PublicKeyParamSet);
+            ECPublicKeyParameters pub = new ECPublicKeyParameters("ECGOST3410", PublicPoint(key), key.PublicKeyParamSet);
             Asn1Set attributes = new DerSet(new AttributePkcs(PkcsObjectIdentifiers.Pkcs9AtExtensionRequest, new DerSet(extensions)));
             return Convert.ToBase64String(new Pkcs10CertificationRequest(
                 new Asn1SignatureFactory("GOST3411WITHECGOST3410", key), subject, pub, attributes).GetEncoded());
@@ -62,11 +65,11 @@ namespace CERTENROLLLib
         internal static void Install(string base64, bool machine)
         {
             string dir = Folder(machine);
-            List<ECPrivateKeyParameters> keys = (Directory.Exists(dir) ? Directory.GetFiles(dir, "*.key") : new string[0])
-                .Select(f => (ECPrivateKeyParameters)PrivateKeyFactory.CreateKey(File.ReadAllBytes(f))).ToList();
+            List<ECPoint> keys = (Directory.Exists(dir) ? Directory.GetFiles(dir, "*.key") : new string[0])
+                .Select(f => PublicPoint((ECPrivateKeyParameters)PrivateKeyFactory.CreateKey(File.ReadAllBytes(f)))).ToList();
             List<Org.BouncyCastle.X509.X509Certificate> certs = new X509CertificateParser().ReadCertificates(Convert.FromBase64String(base64))
                 .Cast<Org.BouncyCastle.X509.X509Certificate>().Where(c => c.GetPublicKey() is ECPublicKeyParameters q &&
-                    keys.Any(k => k.Parameters.G.Multiply(k.D).Normalize().Equals(q.Q.Normalize()))).ToList();
+                    keys.Any(k => k.Equals(q.Q.Normalize()))).ToList();
             if (certs.Count == 0)
                 throw new CryptographicException(unchecked((int)0x80092004)); // CRYPT_E_NOT_FOUND
             X509Store store = new X509Store(StoreName.My, machine ? StoreLocation.LocalMachine : StoreLocation.CurrentUser);
