@@ -64,14 +64,19 @@ namespace TORDALOR.Crypto
         public const uint CMSG_DETACHED_FLAG = (uint)EncodedMessageTypes.CMSG_DETACHED_FLAG;
         public const uint CMSG_CONTENT_PARAM = (uint)MessageParameterTypes.CMSG_CONTENT_PARAM;
         public const uint CMSG_SIGNER_COUNT_PARAM = (uint)MessageParameterTypes.CMSG_SIGNER_COUNT_PARAM;
-        public const uint CMSG_RECIPIENT_COUNT_PARAM = (uint)MessageParameterTypes.CMSG_RECIPIENT_COUNT_PARAM;
-        public const uint CMSG_RECIPIENT_INFO_PARAM = (uint)MessageParameterTypes.CMSG_RECIPIENT_INFO_PARAM;
-        public const uint CMSG_HASH_ALGORITHM_PARAM = (uint)MessageParameterTypes.CMSG_HASH_ALGORITHM_PARAM;
+        public const uint CMSG_RECIPIENT_COUNT_PARAM = 17;
+        public const uint CMSG_RECIPIENT_INFO_PARAM = 19;
+        public const uint CMSG_HASH_ALGORITHM_PARAM = 20;
         public const uint CMSG_ENCODED_SIGNER = (uint)MessageParameterTypes.CMSG_ENCODED_SIGNER;
         public const uint CMSG_ENCODED_MESSAGE = (uint)MessageParameterTypes.CMSG_ENCODED_MESSAGE;
-        public const uint CMSG_CTRL_DECRYPT = (uint)MessageControlTypes.CMSG_CTRL_DECRYPT;
+        public const uint CMSG_CTRL_DECRYPT = 2;
         public const uint CMSG_CTRL_DEL_SIGNER = (uint)MessageControlTypes.CMSG_CTRL_DEL_SIGNER;
         public const uint CMSG_CTRL_ADD_CMS_SIGNER_INFO = (uint)MessageControlTypes.CMSG_CTRL_ADD_CMS_SIGNER_INFO;
+        public const uint CMSG_CTRL_ADD_SIGNER = 6;
+        public const uint CMSG_CTRL_ADD_CERT = 10;
+        public const uint CMSG_SIGNER_CERT_INFO_PARAM = 7;
+        public const uint CMSG_CERT_COUNT_PARAM = 11;
+        public const uint CMSG_CERT_PARAM = 12;
 
         /// <summary>dwMsgType of CryptMsgOpenToEncode / CryptMsgOpenToDecode.</summary>
         public enum MessageEncodingTypes : uint
@@ -91,9 +96,6 @@ namespace TORDALOR.Crypto
         {
             CMSG_CONTENT_PARAM = 2,
             CMSG_SIGNER_COUNT_PARAM = 5,
-            CMSG_RECIPIENT_COUNT_PARAM = 17,
-            CMSG_RECIPIENT_INFO_PARAM = 19,
-            CMSG_HASH_ALGORITHM_PARAM = 20,
             CMSG_ENCODED_SIGNER = 28,
             CMSG_ENCODED_MESSAGE = 29
         }
@@ -101,7 +103,6 @@ namespace TORDALOR.Crypto
         /// <summary>dwCtrlType of CryptMsgControl.</summary>
         public enum MessageControlTypes : uint
         {
-            CMSG_CTRL_DECRYPT = 2,
             CMSG_CTRL_DEL_SIGNER = 7,
             CMSG_CTRL_ADD_CMS_SIGNER_INFO = 20
         }

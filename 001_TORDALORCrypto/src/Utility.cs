@@ -61,8 +61,8 @@ namespace TORDALOR.Crypto
 						{
 							// A container may hold a signature key, an exchange key or both. Each
 							// key with a certificate counts as one.
-							if (InstallContainerCertificate(store, container, type, WinCrypt.AT_SIGNATURE)) result++;
-							if (InstallContainerCertificate(store, container, type, WinCrypt.AT_KEYEXCHANGE)) result++;
+							if (InstallContainerCertificate(store, container, type, NativeMethods.AT_SIGNATURE)) result++;
+							if (InstallContainerCertificate(store, container, type, NativeMethods.AT_KEYEXCHANGE)) result++;
 						}
 						catch { }
 					}
