@@ -53,14 +53,14 @@ namespace TORDALOR.Crypto
             }
 
             /// <summary>
-            /// Marshal.StructureToPtr refuses SafeHandle and CriticalHandle fields, so a structure
-            /// holding one is written field by field with the raw handle. Returns whether it held one.
+            /// Marshal.StructureToPtr refuses SafeHandle fields, so a structure holding one is
+            /// written field by field with the raw handle. Returns whether it held one.
             /// </summary>
             private static bool WriteStructure(object Structure, IntPtr ptr)
             {
                 Type type = Structure.GetType();
                 System.Reflection.FieldInfo[] fields = type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-                Predicate<Type> isHandle = t => typeof(SafeHandle).IsAssignableFrom(t) || typeof(CriticalHandle).IsAssignableFrom(t);
+                Predicate<Type> isHandle = t => typeof(SafeHandle).IsAssignableFrom(t);
                 if (!Array.Exists(fields, f => isHandle(f.FieldType)))
                 {
                     Marshal.StructureToPtr(Structure, ptr, false);
@@ -72,8 +72,6 @@ namespace TORDALOR.Crypto
                     object value = field.GetValue(Structure);
                     if (value is SafeHandle)
                         Marshal.WriteIntPtr(p, ((SafeHandle)value).DangerousGetHandle());
-                    else if (value is CriticalHandle)
-                        Marshal.WriteIntPtr(p, (IntPtr)typeof(CriticalHandle).GetField("handle", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(value));
                     else if (isHandle(field.FieldType) || value is IntPtr)
                         Marshal.WriteIntPtr(p, value == null ? IntPtr.Zero : (IntPtr)value);
                     else if (value is uint)
