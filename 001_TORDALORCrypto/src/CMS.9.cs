@@ -219,10 +219,7 @@ namespace TORDALOR.Crypto
             /// <summary>Appends a signing-time CRYPT_ATTRIBUTE, set to now, to the packed array.</summary>
             private static void AddSigningTime(ref byte[] rgAuthAttr, Stack<PtrToRelease> PointersToRelease)
             {
-                CRYPT_ATTRIBUTE attribute = new CRYPT_ATTRIBUTE();
-                attribute.pszObjId = Org.BouncyCastle.Asn1.Pkcs.PkcsObjectIdentifiers.Pkcs9AtSigningTime.Id;
-                attribute.cValue = 1;
-                attribute.rgValue = StructureToPtr(GetBlob(new Bc.Time(DateTime.UtcNow).GetDerEncoded(), PointersToRelease), PointersToRelease);
+                CRYPT_ATTRIBUTE attribute = ConvertAttribute(new Bc.Attribute(Org.BouncyCastle.Asn1.Pkcs.PkcsObjectIdentifiers.Pkcs9AtSigningTime, new DerSet(new Bc.Time(DateTime.UtcNow))), PointersToRelease);
                 int size = Marshal.SizeOf(typeof(CRYPT_ATTRIBUTE)), offset = rgAuthAttr == null ? 0 : rgAuthAttr.Length;
                 Array.Resize(ref rgAuthAttr, offset + size);
                 Marshal.Copy(StructureToPtr(attribute, PointersToRelease), rgAuthAttr, offset, size);

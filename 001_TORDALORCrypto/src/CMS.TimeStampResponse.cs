@@ -75,17 +75,7 @@ namespace TORDALOR.Crypto
                 int size = Marshal.SizeOf(typeof(CRYPT_ATTRIBUTE));
                 byte[] bytes = new byte[size * vector.Count];
                 for (int i = 0; i < vector.Count; i++)
-                {
-                    Org.BouncyCastle.Asn1.Cms.Attribute attribute = Org.BouncyCastle.Asn1.Cms.Attribute.GetInstance(vector[i]);
-                    List<byte[]> values = new List<byte[]>();
-                    foreach (Asn1Encodable value in attribute.AttrValues) values.Add(value.GetDerEncoded());
-
-                    CRYPT_ATTRIBUTE cryptAttribute = new CRYPT_ATTRIBUTE();
-                    cryptAttribute.pszObjId = attribute.AttrType.Id;
-                    cryptAttribute.cValue = (uint)values.Count;
-                    cryptAttribute.rgValue = GetBlobs(values, PointersToRelease);
-                    Marshal.Copy(StructureToPtr(cryptAttribute, PointersToRelease), bytes, size * i, size);
-                }
+                    Marshal.Copy(StructureToPtr(ConvertAttribute(Org.BouncyCastle.Asn1.Cms.Attribute.GetInstance(vector[i]), PointersToRelease), PointersToRelease), bytes, size * i, size);
                 return bytes;
             }
 
