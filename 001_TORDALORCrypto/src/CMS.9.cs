@@ -195,16 +195,19 @@ namespace TORDALOR.Crypto
                 if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_CERT_COUNT_PARAM, 0, ref count, ref size))
                     ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
                 for (uint i = 0; i < count; i++)
-                {
-                    byte[] encoded = null;
-                    size = 0;
-                    if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_CERT_PARAM, i, encoded, ref size))
-                        ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
-                    encoded = new byte[size];
-                    if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_CERT_PARAM, i, encoded, ref size))
-                        ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
-                    Result.Add(new X509Certificate2(encoded));
-                }
+                    Result.Add(new X509Certificate2(GetMsgParam(msg, NativeMethods.CMSG_CERT_PARAM, i)));
+                return Result;
+            }
+
+            /// <summary>A parameter of the message as bytes, sized by a first call.</summary>
+            private static byte[] GetMsgParam(HCRYPTMSG msg, uint ParamType, uint Index)
+            {
+                uint size = 0;
+                if (!NativeMethods.CryptMsgGetParam(msg, ParamType, Index, null, ref size))
+                    ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
+                byte[] Result = new byte[size];
+                if (!NativeMethods.CryptMsgGetParam(msg, ParamType, Index, Result, ref size))
+                    ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
                 return Result;
             }
 
@@ -348,16 +351,7 @@ namespace TORDALOR.Crypto
                 if (!NativeMethods.CryptMsgGetParam(HCRYPTMSG, NativeMethods.CMSG_SIGNER_COUNT_PARAM, 0, ref count, ref size))
                     ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
                 for (uint i = 0; i < count; i++)
-                {
-                    byte[] encoded = null;
-                    size = 0;
-                    if (!NativeMethods.CryptMsgGetParam(HCRYPTMSG, NativeMethods.CMSG_ENCODED_SIGNER, i, encoded, ref size))
-                        ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
-                    encoded = new byte[size];
-                    if (!NativeMethods.CryptMsgGetParam(HCRYPTMSG, NativeMethods.CMSG_ENCODED_SIGNER, i, encoded, ref size))
-                        ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
-                    Result.Add(GetSignature(encoded, (uint)Signature.SignatureKind.Signature, null, (int)i, certificates));
-                }
+                    Result.Add(GetSignature(GetMsgParam(HCRYPTMSG, NativeMethods.CMSG_ENCODED_SIGNER, i), (uint)Signature.SignatureKind.Signature, null, (int)i, certificates));
                 return Result;
             }
 

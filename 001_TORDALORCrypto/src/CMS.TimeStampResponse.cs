@@ -55,10 +55,7 @@ namespace TORDALOR.Crypto
                     // OCTET STRING, the TSTInfo, are what gets hashed.
                     if (!NativeMethods.CryptMsgUpdate(msg, Content, (uint)Content.Length, true)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
 
-                    uint cbSignedBlob = 0;
-                    if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_CONTENT_PARAM, 0, null, ref cbSignedBlob)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
-                    byte[] SignedCms = new byte[(int)cbSignedBlob];
-                    if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_CONTENT_PARAM, 0, SignedCms, ref cbSignedBlob)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
+                    byte[] SignedCms = GetMsgParam(msg, NativeMethods.CMSG_CONTENT_PARAM, 0);
 
                     GC.KeepAlive(PointersToRelease);
                     return SignedCms;
