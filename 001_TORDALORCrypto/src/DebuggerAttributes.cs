@@ -18,9 +18,6 @@ namespace TORDALOR.Crypto
     {
         public DebuggerModuleNameAttribute(string moduleName)
         {
-            ModuleName = moduleName;
         }
-
-        public string ModuleName { get; private set; }
     }
 }
