@@ -1,6 +1,6 @@
-/* Stand-in for a GOST cryptographic service provider behind advapi32.dll: CryptAcquireContext,
+/* Stand-in for a GOST cryptographic service provider behind advapi32.dll: CryptAcquireContextW,
    CryptReleaseContext, CryptContextAddRef, CryptGetProvParam, CryptSetProvParam,
-   CryptEnumProviderTypes, CryptGenRandom. Provider types 71 (GOST R 34.11-94 hashing only: the engine
+   CryptEnumProviderTypesW, CryptGenRandom. Provider types 71 (GOST R 34.11-94 hashing only: the engine
    has no GOST R 34.10-94 keys), 75 (GOST R 34.10-2001), 80 and 81 (GOST R 34.10-2012, 256 and 512 bits). Key containers are files in $CSP_CONTAINERS_DIR
    (default ~/.csp-containers), under user/ or machine/, one per container, named by its name in hex. */
 #define OPENSSL_SUPPRESS_DEPRECATED
@@ -202,11 +202,6 @@ static char *narrow(const WCHAR *w)
     return s;
 }
 
-BOOL CryptAcquireContextA(uintptr_t *ph, const char *cont, const char *provname, DWORD type, DWORD flags)
-{
-    return acquire(ph, cont, provname, type, flags);
-}
-
 BOOL CryptAcquireContextW(uintptr_t *ph, const WCHAR *cont, const WCHAR *provname, DWORD type, DWORD flags)
 {
     char *c = narrow(cont), *n = narrow(provname);
@@ -347,7 +342,7 @@ BOOL CryptSetProvParam(uintptr_t h, DWORD param, const BYTE *pb, DWORD flags)
     FAIL(NTE_BAD_TYPE);
 }
 
-static BOOL enum_types(DWORD idx, DWORD *reserved, DWORD flags, DWORD *type, void *name, DWORD *pcb, int wide)
+BOOL CryptEnumProviderTypesW(DWORD idx, DWORD *reserved, DWORD flags, DWORD *type, WCHAR *name, DWORD *pcb)
 {
     if (reserved || flags) FAIL(ERROR_INVALID_PARAMETER);
     if (idx >= NTYPES) FAIL(ERROR_NO_MORE_ITEMS);
@@ -356,17 +351,7 @@ static BOOL enum_types(DWORD idx, DWORD *reserved, DWORD flags, DWORD *type, voi
     size_t n = strlen(s) + 1;
     WCHAR w[64];
     for (size_t i = 0; i < n; i++) w[i] = (unsigned char)s[i];
-    return copy_out(wide ? (void *)w : (void *)s, wide ? n * 2 : n, name, pcb);
-}
-
-BOOL CryptEnumProviderTypesA(DWORD idx, DWORD *res, DWORD flags, DWORD *type, char *name, DWORD *pcb)
-{
-    return enum_types(idx, res, flags, type, name, pcb, 0);
-}
-
-BOOL CryptEnumProviderTypesW(DWORD idx, DWORD *res, DWORD flags, DWORD *type, WCHAR *name, DWORD *pcb)
-{
-    return enum_types(idx, res, flags, type, name, pcb, 1);
+    return copy_out(w, n * 2, (BYTE *)name, pcb);
 }
 
 BOOL CryptGenRandom(uintptr_t h, DWORD len, BYTE *buf)

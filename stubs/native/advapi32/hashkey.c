@@ -2,7 +2,7 @@
    CryptCreateHash, CryptHashData, CryptGetHashParam, CryptSetHashParam, CryptDuplicateHash,
    CryptDestroyHash, CryptGenKey, CryptGetUserKey, CryptExportKey / CryptImportKey (public-key
    blobs: BLOBHEADER and the DER SubjectPublicKeyInfo), CryptGetKeyParam / CryptSetKeyParam,
-   CryptDestroyKey, CryptSignHash, CryptVerifySignature. GOST R 34.11-94/2012 hashes and
+   CryptDestroyKey, CryptSignHashW, CryptVerifySignatureW. GOST R 34.11-94/2012 hashes and
    GOST R 34.10-2001/2012 keys and signatures are OpenSSL's GOST engine's; signatures are given
    in CryptoAPI's little-endian order. */
 #include "csp.h"
@@ -268,12 +268,13 @@ static void reverse(BYTE *b, size_t n)
     for (size_t i = 0; i < n / 2; i++) { BYTE t = b[i]; b[i] = b[n - 1 - i]; b[n - 1 - i] = t; }
 }
 
-static BOOL sign(uintptr_t hh, DWORD spec, DWORD flags, BYTE *sig, DWORD *pcb)
+BOOL CryptSignHashW(uintptr_t hh, DWORD spec, const WCHAR *desc, DWORD flags, BYTE *sig, DWORD *pcb)
 {
     hash *x = hash_get(hh);
     DWORD algid;
     BYTE s[256];
     size_t n = sizeof s;
+    (void)desc;
     if (!x) FAIL(NTE_BAD_HASH);
     if (flags) FAIL(NTE_BAD_FLAGS);
     EVP_PKEY *pk = user_key(x->p, spec, &algid);
@@ -288,23 +289,12 @@ static BOOL sign(uintptr_t hh, DWORD spec, DWORD flags, BYTE *sig, DWORD *pcb)
     return copy_out(s, n, sig, pcb);
 }
 
-BOOL CryptSignHashA(uintptr_t hh, DWORD spec, const char *desc, DWORD flags, BYTE *sig, DWORD *pcb)
-{
-    (void)desc;
-    return sign(hh, spec, flags, sig, pcb);
-}
-
-BOOL CryptSignHashW(uintptr_t hh, DWORD spec, const WCHAR *desc, DWORD flags, BYTE *sig, DWORD *pcb)
-{
-    (void)desc;
-    return sign(hh, spec, flags, sig, pcb);
-}
-
-static BOOL verify(uintptr_t hh, const BYTE *sig, DWORD len, uintptr_t hk, DWORD flags)
+BOOL CryptVerifySignatureW(uintptr_t hh, const BYTE *sig, DWORD len, uintptr_t hk, const WCHAR *desc, DWORD flags)
 {
     hash *x = hash_get(hh);
     key *k = key_get(hk);
     BYTE s[256];
+    (void)desc;
     if (!x) FAIL(NTE_BAD_HASH);
     if (!k) FAIL(NTE_BAD_KEY);
     if (flags) FAIL(NTE_BAD_FLAGS);
@@ -317,16 +307,4 @@ static BOOL verify(uintptr_t hh, const BYTE *sig, DWORD len, uintptr_t hk, DWORD
     EVP_PKEY_CTX_free(c);
     if (!ok) FAIL(NTE_BAD_SIGNATURE);
     return 1;
-}
-
-BOOL CryptVerifySignatureA(uintptr_t hh, const BYTE *sig, DWORD len, uintptr_t hk, const char *desc, DWORD flags)
-{
-    (void)desc;
-    return verify(hh, sig, len, hk, flags);
-}
-
-BOOL CryptVerifySignatureW(uintptr_t hh, const BYTE *sig, DWORD len, uintptr_t hk, const WCHAR *desc, DWORD flags)
-{
-    (void)desc;
-    return verify(hh, sig, len, hk, flags);
 }
