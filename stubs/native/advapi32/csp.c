@@ -87,6 +87,15 @@ BOOL copy_out(const void *src, DWORD n, BYTE *dst, DWORD *pcb)
     return 1;
 }
 
+/* Frees a and b, keeping the error code of the call that gave r. */
+BOOL free_keep_error(BOOL r, void *a, void *b)
+{
+    int e = errno;
+    free(a); free(b);
+    errno = e;
+    return r;
+}
+
 static void folder(char *out, size_t n, DWORD flags)
 {
     const char *d = getenv("CSP_CONTAINERS_DIR"), *home = getenv("HOME");
@@ -136,8 +145,8 @@ int cont_put(prov *p, const char *tag, const BYTE *data, size_t len, int replace
 {
     char *line = NULL, tmp[1100];
     size_t cap = 0, tl = strlen(tag);
-    FILE *in = fopen(p->path, "r"), *out = open_tmp(p, tmp);
-    if (!in || !out) { if (in) fclose(in); if (out) fclose(out); return 0; }
+    FILE *in = fopen(p->path, "r"), *out = in ? open_tmp(p, tmp) : NULL;
+    if (!out) { if (in) fclose(in); return 0; }
     while (getline(&line, &cap, in) > 0)
         if (!replace || strncmp(line, tag, tl) || line[tl] != ' ') fputs(line, out);
     free(line);
@@ -205,11 +214,7 @@ static char *narrow(const WCHAR *w)
 BOOL CryptAcquireContextW(uintptr_t *ph, const WCHAR *cont, const WCHAR *provname, DWORD type, DWORD flags)
 {
     char *c = narrow(cont), *n = narrow(provname);
-    BOOL r = acquire(ph, c, n, type, flags);
-    int e = errno;
-    free(c); free(n);
-    errno = e;
-    return r;
+    return free_keep_error(acquire(ph, c, n, type, flags), c, n);
 }
 
 static void prov_free_names(prov *p)
@@ -302,14 +307,11 @@ BOOL CryptGetProvParam(uintptr_t h, DWORD param, BYTE *pb, DWORD *pcb, DWORD fla
     case 133: { /* PP_ENUM_CONTAINER_EXTENSION */
         BYTE *d = NULL;
         size_t n = 0, max = 0, k;
-        BOOL r;
         if (flags & CRYPT_FIRST) p->iext = 0;
         for (k = 0; cont_get(p, "ext", k, &d, &n); k++) { if (n > max) max = n; free(d); }
         d = NULL;
         if (!cont_get(p, "ext", p->iext, &d, &n)) FAIL(ERROR_NO_MORE_ITEMS);
-        r = enum_step(&p->iext, d, n, max, pb, pcb);
-        v = errno; free(d); errno = v;
-        return r;
+        return free_keep_error(enum_step(&p->iext, d, n, max, pb, pcb), d, NULL);
     }
     }
     FAIL(NTE_BAD_TYPE);

@@ -61,5 +61,6 @@ const alg *alg_any(DWORD algid);
 int cont_get(prov *p, const char *tag, int nth, BYTE **data, size_t *len);
 int cont_put(prov *p, const char *tag, const BYTE *data, size_t len, int replace);
 BOOL copy_out(const void *src, DWORD n, BYTE *dst, DWORD *pcb);
+BOOL free_keep_error(BOOL r, void *a, void *b);
 void engine_init(void);
 #pragma GCC visibility pop

@@ -153,14 +153,17 @@ BOOL CryptGenKey(uintptr_t hp, DWORD algid, DWORD flags, uintptr_t *ph)
     if (!ok) FAIL(NTE_FAIL);
     DWORD spec = ALG_CLASS(a->algid) == 1 ? AT_SIGNATURE : AT_KEYEXCHANGE;
     if (p->container) {
-        BYTE *der = NULL;
+        BYTE *der = NULL, *d;
         int n = i2d_PrivateKey(pk, &der);
-        BYTE *d = malloc(n + 4);
         char tag[16];
-        memcpy(d, &a->algid, 4); memcpy(d + 4, der, n);
         snprintf(tag, sizeof tag, "key%u", (unsigned)spec);
-        ok = n > 0 && cont_put(p, tag, d, n + 4, 1);
-        OPENSSL_free(der); free(d);
+        if ((ok = n > 0)) {
+            d = malloc(n + 4);
+            memcpy(d, &a->algid, 4); memcpy(d + 4, der, n);
+            ok = cont_put(p, tag, d, n + 4, 1);
+            free(d);
+        }
+        OPENSSL_free(der);
         if (!ok) { EVP_PKEY_free(pk); FAIL(NTE_FAIL); }
     }
     return key_out(p, a->algid, spec, pk, ph);
@@ -190,11 +193,8 @@ BOOL CryptExportKey(uintptr_t hk, uintptr_t hexp, DWORD type, DWORD flags, BYTE 
     BYTE *blob = malloc(n + 8);
     BYTE hdr[4] = {PUBLICKEYBLOB, 0x20, 0, 0};
     memcpy(blob, hdr, 4); memcpy(blob + 4, &k->algid, 4); memcpy(blob + 8, der, n);
-    BOOL r = copy_out(blob, n + 8, pb, pcb);
-    int e = errno;
-    OPENSSL_free(der); free(blob);
-    errno = e;
-    return r;
+    OPENSSL_free(der);
+    return free_keep_error(copy_out(blob, n + 8, pb, pcb), blob, NULL);
 }
 
 BOOL CryptImportKey(uintptr_t hp, const BYTE *pb, DWORD len, uintptr_t hpub, DWORD flags, uintptr_t *ph)
@@ -226,11 +226,7 @@ BOOL CryptGetKeyParam(uintptr_t hk, DWORD param, BYTE *pb, DWORD *pcb, DWORD fla
     case 26:                                                         /* KP_CERTIFICATE */
         snprintf(tag, sizeof tag, "cert%u", (unsigned)k->spec);
         if (!k->spec || !cont_get(k->p, tag, 0, &d, &n)) FAIL(SCARD_E_NO_SUCH_CERTIFICATE);
-        BOOL r = copy_out(d, n, pb, pcb);
-        int e = errno;
-        free(d);
-        errno = e;
-        return r;
+        return free_keep_error(copy_out(d, n, pb, pcb), d, NULL);
     }
     FAIL(NTE_BAD_TYPE);
 }
