@@ -39,7 +39,7 @@ static const alg algs81[] = {
     {0x801E, 256, "GR 34.11-94", NID_id_GostR3411_94},
     {0x2E3D, 1024, "GR 34.10-2012 512", NID_id_GostR3410_2012_512},
     {0xAA42, 1024, "DH 34.10-2012 512", NID_id_GostR3410_2012_512}, {0}};
-static const struct { DWORD type; const char *name, *tname; const alg *algs; } types[] = {
+static const ptype types[] = {
     {71, "Stand-in GOST R 34.10-94 CSP", "GOST R 34.10-94", algs71},
     {75, "Stand-in GOST R 34.10-2001 CSP", "GOST R 34.10-2001", algs75},
     {80, "Stand-in GOST R 34.10-2012 (256) CSP", "GOST R 34.10-2012 (256)", algs80},
@@ -60,20 +60,19 @@ prov *prov_get(uintptr_t h)
     return p && p->magic == MAGIC ? p : NULL;
 }
 
-const alg *prov_alg(prov *p, DWORD algid)
+static const alg *find_alg(const alg *a, DWORD algid)
 {
-    for (const alg *a = p->algs; a->algid; a++)
+    for (; a->algid; a++)
         if (a->algid == algid) return a;
     return NULL;
 }
 
+const alg *prov_alg(prov *p, DWORD algid) { return find_alg(p->t->algs, algid); }
+
 const alg *alg_any(DWORD algid)
 {
     const alg *a = NULL;
-    for (size_t i = 0; i < NTYPES && !a; i++) {
-        prov t = {.algs = types[i].algs};
-        a = prov_alg(&t, algid);
-    }
+    for (size_t i = 0; i < NTYPES && !a; i++) a = find_alg(types[i].algs, algid);
     return a;
 }
 
@@ -187,7 +186,7 @@ static BOOL acquire(uintptr_t *ph, const char *cont, const char *provname, DWORD
         fclose(f);
     } else if (n && access(path, R_OK)) FAIL(NTE_BAD_KEYSET);
     prov *p = calloc(1, sizeof *p);
-    p->magic = MAGIC; p->type = type; p->flags = flags; p->refs = 1; p->algs = types[i].algs;
+    p->magic = MAGIC; p->flags = flags; p->refs = 1; p->t = &types[i];
     if (n) { p->container = strdup(name); snprintf(p->path, sizeof p->path, "%s", path); }
     *ph = (uintptr_t)p;
     return 1;
@@ -278,14 +277,12 @@ BOOL CryptGetProvParam(uintptr_t h, DWORD param, BYTE *pb, DWORD *pcb, DWORD fla
 {
     prov *p = prov_get(h);
     DWORD v;
-    size_t i;
     if (!p) FAIL(NTE_BAD_UID);
-    for (i = 0; i < NTYPES && types[i].type != p->type; i++) ;
     switch (param) {
     case 1: { /* PP_ENUMALGS */
         struct { DWORD algid, bits, namelen; char name[20]; } e;
         if (flags & CRYPT_FIRST) p->ialg = 0;
-        const alg *a = p->algs[p->ialg].algid ? &p->algs[p->ialg] : NULL;
+        const alg *a = p->t->algs[p->ialg].algid ? &p->t->algs[p->ialg] : NULL;
         if (a) { memset(&e, 0, sizeof e); e.algid = a->algid; e.bits = a->bits;
                  e.namelen = strlen(a->name) + 1; strcpy(e.name, a->name); }
         return enum_step(&p->ialg, a ? &e : NULL, sizeof e, sizeof e, pb, pcb);
@@ -298,12 +295,12 @@ BOOL CryptGetProvParam(uintptr_t h, DWORD param, BYTE *pb, DWORD *pcb, DWORD fla
         return enum_step(&p->ienum, s, s ? strlen(s) + 1 : 0, max, pb, pcb);
     }
     case 3: v = 2; return copy_out(&v, 4, pb, pcb);                 /* PP_IMPTYPE: software */
-    case 4: return copy_out(types[i].name, strlen(types[i].name) + 1, pb, pcb); /* PP_NAME */
+    case 4: return copy_out(p->t->name, strlen(p->t->name) + 1, pb, pcb); /* PP_NAME */
     case 5: v = 0x0100; return copy_out(&v, 4, pb, pcb);            /* PP_VERSION */
     case 6: case 36:                                                /* PP_CONTAINER, PP_UNIQUE_CONTAINER */
         if (!p->container) FAIL(NTE_BAD_KEYSET);
         return copy_out(p->container, strlen(p->container) + 1, pb, pcb);
-    case 16: return copy_out(&p->type, 4, pb, pcb);                 /* PP_PROVTYPE */
+    case 16: return copy_out(&p->t->type, 4, pb, pcb);              /* PP_PROVTYPE */
     case 133: { /* PP_ENUM_CONTAINER_EXTENSION */
         BYTE *d = NULL;
         size_t n = 0, max = 0, k;

@@ -40,11 +40,12 @@ typedef uint16_t WCHAR;
 #define FAIL(code) do { errno = (int)(code); return 0; } while (0)
 
 typedef struct { DWORD algid, bits; const char *name; int nid; } alg;
+typedef struct { DWORD type; const char *name, *tname; const alg *algs; } ptype;
 
 typedef struct prov {
-    DWORD magic, type, flags;
+    DWORD magic, flags;
     int refs;
-    const alg *algs;
+    const ptype *t;
     char *container;   /* NULL for a context without a container */
     char path[1024];   /* the container's file */
     char **names; int nnames, ienum, ialg, iext;

@@ -141,7 +141,7 @@ BOOL CryptGenKey(uintptr_t hp, DWORD algid, DWORD flags, uintptr_t *ph)
     *ph = 0;
     if (!p) FAIL(NTE_BAD_UID);
     DWORD cls = algid == AT_SIGNATURE ? 1 : algid == AT_KEYEXCHANGE ? 5 : 0;
-    for (const alg *b = p->algs; b->algid && !a; b++)
+    for (const alg *b = p->t->algs; b->algid && !a; b++)
         if ((ALG_CLASS(b->algid) == 1 || ALG_CLASS(b->algid) == 5) && (b->algid == algid || ALG_CLASS(b->algid) == cls))
             a = b;
     if (!a) FAIL(NTE_BAD_ALGID);
