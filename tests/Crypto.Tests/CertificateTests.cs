@@ -64,6 +64,8 @@ namespace Crypto.Tests
 
         public static X509Certificate2 Net(BcCert c) => new X509Certificate2(c.GetEncoded());
 
+        public static IX509Store Store(params BcCert[] certs) => X509StoreFactory.Create("Certificate/Collection", new X509CollectionStoreParameters(certs));
+
         public static byte[] Request(X509Name subject, X509Extensions exts = null)
         {
             var attrs = exts == null ? new DerSet() : new DerSet(new AttributePkcs(PkcsObjectIdentifiers.Pkcs9AtExtensionRequest, new DerSet(exts)));
@@ -163,7 +165,7 @@ namespace Crypto.Tests
             var cert = Pki.Cert(Subject, Subject, Pki.Key.Public);
             var gen = new CmsSignedDataGenerator();
             gen.AddSigner(Pki.Key.Private, cert, CmsSignedGenerator.DigestGost3411);
-            gen.AddCertificates(X509StoreFactory.Create("Certificate/Collection", new X509CollectionStoreParameters(new[] { cert })));
+            gen.AddCertificates(Pki.Store(cert));
             byte[] signature = gen.Generate(new CmsProcessableByteArray(data), !detached).GetEncoded();
 
             byte[] expected = cert.SubjectDN.GetEncoded();
@@ -181,7 +183,7 @@ namespace Crypto.Tests
             var gen = new CmsSignedDataGenerator();
             gen.AddSigner(other.Private, Pki.Cert(new X509Name("CN=Absent"), Subject, other.Public, serial: 7), CmsSignedGenerator.DigestGost3411);
             gen.AddSigner(Pki.Key.Private, cert, CmsSignedGenerator.DigestGost3411);
-            gen.AddCertificates(X509StoreFactory.Create("Certificate/Collection", new X509CollectionStoreParameters(new[] { cert })));
+            gen.AddCertificates(Pki.Store(cert));
             byte[] signature = gen.Generate(new CmsProcessableByteArray(new byte[] { 9 }), true).GetEncoded();
 
             var subjects = CMSBouncyCastle.GetSignerSubjects(signature, null);

@@ -8,12 +8,10 @@ using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
-using Org.BouncyCastle.Crypto.Operators;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.Tsp;
 using Org.BouncyCastle.X509;
-using Org.BouncyCastle.X509.Store;
 using TORDALOR.Crypto;
 using Xunit;
 using Attr = Org.BouncyCastle.Asn1.Cms.Attribute;
@@ -32,28 +30,14 @@ namespace Crypto.Tests
             return g.GenerateKeyPair();
         }
 
-        static X509Certificate Cert(string cn, AsymmetricCipherKeyPair key, bool tsa = false)
-        {
-            var g = new X509V3CertificateGenerator();
-            g.SetSerialNumber(BigInteger.ValueOf(0x8000 + cn.Length));
-            g.SetIssuerDN(new X509Name("CN=" + cn));
-            g.SetSubjectDN(new X509Name("CN=" + cn));
-            g.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-            g.SetNotAfter(DateTime.UtcNow.AddDays(1));
-            g.SetPublicKey(key.Public);
-            if (tsa) g.AddExtension(X509Extensions.ExtendedKeyUsage, true, new ExtendedKeyUsage(KeyPurposeID.IdKPTimeStamping));
-            return g.Generate(new Asn1SignatureFactory("SHA256WITHRSA", key.Private));
-        }
-
-        static IX509Store Store(params X509Certificate[] certs)
-        {
-            return X509StoreFactory.Create("Certificate/Collection", new X509CollectionStoreParameters(certs));
-        }
+        static X509Certificate Cert(string cn, AsymmetricCipherKeyPair key, bool tsa = false) =>
+            Pki.Cert(new X509Name("CN=" + cn), new X509Name("CN=" + cn), key.Public,
+                tsa ? Pki.Exts(X509Extensions.ExtendedKeyUsage, true, new ExtendedKeyUsage(KeyPurposeID.IdKPTimeStamping)) : null);
 
         static byte[] Token(AsymmetricCipherKeyPair key, X509Certificate cert, bool embed)
         {
             var g = new TimeStampTokenGenerator(key.Private, cert, TspAlgorithms.Sha256, "1.2.3.4");
-            g.SetCertificates(Store(cert));
+            g.SetCertificates(Pki.Store(cert));
             var r = new TimeStampRequestGenerator();
             r.SetCertReq(embed);
             var request = r.Generate(TspAlgorithms.Sha256, DigestUtilities.CalculateDigest("SHA256", Content));
@@ -72,7 +56,7 @@ namespace Crypto.Tests
             var key2 = Key(); var cert2 = Cert("Counter signer", key2);
             var g = new CmsSignedDataGenerator();
             g.AddSigner(key.Private, cert, CmsSignedGenerator.DigestSha256);
-            g.AddCertificates(Store(cert, cert2));
+            g.AddCertificates(Pki.Store(cert, cert2));
             var signed = g.Generate(new CmsProcessableByteArray(Content), true);
             var signer = signed.GetSignerInfos().GetSigners().Cast<SignerInformation>().Single();
             var cg = new CmsSignedDataGenerator();
@@ -125,7 +109,7 @@ namespace Crypto.Tests
             var unsigned = Table(PkcsObjectIdentifiers.IdAASignatureTimeStampToken, Token(tsaKey, tsa, inToken));
             var g = new CmsSignedDataGenerator();
             g.AddSigner(key.Private, cert, CmsSignedGenerator.DigestSha256, signed, unsigned);
-            g.AddCertificates(inMessage ? Store(cert, tsa) : Store(cert));
+            g.AddCertificates(inMessage ? Pki.Store(cert, tsa) : Pki.Store(cert));
             var message = g.Generate(new CmsProcessableByteArray(Content), false).GetEncoded();
 
             var result = Assert.Single(CMS.GetSignatureTimeStamps(new MemoryStream(message)));

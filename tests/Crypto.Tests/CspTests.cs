@@ -3,16 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using Org.BouncyCastle.Asn1.CryptoPro;
 using Org.BouncyCastle.Asn1.X509;
-using Org.BouncyCastle.Crypto.Generators;
-using Org.BouncyCastle.Crypto.Operators;
-using Org.BouncyCastle.Crypto.Parameters;
-using Org.BouncyCastle.Math;
-using Org.BouncyCastle.Security;
-using Org.BouncyCastle.X509;
 using TORDALOR.Crypto;
 using TORDALOR.Crypto.NET;
 using Xunit;
@@ -82,17 +74,8 @@ namespace Crypto.Tests
         [Fact]
         public void AlgorithmOidOfACertificateComesFromTheProviderOfItsKey()
         {
-            var g = new ECKeyPairGenerator("ECGOST3410");
-            g.Init(new ECKeyGenerationParameters(CryptoProObjectIdentifiers.GostR3410x2001CryptoProA, new SecureRandom()));
-            var k = g.GenerateKeyPair();
-            var c = new X509V3CertificateGenerator();
-            c.SetSerialNumber(BigInteger.One);
-            c.SetIssuerDN(new X509Name("CN=csp"));
-            c.SetSubjectDN(new X509Name("CN=csp"));
-            c.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-            c.SetNotAfter(DateTime.UtcNow.AddDays(1));
-            c.SetPublicKey(k.Public);
-            var cert = new X509Certificate2(c.Generate(new Asn1SignatureFactory("GOST3411WITHECGOST3410", k.Private)).GetEncoded());
+            var name = new X509Name("CN=csp");
+            var cert = Pki.Net(Pki.Cert(name, name, Pki.Key.Public));
             Assert.Equal("1.2.643.2.2.9", CMS.GetCryptAlgOID(cert, 1));
             Assert.Equal("1.2.643.2.2.3", CMS.GetCryptAlgOID(cert, 4));
         }

@@ -2,19 +2,11 @@ using System;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using Org.BouncyCastle.Asn1;
-using Org.BouncyCastle.Asn1.CryptoPro;
 using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Cms;
-using Org.BouncyCastle.Crypto.Generators;
-using Org.BouncyCastle.Crypto.Operators;
-using Org.BouncyCastle.Crypto.Parameters;
-using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Pkcs;
-using Org.BouncyCastle.Security;
-using Org.BouncyCastle.X509;
 using Org.BouncyCastle.X509.Extension;
-using Org.BouncyCastle.X509.Store;
 using TORDALOR.Crypto;
 using Xunit;
 
@@ -38,19 +30,10 @@ namespace Crypto.Tests
 			Assert.Equal(new[] { "1.3.6.1.5.5.7.3.2", "1.3.6.1.5.5.7.3.4" }, ExtendedKeyUsage.GetInstance(ext.GetExtension(X509Extensions.ExtendedKeyUsage)
 				.GetParsedValue()).GetAllUsages().Cast<DerObjectIdentifier>().Select(o => o.Id));
 
-			var ca = new ECKeyPairGenerator("ECGOST3410");
-			ca.Init(new ECKeyGenerationParameters(CryptoProObjectIdentifiers.GostR3410x2001CryptoProA, new SecureRandom()));
-			var gen = new X509V3CertificateGenerator();
-			gen.SetSerialNumber(BigInteger.ValueOf(DateTime.UtcNow.Ticks));
-			gen.SetIssuerDN(new X509Name("CN=Test CA"));
-			gen.SetSubjectDN(info.Subject);
-			gen.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-			gen.SetNotAfter(DateTime.UtcNow.AddDays(1));
-			gen.SetPublicKey(request.GetPublicKey());
-			gen.AddExtension(X509Extensions.SubjectKeyIdentifier, false, new SubjectKeyIdentifierStructure(request.GetPublicKey()));
-			var cert = gen.Generate(new Asn1SignatureFactory("GOST3411WITHECGOST3410", ca.GenerateKeyPair().Private));
+			var cert = Pki.Cert(info.Subject, new X509Name("CN=Test CA"), request.GetPublicKey(),
+				Pki.Exts(X509Extensions.SubjectKeyIdentifier, false, new SubjectKeyIdentifierStructure(request.GetPublicKey())), DateTime.UtcNow.Ticks);
 			var pkcs7 = new CmsSignedDataGenerator();
-			pkcs7.AddCertificates(X509StoreFactory.Create("Certificate/Collection", new X509CollectionStoreParameters(new[] { cert })));
+			pkcs7.AddCertificates(Pki.Store(cert));
 			Enroller.InstallCertificate(Convert.ToBase64String(pkcs7.Generate(new CmsProcessableByteArray(new byte[0]), false).GetEncoded()));
 
 			var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
