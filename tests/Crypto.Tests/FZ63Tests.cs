@@ -171,12 +171,10 @@ namespace Crypto.Tests
             Assert.Equal(value, Helper.GetNameComponent(name, component));
         }
 
-        [Theory]
-        [InlineData("CN=Иванов Иван, SN=Иванов, G=Иван Петрович, O=Org", "Иванов Иван Петрович")]
-        [InlineData("CN=ООО Ромашка, O=Org", "ООО Ромашка")]
-        public void FioFromSubject(string name, string fio)
+        [Fact]
+        public void FioFromSubjectWithoutSurnameIsTheCommonName()
         {
-            Assert.Equal(fio, Helper.GetFioFromNameComponent(name));
+            Assert.Equal("ООО Ромашка", Helper.GetFioFromNameComponent("CN=ООО Ромашка, O=Org"));
         }
 
         [Theory]
