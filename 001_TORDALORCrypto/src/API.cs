@@ -72,8 +72,8 @@ public enum CertificateStorageEnum { My = 1, AddressBook = 2 }
 public delegate X509Certificate2 CertificateFindDelegate(string thumbprint);
 
 /// <summary>
-/// Field order must match the native layout. The pbData array and the LPStr string are marshaled by
-/// the runtime rather than passed as raw pointers.
+/// Field order must match the native layout. The LPStr string is marshaled by the runtime; pbData
+/// points at the extension's bytes, which the caller keeps pinned for the length of the call.
 /// </summary>
 internal struct CERT_EXTENSION_OUT
 {
@@ -85,7 +85,7 @@ internal struct CERT_EXTENSION_OUT
 
     public uint cbData;
 
-    public byte[] pbData;
+    public IntPtr pbData;
 }
 
 internal struct CERT_REVOCATION_INFO

@@ -671,20 +671,23 @@ namespace TORDALOR.Crypto
         [DebuggerActive]
         [DebuggerModuleName("atlcrypt.h")]
         //HRESULT SetContainerExtension(CERT_EXTENSION * pExtension)
-        public Int32 SetContainerExtension(X509Extension ext)
+        public unsafe Int32 SetContainerExtension(X509Extension ext)
         {
             if (ext == null)
                 throw new ArgumentNullException("ext");
 
             // The fields mirror the extension: the critical flag, the raw encoded value with its
-            // length, and the OID string. ext.Oid must not be null.
+            // length, pinned while the call runs, and the OID string. ext.Oid must not be null.
             CERT_EXTENSION_OUT pExtension;
             pExtension.fCritical = ext.Critical;
             pExtension.cbData = (uint)(ext.RawData.Length);
-            pExtension.pbData = ext.RawData;
             pExtension.pszObjId = ext.Oid.Value;
 
-            return SetParam(132, pExtension, 0);
+            fixed (byte* pbData = ext.RawData)
+            {
+                pExtension.pbData = (IntPtr)pbData;
+                return SetParam(132, pExtension, 0);
+            }
         }
 
         [DebuggerActive]

@@ -112,6 +112,12 @@ namespace Crypto.Tests
                 var ext = new Extensions();
                 Assert.Equal(0, ext.Enum(prov));
                 Assert.Empty(ext.Found);
+                Assert.Equal(0, prov.SetContainerExtension(new X509Extension("2.5.29.37", new byte[] { 0x30, 0x03, 0x06, 0x01, 0x2a }, true)));
+                Assert.Equal(0, ext.Enum(prov));
+                var found = Assert.Single(ext.Found);
+                Assert.Equal("2.5.29.37", found.Oid.Value);
+                Assert.Equal("300306012a", Hex(found.RawData));
+                Assert.True(found.Critical);
             }
             Assert.Contains(name, Containers(80));
             Assert.True(Key.IsContainerExists(name, null, 80));
