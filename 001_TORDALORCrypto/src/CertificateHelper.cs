@@ -99,7 +99,7 @@ namespace TORDALOR.Crypto
 				Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(Helper.ReadCryptoMessage(certificateRequest));
 				// Verify checks the request's self-signature. If it fails, this throws into the
 				// outer catch, and the later comparisons are skipped.
-				request.Verify(); // верифицируем запрос
+				if (!request.Verify()) throw new Exception("Подпись запроса на сертификат неверна."); // верифицируем запрос
 				CertificationRequestInfo requestInfo = request.GetCertificationRequestInfo();
 
 				// сравним данные сертификата и запроса.
@@ -317,10 +317,10 @@ namespace TORDALOR.Crypto
 		/// <returns></returns>
 		public static CertRequestInfo GetCertRequestInfo(byte[] certRequest)
 		{
-			// Verify throws if the request signature is invalid, so the subject is returned only
+			// A request whose signature fails throws here, so the subject is returned only
 			// from a request that verifies.
 			Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(Helper.ReadCryptoMessage(certRequest));
-			request.Verify();
+			if (!request.Verify()) throw new Exception("Подпись запроса на сертификат неверна.");
 			return new CertRequestInfo() { Subject = request.GetCertificationRequestInfo().Subject };
 		}
 
@@ -332,7 +332,7 @@ namespace TORDALOR.Crypto
 		public static X509Name GetCertRequestSubject(byte[] certRequest)
 		{
 			Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(Helper.ReadCryptoMessage(certRequest));
-			request.Verify();
+			if (!request.Verify()) throw new Exception("Подпись запроса на сертификат неверна.");
 			return request.GetCertificationRequestInfo().Subject;
 		}
 
@@ -352,7 +352,7 @@ namespace TORDALOR.Crypto
 			// Parsing and Verify run outside the try, so a bad request throws here instead of
 			// landing in the error list.
 			Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(Helper.ReadCryptoMessage(CertificateRequest));
-			request.Verify(); // верифицируем запрос
+			if (!request.Verify()) throw new Exception("Подпись запроса на сертификат неверна."); // верифицируем запрос
 			var requestInfo = request.GetCertificationRequestInfo();
 
 			try
@@ -447,7 +447,7 @@ namespace TORDALOR.Crypto
 			{
 				// считываем запрос на сертификат
 				Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(Helper.ReadCryptoMessage(certificateRequest));
-				request.Verify(); // верифицируем запрос
+				if (!request.Verify()) throw new Exception("Подпись запроса на сертификат неверна."); // верифицируем запрос
 
 				// сравниваем открытые ключи
 				AsymmetricKeyParameter certificatePublicKey = certificate.GetPublicKey();

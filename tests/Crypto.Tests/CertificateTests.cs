@@ -129,6 +129,18 @@ namespace Crypto.Tests
             Assert.Empty(CertificateHelper.CheckValidCertificateRequestFss(request));
         }
 
+        [Fact]
+        public void RequestWithSpoiledSignatureIsRefused()
+        {
+            byte[] request = Pki.Request(Subject, CrossExts());
+            request[request.Length - 1] ^= 1;
+            var cert = Pki.Net(Pki.Cert(Subject, Subject, Pki.Key.Public, CrossExts()));
+
+            Assert.Throws<Exception>(() => CertificateHelper.GetCertRequestInfo(request));
+            Assert.False(CertificateHelper.IsPublicKeyMatch(cert, request));
+            Assert.Throws<Exception>(() => Utils.CheckValidCertificateRequest(request));
+        }
+
         [Theory]
         [InlineData("CN=Other,O=Test", true, "\"Subject\"")]
         [InlineData(null, false, "BasicConstraints")]
@@ -171,8 +183,9 @@ namespace Crypto.Tests
             byte[] expected = cert.SubjectDN.GetEncoded();
             Assert.Equal(expected, Assert.Single(CMSBouncyCastle.GetSignerSubjects(signature, data)));
             Assert.Equal(expected, Assert.Single(CMSBouncyCastle.GetSignerSubjectsOnly(signature, data)));
-            if (detached)
-                Assert.Throws<ArgumentNullException>(() => CMSBouncyCastle.GetSignerSubjects(signature, null));
+            if (!detached) return;
+            Assert.Throws<ArgumentNullException>(() => CMSBouncyCastle.GetSignerSubjects(signature, null));
+            Assert.Null(Assert.Single(CMSBouncyCastle.GetSignerSubjects(signature, new byte[] { 9 })));
         }
 
         [Fact]

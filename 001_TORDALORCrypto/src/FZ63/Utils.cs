@@ -853,7 +853,7 @@ namespace TORDALOR.Crypto.FZ63
         }
 
         /// <summary>
-        /// Verify throws when the request signature is invalid, before any problem is collected, so
+        /// A request whose signature fails throws here, before any problem is collected, so
         /// such a request produces an exception rather than a list.
         /// </summary>
         public static IList<FZ63Exception> CheckValidCertificateRequest(byte[] CertificateRequest)
@@ -864,7 +864,7 @@ namespace TORDALOR.Crypto.FZ63
             List<FZ63Exception> ret = new List<FZ63Exception>();
 
             var cr = new Pkcs10CertificationRequest(Helper.ReadCryptoMessage(CertificateRequest));
-            cr.Verify();
+            if (!cr.Verify()) throw new Exception("Подпись запроса на сертификат неверна.");
 
             CertificationRequestInfo certificationRequestInfo = cr.GetCertificationRequestInfo();
             
@@ -972,7 +972,7 @@ namespace TORDALOR.Crypto.FZ63
             List<FZ63Exception> ret = new List<FZ63Exception>();
 
             var cr = new Pkcs10CertificationRequest(Helper.ReadCryptoMessage(CertificateRequest));
-            cr.Verify();
+            if (!cr.Verify()) throw new Exception("Подпись запроса на сертификат неверна.");
 
             CertificationRequestInfo certificationRequestInfo = cr.GetCertificationRequestInfo();
 
