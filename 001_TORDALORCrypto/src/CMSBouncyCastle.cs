@@ -48,12 +48,17 @@ namespace TORDALOR.Crypto
                 foreach (X509Certificate crt in certList)
                 {
                     // Only a certificate whose key verifies the signature is used; a failed
-                    // verification moves on to the next match.
-                    if (signer.Verify(crt.GetPublicKey()))
+                    // verification, also one whose digest does not match the data, moves on to
+                    // the next match.
+                    try
                     {
-                        cert = crt;
-                        break;
+                        if (signer.Verify(crt.GetPublicKey()))
+                        {
+                            cert = crt;
+                            break;
+                        }
                     }
+                    catch (CmsException) { }
                 }
                 // null keeps the list aligned with the signers, one entry per signer, for both
                 // invalid and missing certificates.
