@@ -462,8 +462,7 @@ namespace TORDALOR.Crypto
 
             /// <summary>
             /// The fields are read in SignerInfo order: issuer and serial, digest algorithm, signed
-            /// attributes [0], signature algorithm, signature. Only the signed attributes tag is
-            /// checked exactly.
+            /// attributes [0] where the signer has them, signature algorithm, signature.
             /// </summary>
             private static byte[] GetOther(Stream Stream)
             {
@@ -473,14 +472,16 @@ namespace TORDALOR.Crypto
                 MemoryStream.Write(tmp, 0, tmp.Length);
                 GetAlgorithmIdentifier(Stream, out tmp, true);
                 MemoryStream.Write(tmp, 0, tmp.Length);
-                Attributes Attributes = new Attributes(Stream, -1);
-                if (Attributes.ContextSpecific[0] != 0xa0)
-                    throw new FormatException("SignerInfo: Wrong SignedAttributes tag");
-                // The signed attributes are re-encoded from the parsed form rather than copied
-                // from the stream. Their bytes stay the same because Attributes.GetBytes
-                // reproduces the input.
-                tmp = Attributes.GetBytes();
-                MemoryStream.Write(tmp, 0, tmp.Length);
+                if (Stream.ReadByte() == 0xa0)
+                {
+                    // The signed attributes are re-encoded from the parsed form rather than copied
+                    // from the stream. Their bytes stay the same because Attributes.GetBytes
+                    // reproduces the input.
+                    tmp = new Attributes(Stream, 0xa0).GetBytes();
+                    MemoryStream.Write(tmp, 0, tmp.Length);
+                }
+                else
+                    Stream.Seek(-1, SeekOrigin.Current);
                 GetAlgorithmIdentifier(Stream, out tmp, true);
                 MemoryStream.Write(tmp, 0, tmp.Length);
                 GetSimpleTag(Stream, out tmp, -1);

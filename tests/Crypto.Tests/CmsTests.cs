@@ -85,6 +85,24 @@ namespace Crypto.Tests
             Assert.Empty(cs.InnerSignatures);
         }
 
+        [Fact]
+        public void GetSignaturesListsSignerWithoutSignedAttributes()
+        {
+            var key = Key(); var cert = Cert("Signer", key);
+            var g = new CmsSignedDataGenerator();
+            g.AddSigner(key.Private, cert, CmsSignedGenerator.DigestSha256, (CmsAttributeTableGenerator)null, null);
+            var signed = g.Generate(new CmsProcessableByteArray(Content), true);
+            var signer = signed.GetSignerInfos().GetSigners().Cast<SignerInformation>().Single();
+            Assert.Null(signer.SignedAttributes);
+
+            var s = Assert.Single(CMS.GetSignatures(signed.GetEncoded()));
+            var c1 = new X509Certificate2(cert.GetEncoded());
+            Assert.Equal(c1.SerialNumber, s.IssuerSerial.SerialNumber);
+            Assert.Equal(c1.Issuer, s.IssuerSerial.IssuerName);
+            Assert.Equal(CmsSignedGenerator.DigestSha256, s.HashAlgorithmOID);
+            Assert.Equal(signer.GetSignature(), s.EncryptedHash);
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
