@@ -123,13 +123,15 @@ namespace TORDALOR.Crypto
             /// <summary>
             /// Decodes the message and verifies its signers: the one that matches certificate, or, when
             /// certificate is null, each one with its certificate from the message, the first of which
-            /// is handed back. hmsg stays open for the caller, who disposes it.
+            /// is handed back. hmsg stays open for the caller, who disposes it. A message without signers
+            /// fails, except for GetSignedMsgInfo, the one caller that hands in its own signerIDs.
             /// </summary>
             public void Verify(ref X509Certificate2 certificate, Stream message, Stream data, bool detached, ref HCRYPTMSG hmsg, ref List<X509IssuerSerial> signerIDs, ref X509Certificate2Collection certificates, ProgressNotifier progressNotifier)
             {
                 if (TraceMethod != null) TraceMethod(string.Format("[{0}] > [{1}] - ", System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString(), System.Reflection.MethodBase.GetCurrentMethod().ToString()));
 
                 hmsg = OpenToDecode(message, data, detached, progressNotifier);
+                bool infoOnly = signerIDs != null;
                 if (signerIDs == null) signerIDs = new List<X509IssuerSerial>();
                 if (certificates == null) certificates = new X509Certificate2Collection();
                 certificates.AddRange(GetMsgCertificates(hmsg));
@@ -173,7 +175,7 @@ namespace TORDALOR.Crypto
                 }
                 GC.KeepAlive(PointersToRelease);
 
-                if (count > 0 && signer == null)
+                if ((count > 0 || !infoOnly) && signer == null)
                     throw new CryptographicException(unchecked((int)0x8009100E)); // CRYPT_E_SIGNER_NOT_FOUND
                 if (signer != null) certificate = signer;
 
