@@ -96,10 +96,9 @@ namespace TORDALOR.Crypto
 			try
 			{
 				// считываем запрос на сертификат
-				Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(Helper.ReadCryptoMessage(certificateRequest));
 				// Verify checks the request's self-signature. If it fails, this throws into the
 				// outer catch, and the later comparisons are skipped.
-				if (!request.Verify()) throw new Exception("Подпись запроса на сертификат неверна."); // верифицируем запрос
+				Pkcs10CertificationRequest request = ReadVerifiedRequest(certificateRequest); // верифицируем запрос
 				CertificationRequestInfo requestInfo = request.GetCertificationRequestInfo();
 
 				// сравним данные сертификата и запроса.
@@ -311,6 +310,16 @@ namespace TORDALOR.Crypto
 		}
 
 		/// <summary>
+		/// Reads a PKCS#10 request, PEM or DER, and throws when its signature does not verify.
+		/// </summary>
+		internal static Pkcs10CertificationRequest ReadVerifiedRequest(byte[] certRequest)
+		{
+			Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(Helper.ReadCryptoMessage(certRequest));
+			if (!request.Verify()) throw new Exception("Подпись запроса на сертификат неверна.");
+			return request;
+		}
+
+		/// <summary>
 		/// Получить информацию из запроса на сертификат.
 		/// </summary>
 		/// <param name="certRequest">Запрос на сертификат.</param>
@@ -319,8 +328,7 @@ namespace TORDALOR.Crypto
 		{
 			// A request whose signature fails throws here, so the subject is returned only
 			// from a request that verifies.
-			Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(Helper.ReadCryptoMessage(certRequest));
-			if (!request.Verify()) throw new Exception("Подпись запроса на сертификат неверна.");
+			Pkcs10CertificationRequest request = ReadVerifiedRequest(certRequest);
 			return new CertRequestInfo() { Subject = request.GetCertificationRequestInfo().Subject };
 		}
 
@@ -331,8 +339,7 @@ namespace TORDALOR.Crypto
 		/// <returns></returns>
 		public static X509Name GetCertRequestSubject(byte[] certRequest)
 		{
-			Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(Helper.ReadCryptoMessage(certRequest));
-			if (!request.Verify()) throw new Exception("Подпись запроса на сертификат неверна.");
+			Pkcs10CertificationRequest request = ReadVerifiedRequest(certRequest);
 			return request.GetCertificationRequestInfo().Subject;
 		}
 
@@ -351,8 +358,7 @@ namespace TORDALOR.Crypto
 
 			// Parsing and Verify run outside the try, so a bad request throws here instead of
 			// landing in the error list.
-			Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(Helper.ReadCryptoMessage(CertificateRequest));
-			if (!request.Verify()) throw new Exception("Подпись запроса на сертификат неверна."); // верифицируем запрос
+			Pkcs10CertificationRequest request = ReadVerifiedRequest(CertificateRequest); // верифицируем запрос
 			var requestInfo = request.GetCertificationRequestInfo();
 
 			try
@@ -446,8 +452,7 @@ namespace TORDALOR.Crypto
 			try
 			{
 				// считываем запрос на сертификат
-				Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(Helper.ReadCryptoMessage(certificateRequest));
-				if (!request.Verify()) throw new Exception("Подпись запроса на сертификат неверна."); // верифицируем запрос
+				Pkcs10CertificationRequest request = ReadVerifiedRequest(certificateRequest); // верифицируем запрос
 
 				// сравниваем открытые ключи
 				AsymmetricKeyParameter certificatePublicKey = certificate.GetPublicKey();

@@ -863,8 +863,7 @@ namespace TORDALOR.Crypto.FZ63
 
             List<FZ63Exception> ret = new List<FZ63Exception>();
 
-            var cr = new Pkcs10CertificationRequest(Helper.ReadCryptoMessage(CertificateRequest));
-            if (!cr.Verify()) throw new Exception("Подпись запроса на сертификат неверна.");
+            var cr = CertificateHelper.ReadVerifiedRequest(CertificateRequest);
 
             CertificationRequestInfo certificationRequestInfo = cr.GetCertificationRequestInfo();
             
@@ -971,8 +970,7 @@ namespace TORDALOR.Crypto.FZ63
 
             List<FZ63Exception> ret = new List<FZ63Exception>();
 
-            var cr = new Pkcs10CertificationRequest(Helper.ReadCryptoMessage(CertificateRequest));
-            if (!cr.Verify()) throw new Exception("Подпись запроса на сертификат неверна.");
+            var cr = CertificateHelper.ReadVerifiedRequest(CertificateRequest);
 
             CertificationRequestInfo certificationRequestInfo = cr.GetCertificationRequestInfo();
 
