@@ -447,12 +447,11 @@ namespace TORDALOR.Crypto
         }
 
         /// <summary>
-        /// This overload passes only CRYPT_EXPORTABLE to the base class, without adding
-        /// CRYPT_PREGEN.
+        /// This overload makes an exportable deferred key (CRYPT_EXPORTABLE | CRYPT_PREGEN).
         /// </summary>
         public new int Initialize(CCryptProv Prov, uint algid)
         {
-            return base.Initialize(Prov, algid, WinCrypt.CRYPT_EXPORTABLE);
+            return base.Initialize(Prov, algid, WinCrypt.CRYPT_EXPORTABLE | WinCrypt.CRYPT_PREGEN);
         }
 
         public int Generate()

@@ -694,7 +694,7 @@ namespace TORDALOR.Crypto
         [DebuggerModuleName("atlcrypt.h")]
         // HRESULT SignCertificate( [In] DWORD dwKeySpec, [In] DWORD dwCertEncodingType, [In, Size( cbEncodedToBeSigned)] const BYTE *pbEncodedToBeSigned, [In] DWORD cbEncodedToBeSigned, [In, Unique] CERT_SIGNATURE_ALGORITHM_IDENTIFIER *pSignatureAlgorithm, [Reserved, In, Unique] void *pvHashAuxInfo, [In, Out, Size_(*pcbSignature)] BYTE *pbSignature, [In, Out] DWORD *pcbSignature)
         // default(CERT_SIGNATURE_ALGORITHM_IDENTIFIER)
-        public int SignCertificate(UInt32 dwKeySpec, UInt32 dwCertEncodingType, Byte[] pbEncodedToBeSigned, UInt32 cbEncodedToBeSigned, IntPtr pSignatureAlgorithm, IntPtr pvHashAuxInfo, byte[] pbSignature)
+        public int SignCertificate(UInt32 dwKeySpec, UInt32 dwCertEncodingType, Byte[] pbEncodedToBeSigned, UInt32 cbEncodedToBeSigned, IntPtr pSignatureAlgorithm, IntPtr pvHashAuxInfo, out byte[] pbSignature)
         {
             if (m_hProv == null || m_hProv.IsInvalid || m_hProv.IsClosed)
             {

@@ -279,18 +279,47 @@ namespace TORDALOR.Crypto
                 Byte[] SignedData = newCONTENT_INFO.ToArray();
                 newCONTENT_INFO.Close();
 
+                // The signer set is the last element of the SignedData SEQUENCE, of the [0] around
+                // it and of the ContentInfo SEQUENCE, so each of those lengths grows by the bytes
+                // added. Their headers are found here and written again from the inside out.
+                MemoryStream Reader = new MemoryStream(CONTENT_INFO);
+                int[] Starts = new int[3], Ends = new int[3];
+                byte[] tmp;
+                for (int i = 0; i < 3; i++)
+                {
+                    // The ContentInfo's contentType OID stands between its header and the [0].
+                    if (i == 1)
+                        CMS.GetSimpleTag(Reader, out tmp, -1);
+                    Starts[i] = (int)Reader.Position;
+                    Reader.ReadByte();
+                    CMS.GetASN1Length(Reader, out tmp);
+                    Ends[i] = (int)Reader.Position;
+                }
+
                 newCONTENT_INFO = new MemoryStream();
                 // The final zero length byte is dropped and replaced by a real ASN.1 length for
-                // the rebuilt signer set. This works only because the SET is the last element and
-                // no enclosing length has to be rewritten here.
-                newCONTENT_INFO.Write(CONTENT_INFO, 0, CONTENT_INFO.Length - 1);
+                // the rebuilt signer set.
+                newCONTENT_INFO.Write(CONTENT_INFO, Ends[2], CONTENT_INFO.Length - 1 - Ends[2]);
                 // For example, 300 bytes of signer infos give a length written in long form, 0x82
                 // 0x01 0x2C, instead of the single 0x00 that was removed.
                 CMS.ASN1Length LEN = new CMS.ASN1Length(SignedData.Length);
                 newCONTENT_INFO.Write(LEN.GetBytes(), 0, LEN.GetLength());
                 newCONTENT_INFO.Write(SignedData, 0, SignedData.Length);
-                CONTENT_INFO = newCONTENT_INFO.ToArray();
+                byte[] Inner = newCONTENT_INFO.ToArray();
                 newCONTENT_INFO.Close();
+                for (int i = 2; i >= 0; i--)
+                {
+                    int Between = (i < 2 ? Starts[i + 1] : Ends[i]) - Ends[i];
+                    LEN = new CMS.ASN1Length(Between + Inner.Length);
+                    newCONTENT_INFO = new MemoryStream();
+                    newCONTENT_INFO.WriteByte(CONTENT_INFO[Starts[i]]);
+                    newCONTENT_INFO.Write(LEN.GetBytes(), 0, LEN.GetLength());
+                    newCONTENT_INFO.Write(CONTENT_INFO, Ends[i], Between);
+                    newCONTENT_INFO.Write(Inner, 0, Inner.Length);
+                    Inner = newCONTENT_INFO.ToArray();
+                    newCONTENT_INFO.Close();
+                }
+                CONTENT_INFO = Inner;
 
                 GC.KeepAlive(ptrsToRelease);
 

@@ -102,9 +102,11 @@ namespace TORDALOR.Crypto
 
                 ComputedHash = new byte[hashLen];
                 Marshal.Copy(pbComputedHash, ComputedHash, 0, hashLen);
+                // The buffer holds a CRYPT_ALGORITHM_IDENTIFIER, whose first field points to the OID string.
+                string oid = Marshal.PtrToStringAnsi(Marshal.ReadIntPtr(pbComputedHash));
                 GC.KeepAlive(PointersToRelease);
 
-                throw new Exception();
+                return oid;
             }
             public void Decrypt(X509Certificate2 certificate,
                                                 Stream message,

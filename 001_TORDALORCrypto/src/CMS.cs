@@ -1117,7 +1117,7 @@ namespace TORDALOR.Crypto
         {
           IssuerSerial = new X509IssuerSerial()
           {
-            IssuerName = ((X509CertStoreSelector)signer.SignerID).Issuer.ToString(),
+            IssuerName = new X500DistinguishedName(((X509CertStoreSelector)signer.SignerID).Issuer.GetDerEncoded()).Name,
             SerialNumber = ByteArrayToString(((X509CertStoreSelector)signer.SignerID).SerialNumber.ToByteArray()).Trim(),
           },
           TimeStamps = new List<SignatureTimeStamp.TimeStampInfo>()

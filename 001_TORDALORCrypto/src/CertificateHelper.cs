@@ -567,7 +567,7 @@ namespace TORDALOR.Crypto
 				// A renewal may reuse the old certificate's key, so an empty list is an error only
 				// when no oldCertificate was passed.
 				if (findedCertificates.Count == 0 && oldCertificate == null)
-					throw new CertificateNotFoundException("Не найден ключевой контейнер!");
+					throw new CertificateNotFoundException(certificate.Thumbprint, CertificateStorageEnum.My, "Не найден ключевой контейнер!");
 
 				CRYPT_KEY_PROV_INFO keyInfo;
 				if (oldCertificate == null)
@@ -578,15 +578,14 @@ namespace TORDALOR.Crypto
 				{
 					try
 					{
-						// The old certificate is always looked up in CurrentUser\My, whatever
-						// storeLocation is. If that lookup fails, this falls back to the
-						// request-store entry.
-						keyInfo = Key.GetCRYPT_KEY_PROV_INFO(oldCertificate.Thumbprint, "My", StoreLocation.CurrentUser);
+						// The old certificate is looked up in My of storeLocation. If that lookup
+						// fails, this falls back to the request-store entry.
+						keyInfo = Key.GetCRYPT_KEY_PROV_INFO(oldCertificate.Thumbprint, "My", storeLocation);
 					}
 					catch (Exception)
 					{
 						if (findedCertificates.Count == 0)
-							throw new CertificateNotFoundException("Не найден ключевой контейнер!");
+							throw new CertificateNotFoundException(certificate.Thumbprint, CertificateStorageEnum.My, "Не найден ключевой контейнер!");
 						keyInfo = Key.GetCRYPT_KEY_PROV_INFO(findedCertificates[0]);
 					}
 				}
@@ -598,7 +597,7 @@ namespace TORDALOR.Crypto
 				// привязываем к сертификату ключи
 				X509Certificate2Collection resultFindedCertificates = ms.Certificates.Find(X509FindType.FindByThumbprint, certificate.Thumbprint, false);
 				if (resultFindedCertificates.Count == 0)
-					throw new CertificateNotFoundException("Новый сертификат не найден в хранилище!");
+					throw new CertificateNotFoundException(certificate.Thumbprint, CertificateStorageEnum.My, "Новый сертификат не найден в хранилище!");
 				
 				Key.SetCRYPT_KEY_PROV_INFO(resultFindedCertificates[0], keyInfo);
 

@@ -28,6 +28,7 @@ namespace TORDALOR.Crypto
         /// </summary>
         /// <param name="thumbprint">Отпечаток сертификата, который не удалось найти.</param>
         public CertificateNotFoundException(String thumbprint)
+            : base(String.Empty)
         {
             // Only the thumbprint is set here, so CertificateStorage keeps the enum's default
             // value and Message will report that value as the store.
@@ -40,6 +41,7 @@ namespace TORDALOR.Crypto
         /// <param name="thumbprint">Отпечаток сертификата, который не удалось найти.</param>
         /// <param name="storage">Хранилище сертификатов, в котором осуществлялся поиск сертификата.</param>
         public CertificateNotFoundException(String thumbprint, CertificateStorageEnum storage)
+            : base(String.Empty)
         {
             // Thumbprint and store are kept as given; the message is built from them only when no
             // explicit message is passed.
@@ -84,6 +86,7 @@ namespace TORDALOR.Crypto
         /// <param name="thumbprint">Отпечаток сертификата, который не удалось найти.</param>
         /// <param name="storage">Хранилище сертификатов, в котором осуществлялся поиск сертификата.</param>
         public CertificateNotFoundException(String thumbprint, String storage)
+            : base(String.Empty)
         {
             Thumpbrint = thumbprint;
             // Enum.Parse is case-sensitive and throws on a null, empty or unknown name, so a bad
@@ -129,8 +132,8 @@ namespace TORDALOR.Crypto
         {
             get
             {
-                // Exception supplies a default text when no message was given, so this check may
-                // not be empty in that case and the formatted text below may never appear.
+                // The constructors without a message pass an empty one, so the formatted text
+                // below is given in their case.
                 if (!String.IsNullOrEmpty(base.Message))
                     return base.Message;
 

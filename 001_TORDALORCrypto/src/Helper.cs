@@ -777,9 +777,9 @@ namespace TORDALOR.Crypto
 
     public static string SerialNumberToHEX(byte[] SerialNumber)
     {
-      // The BigInteger constructor treats the bytes as big-endian two's complement, so a first
-      // byte of 0x80 or above gives a negative value with a "-" sign.
-      string hex = new BigInteger(SerialNumber).ToString(16);
+      // The bytes are read as a big-endian unsigned number, so a first byte of 0x80 or above
+      // gives no "-" sign.
+      string hex = new BigInteger(1, SerialNumber).ToString(16);
       // Pads to whole bytes. For example, "abc" becomes "0abc".
       if (hex.Length % 2 != 0)
         hex = "0" + hex;

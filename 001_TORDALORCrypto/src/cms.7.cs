@@ -388,9 +388,8 @@ namespace TORDALOR.Crypto
 				{
 					if (!newSet.ContainsKey(oid))
 					{
-						// Each OID is compared as an AlgorithmIdentifier with an explicit NULL
-						// parameter, so an existing entry encoded without parameters is not
-						// recognised as equal and the OID is added a second time.
+						// Existing entries are compared by OID only, with or without parameters;
+						// a new entry is written with an explicit NULL parameter.
 						DerSequence algoId =
 							new DerSequence(
 								new DerObjectIdentifier(oid),
@@ -399,7 +398,7 @@ namespace TORDALOR.Crypto
 						bool alreadyPresent = false;
 						foreach (Asn1Encodable da in aSignedData.DigestAlgorithms)
 						{
-							if (da.Equals(algoId))
+							if (AlgorithmIdentifier.GetInstance(da).Algorithm.Id == oid)
 							{
 								alreadyPresent = true;
 								break;

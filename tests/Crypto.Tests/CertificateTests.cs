@@ -96,7 +96,10 @@ namespace Crypto.Tests
                 string spaced = string.Join(" ", Enumerable.Range(0, 20).Select(i => thumbprint.Substring(i * 2, 2).ToLower()));
                 Assert.Equal(thumbprint, CertificateStore.GetCertificate(spaced).Thumbprint);
                 // no key of a pending request matches the certificate
-                Assert.Throws<CertificateNotFoundException>(() => CertificateHelper.InstallCertificateInStore(cert, StoreLocation.CurrentUser));
+                Assert.Equal("Не найден ключевой контейнер!",
+                    Assert.Throws<CertificateNotFoundException>(() => CertificateHelper.InstallCertificateInStore(cert, StoreLocation.CurrentUser)).Message);
+                Assert.Equal("Сертификат с отпечатком \"" + thumbprint + "\" не найден в хранилище \"My\".",
+                    Assert.Throws<CertificateNotFoundException>(() => Key.GetCRYPT_KEY_PROV_INFO(thumbprint)).Message);
 
                 CertificateHelper.DeleteCertificateFromStore(cert, StoreLocation.CurrentUser, "AddressBook");
                 Assert.Null(CertificateHelper.FindInStore(cert, "AddressBook", StoreLocation.CurrentUser, OpenFlags.ReadOnly));

@@ -15,6 +15,7 @@ using Org.BouncyCastle.X509;
 using TORDALOR.Crypto;
 using Xunit;
 using Attr = Org.BouncyCastle.Asn1.Cms.Attribute;
+using Cms = Org.BouncyCastle.Asn1.Cms;
 using X509Certificate2 = System.Security.Cryptography.X509Certificates.X509Certificate2;
 
 namespace Crypto.Tests
@@ -103,6 +104,23 @@ namespace Crypto.Tests
             Assert.Equal(signer.GetSignature(), s.EncryptedHash);
         }
 
+        [Fact]
+        public void AddMessgeDigestAlgorithmsAddsOnlyOidsTheMessageLacks()
+        {
+            var key = Key(); var cert = Cert("Signer", key);
+            var g = new CmsSignedDataGenerator();
+            g.AddSigner(key.Private, cert, CmsSignedGenerator.DigestSha256);
+            var sd = Cms.SignedData.GetInstance(g.Generate(new CmsProcessableByteArray(Content), true).ContentInfo.Content);
+            // digestAlgorithms written without parameters, as GOST ones normally are
+            var message = new Cms.ContentInfo(Cms.CmsObjectIdentifiers.SignedData, new Cms.SignedData(
+                new DerSet(new AlgorithmIdentifier(new DerObjectIdentifier(CmsSignedGenerator.DigestSha256))),
+                sd.EncapContentInfo, sd.Certificates, sd.CRLs, sd.SignerInfos)).GetEncoded();
+
+            var result = CMS.AddMessgeDigestAlgorithms(message, new[] { CmsSignedGenerator.DigestSha256, CmsSignedGenerator.DigestSha1 });
+            Assert.Equal(new[] { CmsSignedGenerator.DigestSha1, CmsSignedGenerator.DigestSha256 }, CMS.GetMessgeDigestAlgorithms(result).OrderBy(o => o));
+            Assert.Equal(message, CMS.AddMessgeDigestAlgorithms(message, new[] { CmsSignedGenerator.DigestSha256 }));
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -121,7 +139,7 @@ namespace Crypto.Tests
         [InlineData(false, false, false)] // nowhere: not valid
         public void GetSignatureTimeStamps(bool inToken, bool inMessage, bool valid)
         {
-            var key = Key(); var cert = Cert("Signer", key);
+            var key = Key(); var cert = Cert("Signer,O=Verifier,C=RU", key);
             var tsaKey = Key(); var tsa = Cert("TSA", tsaKey, true);
             var signed = Table(PkcsObjectIdentifiers.IdAAEtsContentTimestamp, Token(tsaKey, tsa, inToken));
             var unsigned = Table(PkcsObjectIdentifiers.IdAASignatureTimeStampToken, Token(tsaKey, tsa, inToken));

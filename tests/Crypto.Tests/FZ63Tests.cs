@@ -50,6 +50,19 @@ namespace Crypto.Tests
             Assert.Equal("Иванов Иван Иванович", Helper.GetFioFromNameComponent(cert.SubjectName.Name));
         }
 
+        [Fact]
+        public void QualifiedCertificateWithOverlongNameIsRejected()
+        {
+            var cert = Pki.Net(Pki.Cert(Name(Person.Replace("CN=Иванов Иван", "CN=" + new string('И', 65))), Name(CA), Pki.Key.Public, QualifiedExts(Oids.KC1), 5));
+            Assert.Contains("CN (2.5.4.3)", Assert.Single(Utils.IsValidCertificate(cert.ConvertCertificate())).Message);
+        }
+
+        [Fact]
+        public void SerialNumberToHexReadsAnUnsignedNumber()
+        {
+            Assert.Equal("8001", Helper.SerialNumberToHEX(new byte[] { 0x80, 0x01 }));
+        }
+
         [Theory]
         [InlineData("CN=A,1.2.643.3.131.1.1=500100732259,1.2.643.100.3=11223344594", "СНИЛС")]
         [InlineData("CN=A,1.2.643.3.131.1.1=500100732249,1.2.643.100.3=11223344595", "ИНН")]

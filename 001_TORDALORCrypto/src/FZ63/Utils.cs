@@ -826,7 +826,7 @@ namespace TORDALOR.Crypto.FZ63
 
         /// <summary>
         /// The name attribute may appear at most once, must be present when Required is set, and
-        /// must not be empty. Length is not enforced by this method.
+        /// must not be empty or longer than Length characters.
         /// </summary>
         public static void CheckNameField(IList Values, string Name, string Type, string Field, uint Length, bool Required)
         {
@@ -848,7 +848,7 @@ namespace TORDALOR.Crypto.FZ63
             if ((Values.Count < 1) && Required)
                 throw new FZ63Exception(string.Format("Поле \"{0}\" описывает {1} и не содержит атрибута {2}.", Name, Type, Field), FZ63Exception.SeverityType.Error);
 
-            if (Values.Count == 1 && (Values[0].ToString().Length < 1))
+            if (Values.Count == 1 && (Values[0].ToString().Length < 1 || Values[0].ToString().Length > Length))
                 throw new FZ63Exception(string.Format("Поле \"{0}\" описывает {1} и содержит атрибут {2} записанный в неправильном формате.", Name, Type, Field), FZ63Exception.SeverityType.Error);
         }
 

@@ -24,8 +24,8 @@ namespace TORDALOR.Crypto.NET
 
       /// <summary>
       /// With a private key the provider opens the certificate's key container and records its key
-      /// spec. Without one, only the public key is imported, so CreateSignature can work only in
-      /// the first case.
+      /// spec. Without one, a verify-only context is opened, so CreateSignature can work only in
+      /// the first case. The public key is imported in both, for VerifySignature.
       /// </summary>
       public GostSignature(X509Certificate2 certificate)
       {
@@ -36,9 +36,9 @@ namespace TORDALOR.Crypto.NET
          else
          {
             ThrowIfFailed(_cProv.InitVerifyContext(ProvType, null, 0));
-            var key = Cipher.ExportPublicKey(certificate);
-            ThrowIfFailed(_cPubKey.Initialize(_cProv, key, new CCryptKey(), 0));
          }
+         var key = Cipher.ExportPublicKey(certificate);
+         ThrowIfFailed(_cPubKey.Initialize(_cProv, key, new CCryptKey(), 0));
          // The hash object is created after the provider branch so that it binds to whichever
          // context was opened.
          ThrowIfFailed(_cHash.Initialize(_cProv));
