@@ -31,12 +31,11 @@ namespace TORDALOR.UpdateServiceProxy
 				#region Методы
 
 				/// <summary>
-				/// Only these two are returned; CommonCriticalVersion is not counted as special by
-				/// IsSpecialCategory.
+				/// The three special categories, as IsSpecialCategory counts them.
 				/// </summary>
 				public static string[] GetSpecialCategories()
 				{
-						return new string[] { TORDALORCriticalVersion, GNIVCCriticalVersion };
+						return new string[] { CommonCriticalVersion, TORDALORCriticalVersion, GNIVCCriticalVersion };
 				}
 
 				/// <summary>

@@ -315,9 +315,9 @@ namespace TORDALOR.UpdateServiceProxy
 						item.Category = nav.GetAttribute("category", "").EmptyIfNull();
 
 						string verStr = nav.GetAttribute("version", "");
-						// GetAttribute returns an empty string when the attribute is absent, so a
-						// missing version reaches the Version constructor and throws.
-						if (verStr != null && verStr != "*")
+						// GetAttribute returns an empty string when the attribute is absent; such an
+						// item, like "*", gets no ProductVersion.
+						if (!string.IsNullOrEmpty(verStr) && verStr != "*")
 						{
 								item.ProductVersion = new Version(verStr);
 						}

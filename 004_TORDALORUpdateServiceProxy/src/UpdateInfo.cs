@@ -54,7 +54,7 @@ namespace TORDALOR.UpdateServiceProxy
 
 		public static bool IsSpecialCategory(this string category)
 		{
-			// Matching is exact and case-sensitive against the two special categories.
+			// Matching is exact and case-sensitive against the three special categories.
 			return Constants.GetSpecialCategories().Contains(category);
 		}
 	}

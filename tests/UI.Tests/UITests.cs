@@ -205,6 +205,20 @@ namespace UI.Tests
         }
 
         [Fact]
+        public void U3_AddNewLicenceButtonKeepsTheListOpen()
+        {
+            bool open = false;
+            WhenOpen<LicensesBox>(box =>
+            {
+                Answer(DialogResult.OK);
+                Find<Button>(box, "addNewLicenseButton").PerformClick();
+                open = box.Visible && box.DialogResult == DialogResult.None;
+            });
+            LicensesBox.ShowBox(null, Product.TORDALORClient3, true);
+            Assert.True(open);
+        }
+
+        [Fact]
         public void U4_PickerListsNarrowsAndSelects()
         {
             var valid = new List<X509IssuerSerial> { IssuerSerial(c.A), IssuerSerial(c.B) };
@@ -217,6 +231,13 @@ namespace UI.Tests
 
                 Find<CheckBox>(dlg, "checkBox_ShowValidCertificates").Checked = false;
                 Assert.Equal(Thumbs(c.A, c.E), Mine(my));
+
+                // E is refused: a message, and the dialog stays open
+                my.SelectRow(my.GetRowByCertificate(c.A));
+                my.GetRowByCertificate(c.E).Selected = true;
+                Answer(DialogResult.OK);
+                Find<Button>(dlg, "button_OK").PerformClick();
+                Assert.Equal(DialogResult.None, dlg.DialogResult);
 
                 Find<TextBox>(dlg, "textBox_Filter").Text = c.Name("a");
                 Assert.Equal(Thumbs(c.A), Mine(my));
@@ -304,13 +325,13 @@ namespace UI.Tests
         [Fact]
         public void U7_StepIndicatorHighlightsOneStep()
         {
-            var indicator = new WizardStepIndicator { HighlightColor = Color.Red };
+            var indicator = new WizardStepIndicator { ForeColor = Color.Gray };
             indicator.Add("Шаг 1");
             indicator.Add("Шаг 2");
             Label[] labels = indicator.Controls[0].Controls.OfType<Label>().ToArray();
             indicator.Highligth("Шаг 2");
             indicator.Highligth("Шаг 1");
-            Assert.Equal(new[] { Color.Red, indicator.ForeColor }, labels.Select(l => l.ForeColor));
+            Assert.Equal(new[] { Color.Black, Color.Gray }, labels.Select(l => l.ForeColor));
 
             var panel = new Panel();
             var button = new Button();
@@ -321,7 +342,7 @@ namespace UI.Tests
         }
 
         [Fact]
-        public void U8_GridDrawsHeaderImageAndDisabledCheckBox()
+        public void U8_GridDrawsHeaderImageDisabledCheckBoxAndLink()
         {
             using (var form = new Form { ClientSize = new Size(300, 120) })
             using (var red = new Bitmap(8, 8))
@@ -333,8 +354,14 @@ namespace UI.Tests
                 grid.Columns.AddRange(image, check, new DataGridViewLinkColumn_ColorFix());
                 form.Controls.Add(grid);
                 form.Show();
-                grid.Rows.Add(null, true, "link");
+                grid.Rows.Add(null, true, null);
                 ((DataGridViewCheckBoxCellEx)grid.Rows[0].Cells[1]).Enabled = false;
+                // a link cell painted before its value arrives is a link once it has one
+                var link = (DataGridViewLinkCellEx)grid.Rows[0].Cells[2];
+                using (var before = new Bitmap(grid.Width, grid.Height))
+                    grid.DrawToBitmap(before, grid.ClientRectangle);
+                link.Value = "link";
+                Assert.True(link.LinkEnabled);
 
                 using (var shot = new Bitmap(grid.Width, grid.Height))
                 {
@@ -359,6 +386,7 @@ namespace UI.Tests
             Assert.Equal("TORDALOR Клиент Налоги", names[Product.TORDALORClientTax]);
             Assert.Equal("TORDALOR Крипто Клиент 2", names[Product.TORDALORCryptoClient2]);
             Assert.Equal("NoProductCheck", names[Product.NoProductCheck]);
+            Assert.Equal("Закрыть мастер?", new FriendlyNameAttribute("TORDALOR.UI.WinForms.Wizard.UIStrings", typeof(License), "QCloseWizard").FriendlyName);
         }
 
         [Theory]

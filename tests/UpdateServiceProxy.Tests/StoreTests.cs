@@ -40,6 +40,16 @@ namespace UpdateServiceProxy.Tests
 		}
 
 		[Fact]
+		public void NewsItemWithoutVersionIsReadWithoutProductVersion()
+		{
+			var store = new NewsItemsStore(P("news.xml"));
+			store.Save(new[] { News("A", null) });
+			File.WriteAllText(P("news.xml"), File.ReadAllText(P("news.xml")).Replace(" version=\"*\"", ""));
+			Assert.Null(Assert.Single(store.LoadAll()).ProductVersion);
+			Assert.Single(store.Load("A", DateTime.UtcNow.Date.AddDays(-5)));
+		}
+
+		[Fact]
 		public void LoadByDateKeepsCategoryPublishedSinceAndNotExpired()
 		{
 			var fresh = News("A", "1.0");
@@ -131,6 +141,13 @@ namespace UpdateServiceProxy.Tests
 				Assert.Empty(UpdateExtensionInfo.LoadXml(P("list.xml"), true));
 			else
 				Assert.Throws<InvalidOperationException>(() => UpdateExtensionInfo.LoadXml(P("list.xml"), false));
+		}
+
+		[Fact]
+		public void SpecialCategoriesAreTheThreeCriticalVersions()
+		{
+			Assert.Equal(new[] { true, true, true, false },
+				new[] { "CriticalVersion", "TORDALOR.Client3.CriticalVersion", "GNIVCExpress3.CriticalVersion", "Setting" }.Select(c => c.IsSpecialCategory()));
 		}
 
 		[Fact]

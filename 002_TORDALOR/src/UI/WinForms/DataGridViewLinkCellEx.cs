@@ -28,13 +28,12 @@ namespace TORDALOR.UI.WinForms
         {
             get
             {
-                return link;
+                // The cell's Value is read each time, so a link becomes active once a value arrives.
+                return link && (Value != null);
             }
             set
             {
-                // The value is captured at the moment of setting: a cell whose Value is null stays
-                // disabled even if a value arrives later, until LinkEnabled is set again.
-                link = value && (Value != null);
+                link = value;
             }
         }
         private bool link = true;
@@ -50,9 +49,6 @@ namespace TORDALOR.UI.WinForms
             // fix for text repainting
             if (!link || value == null)
             {
-                // Once a null value has been painted, the link stays disabled for later paints
-                // too, because the flag is not restored when a value appears.
-                link = false;
                 bool selected = ((cellState & DataGridViewElementStates.Selected) == DataGridViewElementStates.Selected);
                 // A disabled link takes the ordinary text colours, and the selection colours when
                 // the row is selected, so it reads as plain text on the selection background.

@@ -436,7 +436,6 @@ namespace TORDALOR.UI.WinForms
 			// addNewLicenseButton
 			// 
 			this.addNewLicenseButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
-			this.addNewLicenseButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
 			this.addNewLicenseButton.Location = new System.Drawing.Point(15, 202);
 			this.addNewLicenseButton.Name = "addNewLicenseButton";
 			this.addNewLicenseButton.Size = new System.Drawing.Size(180, 23);

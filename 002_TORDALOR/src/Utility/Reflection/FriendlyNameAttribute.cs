@@ -279,7 +279,7 @@ namespace TORDALOR.Utility.Reflection
             {
                 if (resman == null)
                 {      
-                    resman = new ResourceManager(_resType);
+                    resman = new ResourceManager(_resBase, _resAsm);
                 }
 
                 return resman;

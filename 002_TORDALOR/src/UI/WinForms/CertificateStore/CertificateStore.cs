@@ -220,13 +220,15 @@ namespace TORDALOR.UI.WinForms.CertificateStore
         }
 
         /// <summary>
-        /// Only the grid on the visible tab counts. The first row that fails the issuer-serial
-        /// check stops the loop without setting DialogResult, so the dialog stays open. Rows
-        /// refused by UseCertificateIfNotActive are left out, and the dialog still closes with OK.
+        /// Only the grid on the visible tab counts, and the list holds only the rows chosen now.
+        /// The first row that fails the issuer-serial check stops the loop without setting
+        /// DialogResult, so the dialog stays open. Rows refused by UseCertificateIfNotActive are
+        /// left out, and the dialog still closes with OK.
         /// </summary>
         private void button_OK_Click(object sender, EventArgs e)
         {
             CertificatesGrid Grid = (this.tabControl_Certificates.SelectedTab == this.tabPage_My) ? this.certificatesGrid_My : this.certificatesGrid_AddressBook;
+            SelectedCertificates.Clear();
 
             foreach (DataGridViewRow row in Grid.SelectedRows)
             {
@@ -524,6 +526,7 @@ namespace TORDALOR.UI.WinForms.CertificateStore
             if (!CryptoRoutines.UseCertificateIfNotActive(Certificate))
                 return;
 
+            this.SelectedCertificates.Clear();
             this.SelectedCertificates.Add(Certificate);
             this.DialogResult = DialogResult.OK;
         }

@@ -26,9 +26,6 @@ namespace TORDALOR.UI.WinForms.Controls
                     // link, so it stays readable on the highlight.
                     if (!LinkEnabled || (value == null))
                     {
-                        // Setting LinkEnabled to false is permanent until it is set again, as the
-                        // setter ANDs in the current Value.
-                        LinkEnabled = false;
                         LinkBehavior = LinkBehavior.NeverUnderline;
                         ActiveLinkColor = cellStyle.SelectionForeColor;
                         LinkColor = cellStyle.SelectionForeColor;
@@ -49,7 +46,6 @@ namespace TORDALOR.UI.WinForms.Controls
                 {
                     if (!LinkEnabled || (value == null))
                     {
-                        LinkEnabled = false;
                         LinkBehavior = LinkBehavior.NeverUnderline;
                         // When the cell is not selected, a disabled link is drawn in the normal
                         // fore colour.

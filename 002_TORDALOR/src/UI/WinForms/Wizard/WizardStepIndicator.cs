@@ -10,9 +10,13 @@ namespace TORDALOR.UI.WinForms.Wizard
         private List<Label> _labels = new List<Label>();
         private Label _highlighted;
 
+        /// <summary>
+        /// The DefaultValue attribute only informs the designer; the default Black is set here.
+        /// </summary>
         public WizardStepIndicator()
         {
             InitializeComponent();
+            HighlightColor = Color.Black;
         }
 
         [System.ComponentModel.Description("Highlighted item color")]
