@@ -195,7 +195,9 @@ namespace TORDALOR.Crypto
                 // buffer size for one retry.
                 if (234 == System.Runtime.InteropServices.Marshal.GetLastWin32Error())
                 {
-                    System.Array.Resize(ref pbCipherText, (int)dwCipherTextLen);
+                    BufLen = dwCipherTextLen;
+                    dwCipherTextLen = (uint)pbPlainText.Length;
+                    System.Array.Resize(ref pbCipherText, (int)BufLen);
                     if (!NativeMethods.CryptEncrypt(m_hKey, Hash.GetHandle, true, 0,
                         pbCipherText, ref dwCipherTextLen, BufLen))
                     {
