@@ -227,14 +227,21 @@ namespace Crypto.Tests
 
             foreach (string input in new[] { expected, "-----BEGIN CERTIFICATE-----\r\n" + expected + "\r\n-----END CERTIFICATE-----\r\n" })
             {
-                var reader = new Base64BinaryStream(new MemoryStream(Encoding.ASCII.GetBytes(input)), Base64BinaryStream.ConvertType.ToBinary);
-                var result = new MemoryStream();
-                var buffer = new byte[chunk];
-                int n;
-                while ((n = reader.Read(buffer, 0, chunk)) > 0)
-                    result.Write(buffer, 0, n);
-                Assert.Equal(der, result.ToArray());
+                Assert.Equal(der, ReadAll(new Base64BinaryStream(new MemoryStream(Encoding.ASCII.GetBytes(input)), Base64BinaryStream.ConvertType.ToBinary), chunk));
+                // Read as Base64, the text is passed through and ends before the trailer line.
+                byte[] text64 = ReadAll(new Base64BinaryStream(new MemoryStream(Encoding.ASCII.GetBytes(input)), Base64BinaryStream.ConvertType.ToBase64), chunk);
+                Assert.Equal(input == expected ? expected : expected + "\r\n", Encoding.ASCII.GetString(text64));
             }
+        }
+
+        static byte[] ReadAll(Stream reader, int chunk)
+        {
+            var result = new MemoryStream();
+            var buffer = new byte[chunk];
+            int n;
+            while ((n = reader.Read(buffer, 0, chunk)) > 0)
+                result.Write(buffer, 0, n);
+            return result.ToArray();
         }
     }
 }

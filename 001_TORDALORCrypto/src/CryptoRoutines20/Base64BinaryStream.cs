@@ -46,6 +46,9 @@ namespace TORDALOR.Crypto.CryptoRoutines20
         //флаг последней операции чтения
         private bool LastOperationIsRead;
 
+        //флаг конца данных Base64 при чтении
+        private bool m_Base64End;
+
         /// <summary>
         /// Конструктор класса
         /// </summary>
@@ -157,6 +160,7 @@ namespace TORDALOR.Crypto.CryptoRoutines20
                 }
                 m_Stream.Position = value;
                 m_StreamType = StreamType.Unknown;
+                m_Base64End = false;
                 m_InputBytes = m_OutputBytes = 0;
                 m_buffer.Clear();
             }
@@ -447,6 +451,10 @@ namespace TORDALOR.Crypto.CryptoRoutines20
                                 }
                             case ConvertType.ToBase64:
                                 {
+                                    if (m_Base64End)
+                                    {
+                                        break;
+                                    }
                                     // In ToBase64 read mode Base64 input is passed through as
                                     // text. The 'M' from detection is put back first.
                                     if (m_OutputBytes == 0)
@@ -469,6 +477,7 @@ namespace TORDALOR.Crypto.CryptoRoutines20
                                             )
                                         {
                                             readenCount = t;
+                                            m_Base64End = true;
                                             break;
                                         }
                                     }
@@ -504,6 +513,7 @@ namespace TORDALOR.Crypto.CryptoRoutines20
             m_StreamType = StreamType.Unknown;
             m_InputBytes = m_OutputBytes = 0;
             m_buffer.Clear();
+            m_Base64End = false;
             return m_Stream.Seek(offset, origin);
         }
 
