@@ -1,8 +1,10 @@
 using System;
 using System.Linq;
 using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Pkcs;
 using TORDALOR.Crypto;
 using TORDALOR.Crypto.FZ63;
 using Xunit;
@@ -84,6 +86,19 @@ namespace Crypto.Tests
                 Assert.Empty(errors);
             else
                 Assert.Contains("ExtendedKeyUsage", Assert.Single(errors).Message);
+        }
+
+        [Fact]
+        public void QualifiedRequestTakesUsagesFromEitherAttribute()
+        {
+            var usages = Pki.Exts(X509Extensions.KeyUsage, true, new KeyUsage(KeyUsage.DigitalSignature),
+                X509Extensions.ExtendedKeyUsage, false, new ExtendedKeyUsage(KeyPurposeID.IdKPClientAuth));
+            // DER sorts the set by encoding, so the longer attribute without usages is read last.
+            var other = Pki.Exts(X509Extensions.SubjectKeyIdentifier, false, new SubjectKeyIdentifier(new byte[64]));
+            var attrs = new DerSet(new AttributePkcs(PkcsObjectIdentifiers.Pkcs9AtExtensionRequest, new DerSet(usages)),
+                new AttributePkcs(BouncyCastleEx.MicrosoftObjectIdentifiers.Pkcs9AtExtendedCertificateAttributes, new DerSet(other)));
+            var request = new Pkcs10CertificationRequest(Pki.Sig, Name(Person), Pki.Key.Public, attrs, Pki.Key.Private);
+            Assert.Empty(Utils.CheckValidCertificateRequest(Pki.Pem(request.GetEncoded())));
         }
 
         [Theory]

@@ -907,7 +907,7 @@ namespace TORDALOR.Crypto.FZ63
                         X509Extension tmp = X509Extensions.GetInstance(attr.AttrValues[0]).GetExtension(X509Extensions.KeyUsage);
                         if (tmp != null && keyUsageExtension != null)
                             throw new FZ63Exception("В сертификате присутствует более одного дополнения KeyUsage (2.5.29.15).", FZ63Exception.SeverityType.Error);
-                        keyUsageExtension = tmp;
+                        keyUsageExtension = tmp ?? keyUsageExtension;
                     }
                 }
 
@@ -941,7 +941,7 @@ namespace TORDALOR.Crypto.FZ63
                         X509Extension tmp = X509Extensions.GetInstance(attr.AttrValues[0]).GetExtension(X509Extensions.ExtendedKeyUsage);
                         if (tmp != null && extendedKeyUsageExtension != null)
                             throw new FZ63Exception("В сертификате присутствует более одного дополнения ExtendedKeyUsage (2.5.29.37).", FZ63Exception.SeverityType.Error);
-                        extendedKeyUsageExtension = tmp;
+                        extendedKeyUsageExtension = tmp ?? extendedKeyUsageExtension;
                     }
                 }
 
