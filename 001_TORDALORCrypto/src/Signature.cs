@@ -28,30 +28,34 @@ namespace TORDALOR.Crypto
 		{
 			uint keySpec = 0;
 
-			CCryptProv provider = new CCryptProv();
-			// keySpec comes back from the provider and selects which key in the container signs.
-			// The second argument is 1 when the UseCache setting is on.
-			ThrowIfFailed(provider.Initialize(certificate, Properties.Settings.Default.UseCache ? (uint)1 : (uint)0, out keySpec));
-
-			CCryptGOST3411Hash hash = new CCryptGOST3411Hash();
-			ThrowIfFailed(hash.Initialize(provider));
-
-			// Reads in 32 KB chunks, so memory use stays bounded whatever the stream length.
-			byte[] seg = new byte[32768];
-			while (true)
+			using (CCryptProv provider = new CCryptProv())
 			{
-				int num = data.Read(seg, 0, seg.Length);
-				if (num <= 0)
+				// keySpec comes back from the provider and selects which key in the container signs.
+				// The second argument is 1 when the UseCache setting is on.
+				ThrowIfFailed(provider.Initialize(certificate, Properties.Settings.Default.UseCache ? (uint)1 : (uint)0, out keySpec));
+
+				using (CCryptGOST3411Hash hash = new CCryptGOST3411Hash())
 				{
-					break;
+					ThrowIfFailed(hash.Initialize(provider));
+
+					// Reads in 32 KB chunks, so memory use stays bounded whatever the stream length.
+					byte[] seg = new byte[32768];
+					while (true)
+					{
+						int num = data.Read(seg, 0, seg.Length);
+						if (num <= 0)
+						{
+							break;
+						}
+						ThrowIfFailed(hash.AddData(seg, (uint)num, 0));
+					}
+
+					byte[] signature;
+					ThrowIfFailed(hash.Sign(out signature, 0, keySpec));
+
+					return signature;
 				}
-				ThrowIfFailed(hash.AddData(seg, (uint)num, 0));
 			}
-
-			byte[] signature;
-			ThrowIfFailed(hash.Sign(out signature, 0, keySpec));
-
-			return signature;
 		}
 
 		/// <summary>
@@ -62,17 +66,21 @@ namespace TORDALOR.Crypto
 		{
 			uint keySpec = 0;
 
-			CCryptProv provider = new CCryptProv();
-			ThrowIfFailed(provider.Initialize(certificate, Properties.Settings.Default.UseCache ? (uint)1 : (uint)0, out keySpec));
+			using (CCryptProv provider = new CCryptProv())
+			{
+				ThrowIfFailed(provider.Initialize(certificate, Properties.Settings.Default.UseCache ? (uint)1 : (uint)0, out keySpec));
 
-			CCryptGOST3411Hash hash = new CCryptGOST3411Hash();
-			ThrowIfFailed(hash.Initialize(provider));
-			ThrowIfFailed(hash.SetValue(hashValue));
+				using (CCryptGOST3411Hash hash = new CCryptGOST3411Hash())
+				{
+					ThrowIfFailed(hash.Initialize(provider));
+					ThrowIfFailed(hash.SetValue(hashValue));
 
-			byte[] signature;
-			ThrowIfFailed(hash.Sign(out signature, 0, keySpec));
+					byte[] signature;
+					ThrowIfFailed(hash.Sign(out signature, 0, keySpec));
 
-			return signature;
+					return signature;
+				}
+			}
 		}
 
 		/// <summary>
