@@ -345,9 +345,9 @@ namespace TORDALOR.Crypto
 			}
 
 			int[] extraInfo = oidInfo.ExtraInfo();
-			// Unlike FindPublicKeyAlgorithmOid, this requires exactly one extra-info value, so
-			// signature entries carrying more values are rejected with NTE_BAD_ALGID.
-			if (extraInfo == null || extraInfo.Length != 1)
+			// As in FindPublicKeyAlgorithmOid, only the first extra-info value is used, and any
+			// further values are ignored.
+			if (extraInfo == null || extraInfo.Length < 1)
 			{
 				return WinError.NTE_BAD_ALGID;
 			}
