@@ -62,62 +62,71 @@ namespace TORDALOR.UpdateServiceProxy.Common.ProductInfoCatalog
 
 		public IEnumerable<IProductInfo> GetAllProductsInfo()
 		{
-			var infos = new List<IProductInfo>();
-			if (ProductsInfo.With(p => p.ProductInfoCollection).IsNull())
-				return infos;
-
-			foreach (var productInfo in ProductsInfo.ProductInfoCollection)
+			lock (_lockObject)
 			{
-				infos.AddRange(productInfo.VersionInfoCollection.Select(v => BuildProductInfo(productInfo.Name, v)).Cast<IProductInfo>());
-			}
+				var infos = new List<IProductInfo>();
+				if (ProductsInfo.With(p => p.ProductInfoCollection).IsNull())
+					return infos;
 
-			return infos;
+				foreach (var productInfo in ProductsInfo.ProductInfoCollection)
+				{
+					infos.AddRange(productInfo.VersionInfoCollection.Select(v => BuildProductInfo(productInfo.Name, v)).Cast<IProductInfo>());
+				}
+
+				return infos;
+			}
 		}
 
 		public void AddProductInfo(string productName, string productVersion, System.DateTime? releaseDate)
 		{
-			var productInfoProxy = ProductsInfo.ProductInfoCollection.FirstOrDefault(c => c.Name == productName);
-			// A known product gets the new version appended. A version already listed is added
-			// again, not merged.
-			if(productInfoProxy.IsNotNull() && !productVersion.IsNullEmpty() )
+			lock (_lockObject)
 			{
-				productInfoProxy.VersionInfoCollection.Add(new VersionInfoXmlProxy
-				                                           	{
-				                                           		Number = productVersion,
-				                                           		ReleaseDate = releaseDate.HasValue ? releaseDate.Value.ToShortDateString() : null
-				                                           	});
-			}
-			else if(!productName.IsNullEmpty() && !productVersion.IsNullEmpty())
-			{
-				ProductsInfo.ProductInfoCollection.Add(new ProductInfoXmlProxy
-				                                       	{
-				                                       		Name = productName,
-				                                       		VersionInfoCollection = new List<VersionInfoXmlProxy>
-				                                       		                        	{
-				                                       		                        		new VersionInfoXmlProxy
-				                                       		                        			{
-				                                       		                        				Number = productVersion,
-				                                       		                        				ReleaseDate = releaseDate.HasValue ? releaseDate.Value.ToShortDateString() : null
-				                                       		                        			}
-				                                       		                        	}
-				                                       	});
-			}
+				var productInfoProxy = ProductsInfo.ProductInfoCollection.FirstOrDefault(c => c.Name == productName);
+				// A known product gets the new version appended. A version already listed is added
+				// again, not merged.
+				if(productInfoProxy.IsNotNull() && !productVersion.IsNullEmpty() )
+				{
+					productInfoProxy.VersionInfoCollection.Add(new VersionInfoXmlProxy
+					                                           	{
+					                                           		Number = productVersion,
+					                                           		ReleaseDate = releaseDate.HasValue ? releaseDate.Value.ToShortDateString() : null
+					                                           	});
+				}
+				else if(!productName.IsNullEmpty() && !productVersion.IsNullEmpty())
+				{
+					ProductsInfo.ProductInfoCollection.Add(new ProductInfoXmlProxy
+					                                       	{
+					                                       		Name = productName,
+					                                       		VersionInfoCollection = new List<VersionInfoXmlProxy>
+					                                       		                        	{
+					                                       		                        		new VersionInfoXmlProxy
+					                                       		                        			{
+					                                       		                        				Number = productVersion,
+					                                       		                        				ReleaseDate = releaseDate.HasValue ? releaseDate.Value.ToShortDateString() : null
+					                                       		                        			}
+					                                       		                        	}
+					                                       	});
+				}
 
-			// The file is rewritten even when nothing was added because the name or version was
-			// empty.
-			SaveToXML();
+				// The file is rewritten even when nothing was added because the name or version was
+				// empty.
+				SaveToXML();
+			}
 		}
 
 		public void DeleteProductInfo(IProductInfo productInfo)
 		{
-			var product = ProductsInfo.ProductInfoCollection.FirstOrDefault(p => p.Name == productInfo.ProductName);
-			if(product.IsNull())
-				return;
+			lock (_lockObject)
+			{
+				var product = ProductsInfo.ProductInfoCollection.FirstOrDefault(p => p.Name == productInfo.ProductName);
+				if(product.IsNull())
+					return;
 
-			// This removes every entry with that number. The product entry stays even when no
-			// versions are left.
-			product.VersionInfoCollection.RemoveAll(v => v.Number == productInfo.ProductVersion.ToString());
-			SaveToXML();
+				// This removes every entry with that number. The product entry stays even when no
+				// versions are left.
+				product.VersionInfoCollection.RemoveAll(v => v.Number == productInfo.ProductVersion.ToString());
+				SaveToXML();
+			}
 		}
 
 		ProductsInfoXmlProxy LoadProductsInfo()
