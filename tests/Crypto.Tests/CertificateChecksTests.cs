@@ -6,7 +6,7 @@ using BcCert = Org.BouncyCastle.X509.X509Certificate;
 
 namespace Crypto.Tests
 {
-    /// <summary>C16: root and cross checks on BouncyCastle certificates; the signature check reads the handle (Windows only).</summary>
+    /// <summary>Root and cross checks on BouncyCastle certificates; the signature check reads the handle (Windows only).</summary>
     public class CertificateChecksTests
     {
         static readonly X509Name Root = new X509Name("CN=Root CA,O=Test");

@@ -159,7 +159,7 @@ namespace UI.Tests
         }
 
         [Fact]
-        public void U1_LicenceCheckReadsTheSerialFromTheRegistry()
+        public void LicenceCheckReadsTheSerialFromTheRegistry()
         {
             string code = MSIProductCodeAttribute.MSIProductCode(Product.TORDALORClient3);
             Assert.Equal("{4DF2EBC7-78FF-4537-AA76-B55605A63535}", code);
@@ -172,7 +172,7 @@ namespace UI.Tests
         [Theory]
         [InlineData(null, "LicenseStatusDisabled")]
         [InlineData(Malformed, "LicenseStatusError")]
-        public void U2_LicenceDialogShowsTheState(string serial, string state)
+        public void LicenceDialogShowsTheState(string serial, string state)
         {
             WithSerial(Product.TORDALORClientPFR, serial, () =>
             {
@@ -188,7 +188,7 @@ namespace UI.Tests
         }
 
         [Fact]
-        public void U3_LicenceListShowsEachProductsState()
+        public void LicenceListShowsEachProductsState()
         {
             string[][] rows = null;
             WithSerial(Product.TORDALORClientPFR, Malformed, () =>
@@ -205,7 +205,7 @@ namespace UI.Tests
         }
 
         [Fact]
-        public void U3_AddNewLicenceButtonKeepsTheListOpen()
+        public void AddNewLicenceButtonKeepsTheListOpen()
         {
             bool open = false;
             WhenOpen<LicensesBox>(box =>
@@ -219,7 +219,7 @@ namespace UI.Tests
         }
 
         [Fact]
-        public void U4_PickerListsNarrowsAndSelects()
+        public void PickerListsNarrowsAndSelects()
         {
             var valid = new List<X509IssuerSerial> { IssuerSerial(c.A), IssuerSerial(c.B) };
             using (var dlg = new Picker(Picker.StoreType.All, true, true, valid, new X509Certificate2Collection(c.C)))
@@ -251,7 +251,7 @@ namespace UI.Tests
         }
 
         [Fact]
-        public void U4_KeysCarrierListsTheCertificateAContainerHolds()
+        public void KeysCarrierListsTheCertificateAContainerHolds()
         {
             string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "uitest-csp-" + c.Token), name = c.Name("cont");
             Environment.SetEnvironmentVariable("CSP_CONTAINERS_DIR", dir);
@@ -283,7 +283,7 @@ namespace UI.Tests
         }
 
         [Fact]
-        public void U5_CertificateBoxFindsByThumbprint()
+        public void CertificateBoxFindsByThumbprint()
         {
             using (var form = new Form())
             {
@@ -302,7 +302,7 @@ namespace UI.Tests
         }
 
         [Fact]
-        public void U6_GridWithContainerKeepsContainerColumns()
+        public void GridWithContainerKeepsContainerColumns()
         {
             using (var form = new Form())
             {
@@ -323,7 +323,7 @@ namespace UI.Tests
         }
 
         [Fact]
-        public void U7_StepIndicatorHighlightsOneStep()
+        public void StepIndicatorHighlightsOneStep()
         {
             var indicator = new WizardStepIndicator { ForeColor = Color.Gray };
             indicator.Add("Шаг 1");
@@ -342,7 +342,7 @@ namespace UI.Tests
         }
 
         [Fact]
-        public void U8_GridDrawsHeaderImageDisabledCheckBoxAndLink()
+        public void GridDrawsHeaderImageDisabledCheckBoxAndLink()
         {
             using (var form = new Form { ClientSize = new Size(300, 120) })
             using (var red = new Bitmap(8, 8))
@@ -375,7 +375,7 @@ namespace UI.Tests
         }
 
         [Fact]
-        public void U9_MessageBoxesAndResourceNames()
+        public void MessageBoxesAndResourceNames()
         {
             Answer(DialogResult.Yes);
             Assert.True(TORDALOR.Utility.WinForms.MessageBox.YesNo(null, "?"));

@@ -584,10 +584,10 @@ namespace TORDALOR.UI.WinForms
 					return certificates[0];
 				}
 			}
-			catch ( CryptographicException ) // note: see TORDALOR#62126
+			catch ( CryptographicException )
 			{
 			}
-			catch ( System.Security.SecurityException ) // note: see TORDALOR#62126
+			catch ( System.Security.SecurityException )
 			{
 			}
 			finally
