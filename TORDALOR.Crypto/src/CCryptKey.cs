@@ -191,9 +191,9 @@ namespace TORDALOR.Crypto
             if (!NativeMethods.CryptEncrypt(m_hKey, Hash.GetHandle, true, 0, pbCipherText,
                 ref dwCipherTextLen, BufLen))
             {
-                // On error 234 the length written back into dwCipherTextLen is used as the new
+                // On ERROR_MORE_DATA the length written back into dwCipherTextLen is used as the new
                 // buffer size for one retry.
-                if (234 == System.Runtime.InteropServices.Marshal.GetLastWin32Error())
+                if (WinError.ERROR_MORE_DATA == System.Runtime.InteropServices.Marshal.GetLastWin32Error())
                 {
                     BufLen = dwCipherTextLen;
                     dwCipherTextLen = (uint)pbPlainText.Length;
@@ -276,14 +276,14 @@ namespace TORDALOR.Crypto
             if (m_hKey == null || m_hKey.IsInvalid || m_hKey.IsClosed)
                 throw new ObjectDisposedException("m_hKey");
 
-            // On error 234 the array is grown to the reported length and the export is tried once
+            // On ERROR_MORE_DATA the array is grown to the reported length and the export is tried once
             // more. The final resize trims a guess that was too large.
             uint dwDataLen = 100; // an initial guess
             pbData = new byte[dwDataLen];
 
             if (!NativeMethods.CryptExportKey(m_hKey, ExpKey.GetHandle, WinCrypt.SIMPLEBLOB, dwFlags, pbData, ref dwDataLen))
             {
-                if (234 == System.Runtime.InteropServices.Marshal.GetLastWin32Error())
+                if (WinError.ERROR_MORE_DATA == System.Runtime.InteropServices.Marshal.GetLastWin32Error())
                 {
                     // more data than expected!!
                     // resize the array to the required length
@@ -320,7 +320,7 @@ namespace TORDALOR.Crypto
             if (!NativeMethods.CryptExportKey(m_hKey, ExpKey.GetHandle, WinCrypt.PUBLICKEYBLOB,
                 dwFlags, pbData, ref dwDataLen))
             {
-                if (234 == System.Runtime.InteropServices.Marshal.GetLastWin32Error())
+                if (WinError.ERROR_MORE_DATA == System.Runtime.InteropServices.Marshal.GetLastWin32Error())
                 {
                     // more data than expected!!
                     // resize the array to the required length
@@ -366,7 +366,7 @@ namespace TORDALOR.Crypto
             if (!NativeMethods.CryptExportKey(m_hKey, ExpKey.GetHandle, WinCrypt.PRIVATEKEYBLOB,
                 dwFlags, pbData, ref dwDataLen))
             {
-                if (234 == System.Runtime.InteropServices.Marshal.GetLastWin32Error())
+                if (WinError.ERROR_MORE_DATA == System.Runtime.InteropServices.Marshal.GetLastWin32Error())
                 {
                     // more data than expected!!
                     // resize the array to the required length
@@ -431,7 +431,7 @@ namespace TORDALOR.Crypto
             if (m_hKey == null || m_hKey.IsInvalid || m_hKey.IsClosed)
                 throw new ObjectDisposedException("m_hKey");
 
-            // Starts with room for 256 characters. On error 234 the capacity grows to the reported
+            // Starts with room for 256 characters. On ERROR_MORE_DATA the capacity grows to the reported
             // length and the call is retried once.
             uint dwDataLen = 256;
             System.Text.StringBuilder sb = new System.Text.StringBuilder((int)dwDataLen);
@@ -440,7 +440,7 @@ namespace TORDALOR.Crypto
 
             if (!NativeMethods.CryptGetKeyParam_LPSTR(m_hKey, dwParam, sb, ref dwDataLen, dwFlags))
             {
-                if (234 == System.Runtime.InteropServices.Marshal.GetLastWin32Error())
+                if (WinError.ERROR_MORE_DATA == System.Runtime.InteropServices.Marshal.GetLastWin32Error())
                 {
                     sb.EnsureCapacity((int)dwDataLen);
 
