@@ -193,10 +193,10 @@ namespace TORDALOR.Crypto
             uint dwCertEncodingType = (uint)System.Runtime.InteropServices.Marshal.ReadInt32(Certificate.Handle);
             // pCertInfo is the fourth pointer-sized field, because dwCertEncodingType is padded to
             // pointer size. That puts it at offset 24 in a 64-bit process and 12 in a 32-bit one.
-            IntPtr i = System.Runtime.InteropServices.Marshal.ReadIntPtr(Certificate.Handle, (int)(System.IntPtr.Size + System.IntPtr.Size + System.IntPtr.Size));
+            IntPtr pCertInfo = System.Runtime.InteropServices.Marshal.ReadIntPtr(Certificate.Handle, System.IntPtr.Size + System.IntPtr.Size + System.IntPtr.Size);
             // The skipped CERT_INFO fields come to ten pointer-sized slots plus 16 bytes for the
             // two FILETIMEs. That is 96 bytes in a 64-bit process and 56 in a 32-bit one.
-            IntPtr pPublicKeyInfo = new IntPtr(i.ToInt64() + System.IntPtr.Size + System.IntPtr.Size + System.IntPtr.Size + System.IntPtr.Size + System.IntPtr.Size + System.IntPtr.Size + 4 + 4 + 4 + 4 + System.IntPtr.Size + System.IntPtr.Size + System.IntPtr.Size + System.IntPtr.Size);
+            IntPtr pPublicKeyInfo = new IntPtr(pCertInfo.ToInt64() + System.IntPtr.Size + System.IntPtr.Size + System.IntPtr.Size + System.IntPtr.Size + System.IntPtr.Size + System.IntPtr.Size + 4 + 4 + 4 + 4 + System.IntPtr.Size + System.IntPtr.Size + System.IntPtr.Size + System.IntPtr.Size);
             // The address points into the certificate's native memory, so Certificate must stay
             // alive until this call returns.
             return HCRYPTKEY.CryptImportPublicKeyInfo(Prov.GetHandle, dwCertEncodingType, pPublicKeyInfo, out m_hKey);

@@ -496,11 +496,8 @@ namespace TORDALOR.Crypto
 
         public int GetAlgId(out uint pAlgId)
         {
-            uint dwDataLen = 0;
             // KP_ALGID is read as a DWORD. pAlgId is set even when the call fails.
-            int hr = GetParam(WinCrypt.KP_ALGID, out dwDataLen, 0);
-            pAlgId = dwDataLen;
-            return hr;
+            return GetParam(WinCrypt.KP_ALGID, out pAlgId, 0);
         }
 
         public int SetAlgId(uint AlgId, uint dwFlags)

@@ -12,7 +12,7 @@ namespace TORDALOR.Crypto
 
         public int Enum(uint dwGroupId)
         {
-            NativeMethods.PFN_CRYPT_ENUM_OID_INFO dwgi = (IntPtr pInfo, 
+            NativeMethods.PFN_CRYPT_ENUM_OID_INFO callback = (IntPtr pInfo, 
                 IntPtr pvArg) =>
                 {
                     _info.SetHandle(pInfo);
@@ -20,7 +20,7 @@ namespace TORDALOR.Crypto
                 };
             // A false result, as when OnOidInfo returns false to stop early, is reported as
             // S_FALSE rather than as an error.
-            if (NativeMethods.CryptEnumOIDInfo(dwGroupId, 0, IntPtr.Zero, dwgi) == false)
+            if (NativeMethods.CryptEnumOIDInfo(dwGroupId, 0, IntPtr.Zero, callback) == false)
             {
                 return (int)WinError.S_FALSE;
             }

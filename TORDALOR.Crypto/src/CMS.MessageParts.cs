@@ -90,7 +90,7 @@ namespace TORDALOR.Crypto
 					IntPtr pSignedEncodeInfo = StructureToPtr(SignedEncodeInfo, PointersToRelease);
 
 					uint dataSize = 0;
-					uint pcbContent = 0;
+					uint paramIndex = 0;
 					using (
 						HCRYPTMSG msg =
 						NativeMethods.CryptMsgOpenToEncode(
@@ -123,7 +123,7 @@ namespace TORDALOR.Crypto
 						if (!NativeMethods.CryptMsgGetParam(
 							msg,
 							(uint)CryptMsgParamType.CMSG_CONTENT_PARAM,
-							pcbContent,
+							paramIndex,
 							result,
 							ref dataSize
 							)
@@ -136,7 +136,7 @@ namespace TORDALOR.Crypto
 						if (!NativeMethods.CryptMsgGetParam(
 							msg,
 							(uint)CryptMsgParamType.CMSG_CONTENT_PARAM,
-							pcbContent,
+							paramIndex,
 							result,
 							ref dataSize
 							)
@@ -246,7 +246,7 @@ namespace TORDALOR.Crypto
 							if (!NativeMethods.CryptMsgGetParam(
 								msg,
 								(uint)CryptMsgParamType.CMSG_ENCODED_MESSAGE,
-								pcbContent,
+								paramIndex,
 								result,
 								ref dataSize
 								)
@@ -259,7 +259,7 @@ namespace TORDALOR.Crypto
 							if (!NativeMethods.CryptMsgGetParam(
 								msg,
 								(uint)CryptMsgParamType.CMSG_ENCODED_MESSAGE,
-								pcbContent,
+								paramIndex,
 								result,
 								ref dataSize
 								)
@@ -291,7 +291,7 @@ namespace TORDALOR.Crypto
 					IntPtr pSignedEncodeInfo = StructureToPtr(SignedEncodeInfo, PointersToRelease);
 
 					uint dataSize = 0;
-					uint pcbContent = 0;
+					uint paramIndex = 0;
 					using (
 						HCRYPTMSG msg =
 						NativeMethods.CryptMsgOpenToEncode(
@@ -320,7 +320,7 @@ namespace TORDALOR.Crypto
 						if (!NativeMethods.CryptMsgGetParam(
 							msg,
 							(uint)CryptMsgParamType.CMSG_CONTENT_PARAM,
-							pcbContent,
+							paramIndex,
 							EmptyMessage,
 							ref dataSize
 							)
@@ -334,7 +334,7 @@ namespace TORDALOR.Crypto
 						if (!NativeMethods.CryptMsgGetParam(
 							msg,
 							(uint)CryptMsgParamType.CMSG_CONTENT_PARAM,
-							pcbContent,
+							paramIndex,
 							EmptyMessage,
 							ref dataSize
 							)
@@ -690,12 +690,12 @@ namespace TORDALOR.Crypto
 						ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
 					}
 					uint dataSize = 0;
-					uint pcbContent = 0;
+					uint paramIndex = 0;
 					result = null;
 					if (!NativeMethods.CryptMsgGetParam(
 						msg,
 						(uint)CryptMsgParamType.CMSG_ENCODED_MESSAGE,
-						pcbContent,
+						paramIndex,
 						result,
 						ref dataSize
 						)
@@ -708,7 +708,7 @@ namespace TORDALOR.Crypto
 					if (!NativeMethods.CryptMsgGetParam(
 						msg,
 						(uint)CryptMsgParamType.CMSG_ENCODED_MESSAGE,
-						pcbContent,
+						paramIndex,
 						result,
 						ref dataSize
 						)

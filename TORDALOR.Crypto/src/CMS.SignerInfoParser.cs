@@ -714,11 +714,11 @@ namespace TORDALOR.Crypto
                         // caller-supplied set is searched only if they give no match, matching on
                         // the signer's issuer and serial number.
                         if (tsaCertificate == null && certificates != null) {
-                            var store = new Org.BouncyCastle.X509.Store.X509CertStoreSelector();
-                            store.Issuer = ((Org.BouncyCastle.X509.Store.X509CertStoreSelector)TimeStampToken.SignerID).Issuer;
-                            store.SerialNumber = ((Org.BouncyCastle.X509.Store.X509CertStoreSelector)TimeStampToken.SignerID).SerialNumber;
+                            var selector = new Org.BouncyCastle.X509.Store.X509CertStoreSelector();
+                            selector.Issuer = ((Org.BouncyCastle.X509.Store.X509CertStoreSelector)TimeStampToken.SignerID).Issuer;
+                            selector.SerialNumber = ((Org.BouncyCastle.X509.Store.X509CertStoreSelector)TimeStampToken.SignerID).SerialNumber;
                             foreach (Org.BouncyCastle.X509.X509Certificate cert in certificates) {
-                                if (store.Match(cert)) {
+                                if (selector.Match(cert)) {
                                     tsaCertificate = cert;
                                     break;
                                 }

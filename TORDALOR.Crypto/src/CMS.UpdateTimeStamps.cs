@@ -433,14 +433,14 @@ namespace TORDALOR.Crypto {
     if( pointersToRelease == null )
      throw new ArgumentNullException( "pointersToRelease" );
 
-    int dictSize = 0;
+    int totalValueLength = 0;
     List<byte[]> encBytes = new List<byte[]>( attribute.AttrValues.Count );
     foreach( Asn1Encodable encodedAttribute in attribute.AttrValues ) {
      byte[] encAttribute = encodedAttribute.GetEncoded();
      // Values with an empty encoding are dropped, so cValue counts only the non-empty values.
      if( encAttribute.Length > 0 ) {
       encBytes.Add( encAttribute );
-      dictSize += encAttribute.Length;
+      totalValueLength += encAttribute.Length;
      }
     }
 
@@ -448,7 +448,7 @@ namespace TORDALOR.Crypto {
     rAttribute.pszObjId = attribute.AttrType.Id;
     rAttribute.cValue = (uint) encBytes.Count;
     // rgValue stays IntPtr.Zero when no values remain, which matches cValue being 0.
-    rAttribute.rgValue = dictSize > 0 ? AllocHGlobal( dictSize * Marshal.SizeOf( typeof( CRYPT_DATA_BLOB ) ), pointersToRelease ) : IntPtr.Zero;
+    rAttribute.rgValue = totalValueLength > 0 ? AllocHGlobal( totalValueLength * Marshal.SizeOf( typeof( CRYPT_DATA_BLOB ) ), pointersToRelease ) : IntPtr.Zero;
     for( int j = 0; j < encBytes.Count; j++ ) {
      byte[] encAttribute = encBytes[j];
      CRYPT_DATA_BLOB blob;

@@ -218,24 +218,24 @@ namespace TORDALOR.Crypto
 
                 Stack<_CMS.PtrToRelease> ptrsToRelease = new Stack<_CMS.PtrToRelease>();
 
-                IntPtr pbData_certs;
-                UInt32 cbData_certs = 0;
+                IntPtr pSignerIndex;
+                UInt32 signerCount = 0;
                 // CMSG_SIGNER_COUNT_PARAM returns a DWORD, so the output size is fixed at 4 bytes.
                 UInt32 cbData = 4;
 
-                if (!NativeMethods.CryptMsgGetParam(HCRYPTMSG, NativeMethods.CMSG_SIGNER_COUNT_PARAM, 0, ref cbData_certs, ref cbData))
+                if (!NativeMethods.CryptMsgGetParam(HCRYPTMSG, NativeMethods.CMSG_SIGNER_COUNT_PARAM, 0, ref signerCount, ref cbData))
                 {
                     ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
                 }
 
-                pbData_certs = AllocHGlobal(IntPtr.Size, ptrsToRelease);
-                Marshal.WriteIntPtr(pbData_certs, IntPtr.Zero);
+                pSignerIndex = AllocHGlobal(IntPtr.Size, ptrsToRelease);
+                Marshal.WriteIntPtr(pSignerIndex, IntPtr.Zero);
                 // Signer index 0 is deleted on every pass, because each deletion shifts the
-                // remaining signers down by one. After cbData_certs passes the message holds no
+                // remaining signers down by one. After signerCount passes the message holds no
                 // signers.
-                for (uint i = 0; i < cbData_certs; i++)
+                for (uint i = 0; i < signerCount; i++)
                 {
-                    if (!NativeMethods.CryptMsgControl(HCRYPTMSG, (uint)0, NativeMethods.CMSG_CTRL_DEL_SIGNER, pbData_certs))
+                    if (!NativeMethods.CryptMsgControl(HCRYPTMSG, (uint)0, NativeMethods.CMSG_CTRL_DEL_SIGNER, pSignerIndex))
                     {
                         ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
                     }
@@ -271,7 +271,7 @@ namespace TORDALOR.Crypto
                 // deletion contribute zero bytes, so they simply vanish from the concatenation.
                 foreach (CMS.Signature sig in Signatures)
                 {
-                    Byte[] data = this.DeleteSignature2(sig, DeleteSignatures);
+                    Byte[] data = this.EncodeSignerInfoWithoutDeleted(sig, DeleteSignatures);
 
                     newCONTENT_INFO.Write(data, 0, data.Length);
                 }
@@ -333,7 +333,7 @@ namespace TORDALOR.Crypto
             /// DeleteSignatures removed at any depth. Signature itself being listed yields an empty
             /// array. Signatures are matched by ID only.
             /// </summary>
-            private Byte[] DeleteSignature2(CMS.Signature Signature, List<CMS.Signature> DeleteSignatures)
+            private Byte[] EncodeSignerInfoWithoutDeleted(CMS.Signature Signature, List<CMS.Signature> DeleteSignatures)
             {
                  if (CMS.TraceMethod != null)
                     CMS.TraceMethod(String.Format("[{0}] > [{1}] - ", System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.ToString(), System.Reflection.MethodInfo.GetCurrentMethod().ToString()));
@@ -409,12 +409,12 @@ namespace TORDALOR.Crypto
                             // info cannot be rebuilt.
                             if (CounterSignature == null)
                             {
-                                throw new Exception("DeleteSignature2(): Can not find Countersignature by index");
+                                throw new Exception("EncodeSignerInfoWithoutDeleted(): Can not find Countersignature by index");
                             }
 
                             Byte[] SignerInfo2 = new byte[(int)Attr_newValue.cbData];
                             Marshal.Copy(Attr_newValue.pbData, SignerInfo2, 0, SignerInfo2.Length);
-                            SignerInfo2 = this.DeleteSignature2(CounterSignature, DeleteSignatures);
+                            SignerInfo2 = this.EncodeSignerInfoWithoutDeleted(CounterSignature, DeleteSignatures);
                             // A countersignature that came back empty was deleted and is left out
                             // of the new value list.
                             if (SignerInfo2.Length != 0)

@@ -38,13 +38,13 @@ namespace TORDALOR.Crypto
         {
             key = null;
             iv = null;
-            uint hMyCrypt;
+            uint keySpec;
             CCryptProv hMyProv = new CCryptProv();
             // The UseCache setting is passed to the provider as 1 or 0.
-            ThrowIfFailed(hMyProv.Initialize(sender, Settings.Default.UseCache ? 1u : 0u, out hMyCrypt));
+            ThrowIfFailed(hMyProv.Initialize(sender, Settings.Default.UseCache ? 1u : 0u, out keySpec));
 
             CCryptUserKey myKey = new CCryptUserKey();
-            ThrowIfFailed(myKey.Initialize(hMyProv, hMyCrypt));
+            ThrowIfFailed(myKey.Initialize(hMyProv, keySpec));
 
             CCryptImportKey cRecipientPublicKey = new CCryptImportKey();
             // The recipient key is imported with the sender's own key, so the export below is
@@ -93,13 +93,13 @@ namespace TORDALOR.Crypto
         /// <param name="lenght">Длина расшифрованных данных</param>
         public static void Decrypt(byte[] senderPublicKey, X509Certificate2 recipient, byte[] key, byte[] iv, Stream inData, Stream outData, long lenght)
         {
-            uint hMyCrypt;
+            uint keySpec;
             CCryptProv hMyProv = new CCryptProv();
             // The duplicated UseCache test gives the same result as a single test.
-            ThrowIfFailed(hMyProv.Initialize(recipient, Settings.Default.UseCache && Settings.Default.UseCache ? 1u : 0u, out hMyCrypt));
+            ThrowIfFailed(hMyProv.Initialize(recipient, Settings.Default.UseCache && Settings.Default.UseCache ? 1u : 0u, out keySpec));
 
             CCryptUserKey myKey = new CCryptUserKey();
-            ThrowIfFailed(myKey.Initialize(hMyProv, hMyCrypt));
+            ThrowIfFailed(myKey.Initialize(hMyProv, keySpec));
 
             CCryptImportKey cSenderPublicKey = new CCryptImportKey();
             ThrowIfFailed(cSenderPublicKey.Initialize(hMyProv, senderPublicKey, myKey, 0));
@@ -172,12 +172,12 @@ namespace TORDALOR.Crypto
             // gives an empty keys array and a key no one can unwrap.
             keys = new byte[recipientPublicKeys.Length][];
             iv = null;
-            uint hMyCrypt;
+            uint keySpec;
             CCryptProv hMyProv = new CCryptProv();
-            ThrowIfFailed(hMyProv.Initialize(sender, Settings.Default.UseCache ? 1u : 0u, out hMyCrypt));
+            ThrowIfFailed(hMyProv.Initialize(sender, Settings.Default.UseCache ? 1u : 0u, out keySpec));
 
             CCryptUserKey myKey = new CCryptUserKey();
-            ThrowIfFailed(myKey.Initialize(hMyProv, hMyCrypt));
+            ThrowIfFailed(myKey.Initialize(hMyProv, keySpec));
 
             // One random session key is shared by all recipients; the caller owns it and passes it
             // to Encrypt.

@@ -8,8 +8,8 @@ namespace TORDALOR.Crypto
     {
         public static String CreateRequest(String CN, String EKU)
         {
-            String csp = "";
-            return CreateRequest(CN, EKU, ref csp);
+            String containerName = "";
+            return CreateRequest(CN, EKU, ref containerName);
         }
 
         public static String CreateRequest(String Subject, String EKU, ref String ContainerName)
@@ -85,11 +85,11 @@ namespace TORDALOR.Crypto
                     csp.ExportPolicy = X509PrivateKeyExportFlags.XCN_NCRYPT_ALLOW_EXPORT_FLAG;
                 }
 
-                CX509CertificateRequestPkcs10 cert = new CX509CertificateRequestPkcs10();
+                CX509CertificateRequestPkcs10 request = new CX509CertificateRequestPkcs10();
 
                 // The empty template name means only the extensions added below go into the
                 // request.
-                cert.InitializeFromPrivateKey(MachineKeyset ?
+                request.InitializeFromPrivateKey(MachineKeyset ?
                     X509CertificateEnrollmentContext.ContextMachine : X509CertificateEnrollmentContext.ContextUser,
                     csp, "");
 
@@ -100,9 +100,9 @@ namespace TORDALOR.Crypto
                     X509KeyUsageFlags.XCN_CERT_KEY_ENCIPHERMENT_KEY_USAGE |
                     X509KeyUsageFlags.XCN_CERT_DATA_ENCIPHERMENT_KEY_USAGE);
 
-                cert.X509Extensions.Add((CX509Extension)cEku);
+                request.X509Extensions.Add((CX509Extension)cEku);
 
-                CObjectIds ekuHash = new CObjectIds();
+                CObjectIds ekuOids = new CObjectIds();
                 
                 // EKU is a comma-separated OID list; empty pieces such as from "a,,b" or a
                 // trailing comma are skipped, and a null EKU throws here.
@@ -110,30 +110,30 @@ namespace TORDALOR.Crypto
                 {
                     if (!String.IsNullOrEmpty(s))
                     {
-                        CObjectId hash = new CObjectId();
-                        hash.InitializeFromValue(s);
-                        ekuHash.Add(hash);
+                        CObjectId ekuOid = new CObjectId();
+                        ekuOid.InitializeFromValue(s);
+                        ekuOids.Add(ekuOid);
                     }                        
                 }
 
                 // The enhanced key usage extension is added only when at least one OID was given.
-                if (ekuHash.Count > 0)
+                if (ekuOids.Count > 0)
                 {
                     CX509ExtensionEnhancedKeyUsage cEkuEnh = new CX509ExtensionEnhancedKeyUsage();
-                    cEkuEnh.InitializeEncode(ekuHash);
-                    cert.X509Extensions.Add((CX509Extension)cEkuEnh);
+                    cEkuEnh.InitializeEncode(ekuOids);
+                    request.X509Extensions.Add((CX509Extension)cEkuEnh);
                 }
 
-                CX500DistinguishedName CN;
+                CX500DistinguishedName subjectName;
 
-                CN = new CX500DistinguishedName();
+                subjectName = new CX500DistinguishedName();
                 // Subject must be an X.500 string; encoding fails on a malformed name.
-                CN.Encode(Subject, X500NameFlags.XCN_CERT_NAME_STR_NONE);
+                subjectName.Encode(Subject, X500NameFlags.XCN_CERT_NAME_STR_NONE);
 
-                cert.Subject = CN;
+                request.Subject = subjectName;
 
                 IX509Enrollment Enrollment = new CX509Enrollment();
-                Enrollment.InitializeFromRequest(cert);
+                Enrollment.InitializeFromRequest(request);
 
                 Data = Enrollment.CreateRequest(EncodingType.XCN_CRYPT_STRING_BASE64);
                 

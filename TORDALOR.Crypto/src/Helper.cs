@@ -553,12 +553,12 @@ namespace TORDALOR.Crypto
     /// </summary>
     X509EnhancedKeyUsageExtension GetEnhancedKeyUsageExtension(X509Certificate2 cert)
     {
-      var collection = cert.Extensions.GetEnumerator();
-      while (collection.MoveNext())
+      var extensionEnumerator = cert.Extensions.GetEnumerator();
+      while (extensionEnumerator.MoveNext())
       {
-        if (collection.Current is X509EnhancedKeyUsageExtension)
+        if (extensionEnumerator.Current is X509EnhancedKeyUsageExtension)
         {
-          return (X509EnhancedKeyUsageExtension)collection.Current;
+          return (X509EnhancedKeyUsageExtension)extensionEnumerator.Current;
         }
       }
       return null;
@@ -621,8 +621,8 @@ namespace TORDALOR.Crypto
       {
         component = " " + component;
       }
-      int num1 = name.IndexOf(component);
-      if (num1 < 0)
+      int componentIndex = name.IndexOf(component);
+      if (componentIndex < 0)
       {
         // Fallback: the bare dotted OID followed by "=". oid.Value can be empty for an unknown
         // friendly name, which leaves just "=".
@@ -630,7 +630,7 @@ namespace TORDALOR.Crypto
         if (name.IndexOf(component) < 0)
           return string.Empty;
       }
-      else if (name.Substring(num1 + 1).IndexOf(component) >= 0)
+      else if (name.Substring(componentIndex + 1).IndexOf(component) >= 0)
       {
         component = " " + component;
       }

@@ -749,7 +749,7 @@ namespace TORDALOR.Crypto.FZ63
         /// </summary>
         private static bool CheckAttribute(string personType, string field, DerSequence derSequence, DerObjectIdentifier oid, string attrName, IsValidField vf, bool required = true)
         {
-            DerNumericString snils = null;
+            DerNumericString found = null;
 
             foreach (Org.BouncyCastle.Asn1.Asn1Set asn1Set in ((DerSequence)derSequence))
             {
@@ -759,18 +759,18 @@ namespace TORDALOR.Crypto.FZ63
                 if (curOid.Equals(oid))
                     if ((derSeq[1] is DerNumericString) && vf((DerNumericString)derSeq[1]))
                     {
-                        if (snils != null)
+                        if (found != null)
                             throw new FZ63Exception(string.Format("Поле \"{0}\" описывает {1} и содержит более одного экземпляра атрибута {2}.", field, personType, attrName), FZ63Exception.SeverityType.Error);
 
-                        snils = (DerNumericString)derSeq[1];
+                        found = (DerNumericString)derSeq[1];
                     }
                     else
                         throw new FZ63Exception(string.Format("Поле \"{0}\" описывает {1} и содержит атрибут {2} записанный в неправильном формате.", field, personType, attrName), FZ63Exception.SeverityType.Error);
             }
 
-            if (snils == null && required)
+            if (found == null && required)
                 throw new FZ63Exception(string.Format("Поле \"{0}\" описывает {1} и не содержит атрибут {2}.", field, personType, attrName), FZ63Exception.SeverityType.Error);
-            return snils != null;
+            return found != null;
         }
 
         /// <summary>
@@ -1103,10 +1103,10 @@ namespace TORDALOR.Crypto.FZ63
             if (certificate == null)
                 throw new ArgumentNullException("certificate");
 
-            var tmp = certificate.Extensions.GetEnumerator();
-            while (tmp.MoveNext())
+            var extensionEnumerator = certificate.Extensions.GetEnumerator();
+            while (extensionEnumerator.MoveNext())
             {
-                if (tmp.Current.Oid.Value == "1.2.643.100.111")
+                if (extensionEnumerator.Current.Oid.Value == "1.2.643.100.111")
                 {
                     return true;
                 }

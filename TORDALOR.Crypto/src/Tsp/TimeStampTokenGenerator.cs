@@ -165,8 +165,8 @@ namespace TORDALOR.Crypto.Tsp
                 }
 
                 // The TstInfo DER is wrapped as an octet string before signing.
-                var derTimeStampReq = new DerOctetString(tstInfo.GetDerEncoded());
-                var cmsSignedData = new CmsSignedData((byte[])CMS.SignTimeStampResponse(certificate, derTimeStampReq.GetEncoded(), encCerts, encCrls, signedAttr, unsignedAttr));
+                var derTstInfo = new DerOctetString(tstInfo.GetDerEncoded());
+                var cmsSignedData = new CmsSignedData(CMS.SignTimeStampResponse(certificate, derTstInfo.GetEncoded(), encCerts, encCrls, signedAttr, unsignedAttr));
                 return new TimeStampToken(cmsSignedData);
             }
             catch (CmsException e)
