@@ -21,8 +21,8 @@ namespace TORDALOR.Crypto
         public unsafe int Enum(CCryptProv prov)
         {
             uint cbSize;
-            uint dwFlags = 0x00000001U;	/*CRYPT_FIRST*/
-            uint dwParam = (uint)0x00000085;
+            uint dwFlags = NativeMethods.CRYPT_FIRST;
+            uint dwParam = WinCryptEx.PP_ENUM_CONTAINER_EXTENSION;
             IntPtr dwExtension;
             uint cbExtension;
             byte[] pbExtension = null;
@@ -89,7 +89,7 @@ namespace TORDALOR.Crypto
                     }
                 }
                 // Clearing CRYPT_FIRST makes each later call return the next entry.
-                dwFlags &= ~0x00000001U;
+                dwFlags &= ~NativeMethods.CRYPT_FIRST;
             }
             return 0;
         }

@@ -634,32 +634,32 @@ namespace TORDALOR.Crypto
 
         public int GetHashOid(out string Result)
         {
-            return GetParamLPSTR(103, out Result, 0);
+            return GetParamLPSTR(WinCryptEx.KP_HASHOID, out Result, 0);
         }
 
         public int SetHashOid(string Value)
         {
-            return SetParamLPSTR(103, Value, 0);
+            return SetParamLPSTR(WinCryptEx.KP_HASHOID, Value, 0);
         }
 
         public int GetDhOid(out string Result)
         {
-            return GetParamLPSTR(106, out Result, 0);
+            return GetParamLPSTR(WinCryptEx.KP_DHOID, out Result, 0);
         }
 
         public int SetDhOid(string Value)
         {
-            return SetParamLPSTR(106, Value, 0);
+            return SetParamLPSTR(WinCryptEx.KP_DHOID, Value, 0);
         }
 
         public int GetCipherOid(out string Result)
         {
-            return GetParamLPSTR(104, out Result, 0);
+            return GetParamLPSTR(WinCryptEx.KP_CIPHEROID, out Result, 0);
         }
 
         public int SetCipherOid(string Value)
         {
-            return SetParamLPSTR(104, Value, 0);
+            return SetParamLPSTR(WinCryptEx.KP_CIPHEROID, Value, 0);
         }
 
         /// <summary>

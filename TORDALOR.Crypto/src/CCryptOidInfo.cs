@@ -551,7 +551,7 @@ namespace TORDALOR.Crypto
 				// CryptEncodeObject has then written the required size into pcbEncoded, so the
 				// buffer is grown to that size and the call is made once more. Any other error is
 				// returned at once.
-				if (234L == Marshal.GetLastWin32Error())
+				if (WinError.ERROR_MORE_DATA == Marshal.GetLastWin32Error())
 				{
 					Array.Resize<byte>(ref pbEncoded, (int)pcbEncoded);
 					if (!NativeMethods.CryptEncodeObject(dwCertEncodingType,
@@ -603,7 +603,7 @@ namespace TORDALOR.Crypto
 			{
 				// Same retry as in Encode: on error 234, cbStructInfo now holds the size needed,
 				// the buffer is resized and the decode is tried once more.
-				if (234L == Marshal.GetLastWin32Error())
+				if (WinError.ERROR_MORE_DATA == Marshal.GetLastWin32Error())
 				{
 					Array.Resize<byte>(ref pvStructInfo, (int)cbStructInfo);
 					if (!NativeMethods.CryptDecodeObject(dwCertEncodingType,

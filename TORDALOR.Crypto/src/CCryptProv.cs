@@ -609,63 +609,63 @@ namespace TORDALOR.Crypto
         [DebuggerModuleName("atlcrypt.h")]
         public Int32 GetSelectContainer(out String szBuf, bool bFullyQualified)
         {
-            return GetParamLPSTR(110, out szBuf, (uint)(bFullyQualified ? 16 : 0));
+            return GetParamLPSTR(WinCryptEx.PP_SELECT_CONTAINER, out szBuf, bFullyQualified ? WinCryptEx.CRYPT_FQCN : 0);
         }
 
         [DebuggerActive]
         [DebuggerModuleName("atlcrypt.h")]
         public Int32 GetHashOid(out String szBuf)
         {
-            return GetParamLPSTR(dwParam: 92, pbData: out szBuf, dwFlags: 0);
+            return GetParamLPSTR(dwParam: WinCryptEx.PP_HASHOID, pbData: out szBuf, dwFlags: 0);
         }
 
         [DebuggerActive]
         [DebuggerModuleName("atlcrypt.h")]
         public Int32 SetHashOid(String Value)
         {
-            return SetParamLPSTR(92, Value, dwFlags: 0);
+            return SetParamLPSTR(WinCryptEx.PP_HASHOID, Value, dwFlags: 0);
         }
 
         [DebuggerActive]
         [DebuggerModuleName("atlcrypt.h")]
         public Int32 GetCipherOid(out String szBuf)
         {
-            return GetParamLPSTR(dwParam: 93, pbData: out szBuf, dwFlags: 0);
+            return GetParamLPSTR(dwParam: WinCryptEx.PP_CIPHEROID, pbData: out szBuf, dwFlags: 0);
         }
 
         [DebuggerActive]
         [DebuggerModuleName("atlcrypt.h")]
         public Int32 SetCipherOid(String Value)
         {
-            return SetParamLPSTR(93, Value, dwFlags: 0);
+            return SetParamLPSTR(WinCryptEx.PP_CIPHEROID, Value, dwFlags: 0);
         }
 
         [DebuggerActive]
         [DebuggerModuleName("atlcrypt.h")]
         public Int32 GetSignatureOid(out String szBuf)
         {
-            return GetParamLPSTR(94, out szBuf, 0);
+            return GetParamLPSTR(WinCryptEx.PP_SIGNATUREOID, out szBuf, 0);
         }
 
         [DebuggerActive]
         [DebuggerModuleName("atlcrypt.h")]
         public Int32 SetSignatureOid(String Value)
         {
-            return SetParamLPSTR(94, Value, 0);
+            return SetParamLPSTR(WinCryptEx.PP_SIGNATUREOID, Value, 0);
         }
 
         [DebuggerActive]
         [DebuggerModuleName("atlcrypt.h")]
         public Int32 GetDhOid(out String szBuf)
         {
-            return GetParamLPSTR(95, out szBuf, 0);
+            return GetParamLPSTR(WinCryptEx.PP_DHOID, out szBuf, 0);
         }
 
         [DebuggerActive]
         [DebuggerModuleName("atlcrypt.h")]
         public Int32 SetDhOid(String Value)
         {
-            return SetParamLPSTR(95, Value, 0);
+            return SetParamLPSTR(WinCryptEx.PP_DHOID, Value, 0);
         }
 
         [DebuggerActive]
@@ -686,7 +686,7 @@ namespace TORDALOR.Crypto
             fixed (byte* pbData = ext.RawData)
             {
                 pExtension.pbData = (IntPtr)pbData;
-                return SetParam(132, pExtension, 0);
+                return SetParam(WinCryptEx.PP_CONTAINER_EXTENSION, pExtension, 0);
             }
         }
 

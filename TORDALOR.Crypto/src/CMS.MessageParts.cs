@@ -50,11 +50,11 @@ namespace TORDALOR.Crypto
 				// collected.
 				IntPtr pDigestOID =
 					string.IsNullOrEmpty(DigestAlgorithmOid) ?
-					StringToHGlobalAnsi(GetCryptAlgOID(Certificate, 1u), PointersToRelease) :
+					StringToHGlobalAnsi(GetCryptAlgOID(Certificate, NativeMethods.CRYPT_HASH_ALG_OID_GROUP_ID), PointersToRelease) :
 					StringToHGlobalAnsi(DigestAlgorithmOid, PointersToRelease);
 				IntPtr pSigantureOID =
 					string.IsNullOrEmpty(SignatureAlgorithmOid) ?
-					StringToHGlobalAnsi(GetCryptAlgOID(Certificate, 4u), PointersToRelease) :
+					StringToHGlobalAnsi(GetCryptAlgOID(Certificate, NativeMethods.CRYPT_SIGN_ALG_OID_GROUP_ID), PointersToRelease) :
 					StringToHGlobalAnsi(SignatureAlgorithmOid, PointersToRelease);
 
 				// Signing is done in two passes: CryptoAPI first builds a detached signed message
@@ -96,7 +96,7 @@ namespace TORDALOR.Crypto
 						NativeMethods.CryptMsgOpenToEncode(
 							ENCODING_TYPE_DER,
 							(uint)CryptMsgFlags.CMSG_DETACHED_FLAG,
-							2u, // CMSG_SIGNED
+							NativeMethods.CMSG_SIGNED,
 							pSignedEncodeInfo,
 							IntPtr.Zero,
 							IntPtr.Zero
@@ -206,8 +206,8 @@ namespace TORDALOR.Crypto
 							// Version 1 with dwIdChoice 1 identifies the signer by issuer and
 							// serial number; the KeyId blob here is used to carry the encoded
 							// issuer name in that layout.
-							signer.dwVersion = 1;
-							signer.SignerId.dwIdChoice = 1;
+							signer.dwVersion = NativeMethods.CMSG_SIGNED_DATA_V1;
+							signer.SignerId.dwIdChoice = NativeMethods.CERT_ID_ISSUER_SERIAL_NUMBER;
 							signer.SignerId.KeyId.cbData = (uint)issuer.Length;
 							signer.SignerId.KeyId.pbData = AllocHGlobal(issuer.Length, PointersToRelease);
 							Marshal.Copy(issuer, 0, signer.SignerId.KeyId.pbData, issuer.Length);
@@ -297,7 +297,7 @@ namespace TORDALOR.Crypto
 						NativeMethods.CryptMsgOpenToEncode(
 							ENCODING_TYPE_DER,
 							(uint)CryptMsgFlags.CMSG_DETACHED_FLAG,
-							2u, // CMSG_SIGNED
+							NativeMethods.CMSG_SIGNED,
 							pSignedEncodeInfo,
 							IntPtr.Zero,
 							IntPtr.Zero
@@ -660,8 +660,8 @@ namespace TORDALOR.Crypto
 					}
 
 					CMSG_CMS_SIGNER_INFO signer = new CMSG_CMS_SIGNER_INFO();
-					signer.dwVersion = 1;
-					signer.SignerId.dwIdChoice = 1;
+					signer.dwVersion = NativeMethods.CMSG_SIGNED_DATA_V1;
+					signer.SignerId.dwIdChoice = NativeMethods.CERT_ID_ISSUER_SERIAL_NUMBER;
 					signer.SignerId.KeyId.cbData = (uint)issuer.Length;
 					signer.SignerId.KeyId.pbData = AllocHGlobal(issuer.Length, PointersToRelease);
 					Marshal.Copy(issuer, 0, signer.SignerId.KeyId.pbData, issuer.Length);

@@ -21,7 +21,7 @@ namespace TORDALOR.Crypto
         {
             /// <summary>
             /// Verifies one signature, or one countersignature when Signature.Parent is set,
-            /// against the given certificate. Signatures whose Kind has all bits of 0x5D set go
+            /// against the given certificate. Signatures whose Kind has all bits of CADES_X_LONG_TYPE_1 set go
             /// through CAdES verification. Others use plain CryptoAPI checks. The certificate must
             /// match the signature's issuer and serial number.
             /// </summary>
@@ -43,7 +43,7 @@ namespace TORDALOR.Crypto
 
                 if (null == Signature.Parent)
                 {
-                    if ((Signature.Kind & (UInt32)0x5D) == (UInt32)0x5D)
+                    if ((Signature.Kind & (UInt32)CadesType.CADES_X_LONG_TYPE_1) == (UInt32)CadesType.CADES_X_LONG_TYPE_1)
                     {
                         IntPtr pCADES_VERIFICATION_PARA = StructureToPtr(new CMS._CMS.CADES_VERIFICATION_PARA()
                         {
@@ -53,7 +53,7 @@ namespace TORDALOR.Crypto
                             hStore = IntPtr.Zero,
                             bReserved2 = false,
                             pReserved3 = IntPtr.Zero,
-                            dwCadesType = (uint)0x5D
+                            dwCadesType = (uint)CadesType.CADES_X_LONG_TYPE_1
                         }, ptrsToRelease);
 
                         ActivationContextHelper ach = null;
@@ -116,7 +116,7 @@ namespace TORDALOR.Crypto
                 }
                 else
                 {
-                    if ((Signature.Kind & (UInt32)0x5D) == (UInt32)0x5D)
+                    if ((Signature.Kind & (UInt32)CadesType.CADES_X_LONG_TYPE_1) == (UInt32)CadesType.CADES_X_LONG_TYPE_1)
                     {
                         IntPtr pCADES_VERIFICATION_PARA = System.IntPtr.Zero;
                         pCADES_VERIFICATION_PARA = StructureToPtr(new CMS._CMS.CADES_VERIFICATION_PARA()
@@ -127,7 +127,7 @@ namespace TORDALOR.Crypto
                             hStore = IntPtr.Zero,
                             bReserved2 = false,
                             pReserved3 = IntPtr.Zero,
-                            dwCadesType = (uint)0x5D
+                            dwCadesType = (uint)CadesType.CADES_X_LONG_TYPE_1
                         }, ptrsToRelease);
                         pCADES_VERIFICATION_PARA = System.IntPtr.Zero;
 
@@ -574,7 +574,7 @@ namespace TORDALOR.Crypto
                                         // The leading DWORD of each PP_ENUMALGS entry is the
                                         // ALG_ID. Group 3 is used here to match it against the
                                         // certificate's public key OID.
-                                        retval = oidInfo.InitializeByAlgId((uint)Marshal.ReadInt32(pList), 3);
+                                        retval = oidInfo.InitializeByAlgId((uint)Marshal.ReadInt32(pList), NativeMethods.CRYPT_PUBKEY_ALG_OID_GROUP_ID);
                                         if (oidInfo.GetHandle != System.IntPtr.Zero && oidInfo.pszOID == Certificate.PublicKey.Oid.Value)
                                         {
                                             providers.Add(hProv);

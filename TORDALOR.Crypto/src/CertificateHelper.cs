@@ -482,7 +482,7 @@ namespace TORDALOR.Crypto
 			// The first call passes a null buffer so the API only reports the size. If the
 			// certificate has no bound key container, the call fails and a Win32Exception is
 			// thrown.
-			if (!NativeMethods.CertGetCertificateContextProperty_IntPtr(certificate.Handle, 2, IntPtr.Zero, ref pcbData))
+			if (!NativeMethods.CertGetCertificateContextProperty_IntPtr(certificate.Handle, NativeMethods.CERT_KEY_PROV_INFO_PROP_ID, IntPtr.Zero, ref pcbData))
 				throw new Win32Exception(Marshal.GetLastWin32Error());
 
 			IntPtr pvData = Marshal.AllocHGlobal(new IntPtr(pcbData)); // выделяем память под буфер
@@ -492,7 +492,7 @@ namespace TORDALOR.Crypto
 				// null buffer only returns the needed size in pcbData, and this second call fills
 				// the buffer. The returned structure points into this same buffer, so the strings
 				// must be read before it is freed.
-				if (!NativeMethods.CertGetCertificateContextProperty_IntPtr(certificate.Handle, 2, pvData, ref pcbData))
+				if (!NativeMethods.CertGetCertificateContextProperty_IntPtr(certificate.Handle, NativeMethods.CERT_KEY_PROV_INFO_PROP_ID, pvData, ref pcbData))
 					throw new Win32Exception(Marshal.GetLastWin32Error());
 
 				// преобразуем IntPtr в строку. она содержит имя ключевого контейнера
@@ -517,7 +517,7 @@ namespace TORDALOR.Crypto
 				throw new ArgumentNullException("certificate");
 
 			uint pcbData = 0; // переменная куда будет помещен размер буффера
-			if (!NativeMethods.CertGetCertificateContextProperty_IntPtr(certificate.Handle, 2, IntPtr.Zero, ref pcbData))
+			if (!NativeMethods.CertGetCertificateContextProperty_IntPtr(certificate.Handle, NativeMethods.CERT_KEY_PROV_INFO_PROP_ID, IntPtr.Zero, ref pcbData))
 				throw new Win32Exception(Marshal.GetLastWin32Error());
 
 			IntPtr pvData = Marshal.AllocHGlobal(new IntPtr(pcbData)); // выделяем память под буфер
@@ -525,7 +525,7 @@ namespace TORDALOR.Crypto
 			{
 				// The provider name comes from the same key-provider property as in
 				// GetContainerName. Only the field that is read differs.
-				if (!NativeMethods.CertGetCertificateContextProperty_IntPtr(certificate.Handle, 2, pvData, ref pcbData))
+				if (!NativeMethods.CertGetCertificateContextProperty_IntPtr(certificate.Handle, NativeMethods.CERT_KEY_PROV_INFO_PROP_ID, pvData, ref pcbData))
 					throw new Win32Exception(Marshal.GetLastWin32Error());
 
 				// преобразуем IntPtr в строку. она содержит имя криптографического провайдера
@@ -739,7 +739,7 @@ namespace TORDALOR.Crypto
 			// issuer's public key. Nothing else about the chain is checked here.
 			return NativeMethods.CryptVerifyCertificateSignatureEx(
 				IntPtr.Zero,
-				1, // CRYPT_ASN_ENCODING
+				WinCrypt.X509_ASN_ENCODING,
 				2, // CRYPT_VERIFY_CERT_SIGN_SUBJECT_CERT
 				certificate.Handle,
 				2, // CRYPT_VERIFY_CERT_SIGN_ISSUER_CERT

@@ -22,7 +22,7 @@ namespace TORDALOR.Crypto
         {
             // Provider type 75 is used for both branches, so the legacy and CertEnroll paths
             // create keys in the same provider type.
-            const Int32 USED_PROVIDER = 75; // PROV_GOST_2001_DH
+            const Int32 USED_PROVIDER = (Int32)WinCryptEx.PROV_GOST_2001_DH;
 
             String Data = "";
 
@@ -47,12 +47,12 @@ namespace TORDALOR.Crypto
 
                 if (PrivateKeyExportable)
                 {
-                    enroll.GenKeyFlags = 1; // CRYPT_EXPORTABLE
+                    enroll.GenKeyFlags = (Int32)WinCrypt.CRYPT_EXPORTABLE;
                 }
 
                 if (MachineKeyset)
                 {
-                    enroll.ProviderFlags = 32; // CRYPT_MACHINE_KEYSET
+                    enroll.ProviderFlags = (Int32)NativeMethods.CRYPT_MACHINE_KEYSET;
                 }
 
                 // Data from this call is returned as produced, with no base64 encoding step,

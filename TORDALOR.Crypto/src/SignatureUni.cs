@@ -104,7 +104,7 @@ namespace TORDALOR.Crypto
 
 			// The provider is picked to match the hash algorithm, because one provider type may
 			// not support every GOST hash.
-			using (var provider = CMS.GetCryptProvByAlgorithmOID(hashOid, 1))
+			using (var provider = CMS.GetCryptProvByAlgorithmOID(hashOid, NativeMethods.CRYPT_HASH_ALG_OID_GROUP_ID))
 			{
 				using (var key = new CCryptImportKey())
 				{
@@ -137,7 +137,7 @@ namespace TORDALOR.Crypto
 		{
 			string hashOid = GetHashAlgorithmOid(signatureAlgorithmOid);
 
-			using (var provider = CMS.GetCryptProvByAlgorithmOID(hashOid, 1))
+			using (var provider = CMS.GetCryptProvByAlgorithmOID(hashOid, NativeMethods.CRYPT_HASH_ALG_OID_GROUP_ID))
 			{
 				using (var key = new CCryptImportKey())
 				{

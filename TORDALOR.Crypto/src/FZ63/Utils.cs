@@ -1106,7 +1106,7 @@ namespace TORDALOR.Crypto.FZ63
             var extensionEnumerator = certificate.Extensions.GetEnumerator();
             while (extensionEnumerator.MoveNext())
             {
-                if (extensionEnumerator.Current.Oid.Value == "1.2.643.100.111")
+                if (extensionEnumerator.Current.Oid.Value == Oids.SubjectSignTool.Id)
                 {
                     return true;
                 }
