@@ -144,7 +144,7 @@ namespace TORDALOR.Crypto
             }
             uint cbCertEncoded = (uint)pbCertEncoded.Length;
 
-            m_pUserCert = NativeMethods.CertCreateCertificateContext(dwCertEncodingType, pbCertEncoded, (uint)cbCertEncoded);
+            m_pUserCert = NativeMethods.CertCreateCertificateContext(dwCertEncodingType, pbCertEncoded, cbCertEncoded);
             if (m_pUserCert == null || m_pUserCert.IsInvalid)
             {
                 return AtlMethods.AtlHresultFromLastError();
@@ -222,17 +222,17 @@ namespace TORDALOR.Crypto
 
         public int GetKeyIdentifier(out byte[] pbData)
         {
-            return GetProperty((uint)WinCrypt.CERT_KEY_IDENTIFIER_PROP_ID, out pbData);
+            return GetProperty(WinCrypt.CERT_KEY_IDENTIFIER_PROP_ID, out pbData);
         }
 
         public int SetKeyIdentifier(byte[] keyId)
         {
-            return SetProperty((uint)WinCrypt.CERT_KEY_IDENTIFIER_PROP_ID, 0, keyId);
+            return SetProperty(WinCrypt.CERT_KEY_IDENTIFIER_PROP_ID, 0, keyId);
         }
 
         public int GetKeyProvInfo(out byte[] pbData)
         {
-            return GetProperty((uint)NativeMethods.CERT_KEY_PROV_INFO_PROP_ID, out pbData);
+            return GetProperty(NativeMethods.CERT_KEY_PROV_INFO_PROP_ID, out pbData);
         }
 
         /// <summary>
@@ -341,12 +341,12 @@ namespace TORDALOR.Crypto
 
         public int GetIssuerNameString(uint dwType, uint pvTypePara, out string pszNameString)
         {
-            return GetNameString(dwType, ((uint)WinCrypt.CERT_NAME_ISSUER_FLAG), pvTypePara, out pszNameString);
+            return GetNameString(dwType, WinCrypt.CERT_NAME_ISSUER_FLAG, pvTypePara, out pszNameString);
         }
 
         public int GetIssuerNameString(uint dwType, string pvTypePara, out string pszNameString)
         {
-            return GetNameString(dwType, ((uint)WinCrypt.CERT_NAME_ISSUER_FLAG), pvTypePara, out pszNameString);
+            return GetNameString(dwType, WinCrypt.CERT_NAME_ISSUER_FLAG, pvTypePara, out pszNameString);
         }
 
         /// <summary>
@@ -354,7 +354,7 @@ namespace TORDALOR.Crypto
         /// </summary>
         public int GetSubjectNameStringEmail(out string pszNameString)
         {
-            return GetSubjectNameString(((uint)WinCrypt.CERT_NAME_EMAIL_TYPE), null, out pszNameString);
+            return GetSubjectNameString(WinCrypt.CERT_NAME_EMAIL_TYPE, null, out pszNameString);
         }
 
         /// <summary>
@@ -362,7 +362,7 @@ namespace TORDALOR.Crypto
         /// </summary>
         public int GetSubjectNameStringToStr(uint dwStrType, out string pszNameString)
         {
-            return GetSubjectNameString(((uint)WinCrypt.CERT_NAME_RDN_TYPE), dwStrType, out pszNameString);
+            return GetSubjectNameString(WinCrypt.CERT_NAME_RDN_TYPE, dwStrType, out pszNameString);
         }
 
         /// <summary>
@@ -370,72 +370,72 @@ namespace TORDALOR.Crypto
         /// </summary>
         public int GetSubjectNameStringAttr(string szAttrOid, out string pszNameString)
         {
-            return GetSubjectNameString(((uint)WinCrypt.CERT_NAME_ATTR_TYPE), szAttrOid, out pszNameString);
+            return GetSubjectNameString(WinCrypt.CERT_NAME_ATTR_TYPE, szAttrOid, out pszNameString);
         }
 
         public int GetSubjectNameStringSimple(out string pszNameString)
         {
-            return GetSubjectNameString(((uint)WinCrypt.CERT_NAME_SIMPLE_DISPLAY_TYPE), null, out pszNameString);
+            return GetSubjectNameString(WinCrypt.CERT_NAME_SIMPLE_DISPLAY_TYPE, null, out pszNameString);
         }
 
         public int GetSubjectNameStringFriendlyDisplay(out string pszNameString)
         {
-            return GetSubjectNameString(((uint)WinCrypt.CERT_NAME_FRIENDLY_DISPLAY_TYPE), null, out pszNameString);
+            return GetSubjectNameString(WinCrypt.CERT_NAME_FRIENDLY_DISPLAY_TYPE, null, out pszNameString);
         }
 
         public int GetSubjectNameStringDns(out string pszNameString)
         {
-            return GetSubjectNameString(((uint)WinCrypt.CERT_NAME_DNS_TYPE), null, out pszNameString);
+            return GetSubjectNameString(WinCrypt.CERT_NAME_DNS_TYPE, null, out pszNameString);
         }
 
         public int GetSubjectNameStringUrl(out string pszNameString)
         {
-            return GetSubjectNameString(((uint)WinCrypt.CERT_NAME_URL_TYPE), null, out pszNameString);
+            return GetSubjectNameString(WinCrypt.CERT_NAME_URL_TYPE, null, out pszNameString);
         }
 
         public int GetSubjectNameStringUpn(out string pszNameString)
         {
-            return GetSubjectNameString(((uint)WinCrypt.CERT_NAME_UPN_TYPE), null, out pszNameString);
+            return GetSubjectNameString(WinCrypt.CERT_NAME_UPN_TYPE, null, out pszNameString);
         }
 
         public int GetIssuerNameStringEmail(out string pszNameString)
         {
-            return GetIssuerNameString(((uint)WinCrypt.CERT_NAME_EMAIL_TYPE), null, out pszNameString);
+            return GetIssuerNameString(WinCrypt.CERT_NAME_EMAIL_TYPE, null, out pszNameString);
         }
 
         public int GetIssuerNameStringToStr(uint dwStrType, out string pszNameString)
         {
-            return GetIssuerNameString(((uint)WinCrypt.CERT_NAME_RDN_TYPE), dwStrType, out pszNameString);
+            return GetIssuerNameString(WinCrypt.CERT_NAME_RDN_TYPE, dwStrType, out pszNameString);
         }
 
         public int GetIssuerNameStringAttr(string szAttrOid, out string pszNameString)
         {
-            return GetIssuerNameString(((uint)WinCrypt.CERT_NAME_ATTR_TYPE), szAttrOid, out pszNameString);
+            return GetIssuerNameString(WinCrypt.CERT_NAME_ATTR_TYPE, szAttrOid, out pszNameString);
         }
 
         public int GetIssuerNameStringSimple(out string pszNameString)
         {
-            return GetIssuerNameString(((uint)WinCrypt.CERT_NAME_SIMPLE_DISPLAY_TYPE), null, out pszNameString);
+            return GetIssuerNameString(WinCrypt.CERT_NAME_SIMPLE_DISPLAY_TYPE, null, out pszNameString);
         }
 
         public int GetIssuerNameStringFriendlyDisplay(out string pszNameString)
         {
-            return GetIssuerNameString(((uint)WinCrypt.CERT_NAME_FRIENDLY_DISPLAY_TYPE), null, out pszNameString);
+            return GetIssuerNameString(WinCrypt.CERT_NAME_FRIENDLY_DISPLAY_TYPE, null, out pszNameString);
         }
 
         public int GetIssuerNameStringDns(out string pszNameString)
         {
-            return GetIssuerNameString(((uint)WinCrypt.CERT_NAME_DNS_TYPE), null, out pszNameString);
+            return GetIssuerNameString(WinCrypt.CERT_NAME_DNS_TYPE, null, out pszNameString);
         }
 
         public int GetIssuerNameStringUrl(out string pszNameString)
         {
-            return GetIssuerNameString(((uint)WinCrypt.CERT_NAME_URL_TYPE), null, out pszNameString);
+            return GetIssuerNameString(WinCrypt.CERT_NAME_URL_TYPE, null, out pszNameString);
         }
 
         public int GetIssuerNameStringUpn(out string pszNameString)
         {
-            return GetIssuerNameString(((uint)WinCrypt.CERT_NAME_UPN_TYPE), null, out pszNameString);
+            return GetIssuerNameString(WinCrypt.CERT_NAME_UPN_TYPE, null, out pszNameString);
         }
 
         /// <summary>

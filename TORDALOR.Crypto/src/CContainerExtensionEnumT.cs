@@ -38,9 +38,9 @@ namespace TORDALOR.Crypto
             {
                 hr = AtlMethods.AtlHresultFromLastError();
             }
-            if (WinError.HRESULT_FROM_WIN32((uint)WinError.ERROR_NO_MORE_ITEMS) == hr)
+            if (WinError.HRESULT_FROM_WIN32(WinError.ERROR_NO_MORE_ITEMS) == hr)
             {
-                return (int)WinError.S_OK;
+                return WinError.S_OK;
             }
 
             if (WinError.FAILED(hr))
@@ -58,9 +58,9 @@ namespace TORDALOR.Crypto
                 {
                     hr = AtlMethods.AtlHresultFromLastError();
                 }
-                if (WinError.HRESULT_FROM_WIN32((uint)WinError.ERROR_NO_MORE_ITEMS) == hr)
+                if (WinError.HRESULT_FROM_WIN32(WinError.ERROR_NO_MORE_ITEMS) == hr)
                 {
-                    return (int)WinError.S_OK;
+                    return WinError.S_OK;
                 }
 
                 if (WinError.FAILED(hr))

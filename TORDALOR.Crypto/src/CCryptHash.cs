@@ -239,7 +239,7 @@ namespace TORDALOR.Crypto
                 ref dwDataLen,
                 dwFlags))
             {
-                if ((Int32)Win32Error.ERROR_MORE_DATA == Marshal.GetLastWin32Error())
+                if (Win32Error.ERROR_MORE_DATA == Marshal.GetLastWin32Error())
                 {
                     Array.Resize<byte>(ref pbData, (Int32)dwDataLen);
                     if (!NativeMethods.CryptGetHashParam(m_hHash,
@@ -358,7 +358,7 @@ namespace TORDALOR.Crypto
                 pbSignature,
                 ref cbSize))
             {
-                if ((Int32)Win32Error.ERROR_MORE_DATA == Marshal.GetLastWin32Error())
+                if (Win32Error.ERROR_MORE_DATA == Marshal.GetLastWin32Error())
                 {
                     Array.Resize(ref pbSignature, (int)cbSize);
                     if (!NativeMethods.CryptSignHash(m_hHash,

@@ -566,7 +566,7 @@ namespace TORDALOR.Crypto
         {
             // Passes null data. This makes the provider generate the key material for a key
             // created with CRYPT_PREGEN.
-            return SetParam(WinCrypt.KP_X, (byte[])null, 0);
+            return SetParam(WinCrypt.KP_X, null, 0);
         }
 
         public int GetEffKeyLen(out uint pdwEffKeyLen)

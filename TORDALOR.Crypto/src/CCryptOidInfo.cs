@@ -216,7 +216,7 @@ namespace TORDALOR.Crypto
 				return TORDALOR.Crypto.WinError.NTE_NOT_FOUND;
 			}
 
-			return (int)TORDALOR.Crypto.WinError.S_OK;
+			return WinError.S_OK;
 		}
 
 		internal static int CryptFindOIDInfoW(uint dwKeyType, string pvKey, uint dwGroupId, out IntPtr oidInfo)
@@ -228,7 +228,7 @@ namespace TORDALOR.Crypto
 				return TORDALOR.Crypto.WinError.NTE_NOT_FOUND;
 			}
 
-			return (int)TORDALOR.Crypto.WinError.S_OK;
+			return WinError.S_OK;
 		}
 
 		internal static int CryptFindOIDInfo(uint dwKeyType, uint pvKey, uint dwGroupId, out IntPtr oidInfo)
@@ -240,7 +240,7 @@ namespace TORDALOR.Crypto
 				return TORDALOR.Crypto.WinError.NTE_NOT_FOUND;
 			}
 
-			return (int)TORDALOR.Crypto.WinError.S_OK;
+			return WinError.S_OK;
 		}
 
 		internal static int CryptFindOIDInfo(uint dwKeyType, uint[] pvKey, uint dwGroupId, out IntPtr oidInfo)
@@ -252,7 +252,7 @@ namespace TORDALOR.Crypto
 				return TORDALOR.Crypto.WinError.NTE_NOT_FOUND;
 			}
 
-			return (int)TORDALOR.Crypto.WinError.S_OK;
+			return WinError.S_OK;
 		}
 
 		internal static int CryptFindOIDInfo(uint dwKeyType, string[] pvKey, uint dwGroupId, out IntPtr oidInfo)
@@ -264,7 +264,7 @@ namespace TORDALOR.Crypto
 				return TORDALOR.Crypto.WinError.NTE_NOT_FOUND;
 			}
 
-			return (int)TORDALOR.Crypto.WinError.S_OK;
+			return WinError.S_OK;
 		}
 
 		internal static int CryptFindOIDInfo(uint dwKeyType, IntPtr pvKey, uint dwGroupId, out IntPtr oidInfo)
@@ -274,7 +274,7 @@ namespace TORDALOR.Crypto
 				return TORDALOR.Crypto.WinError.NTE_NOT_FOUND;
 			}
 
-			return (int)TORDALOR.Crypto.WinError.S_OK;
+			return WinError.S_OK;
 		}
 
 		public static int GetOidGroup(uint dwGroupId, out OrderedDictionary oidList)
@@ -297,7 +297,7 @@ namespace TORDALOR.Crypto
 				return TORDALOR.Crypto.WinError.NTE_NOT_FOUND;
 			}
 
-			return (int)TORDALOR.Crypto.WinError.S_OK;
+			return WinError.S_OK;
 		}
 
 		public static int FindPublicKeyAlgorithmOid(string signatureAlgorithm, out string publicKeyAlgorithm)
@@ -330,7 +330,7 @@ namespace TORDALOR.Crypto
 
 			publicKeyAlgorithm = pkOidInfo.pszOID;
 
-			return (int)WinError.S_OK;
+			return WinError.S_OK;
 		}
 
 		public static int FindHashAlgorithmOids(string signatureAlgorithm, out OrderedDictionary hashAlgorithms)
@@ -367,7 +367,7 @@ namespace TORDALOR.Crypto
 				return TORDALOR.Crypto.WinError.NTE_NOT_FOUND;
 			}
 
-			return (int)WinError.S_OK;
+			return WinError.S_OK;
 		}
 
 		public static int FindSignatureAlgorithmOid(string publicKeyAlgorithm, string hashAlgorithm, out string signtureAlgorithm)
@@ -402,7 +402,7 @@ namespace TORDALOR.Crypto
 
 			signtureAlgorithm = info.pszOID;
 
-			return (int)WinError.S_OK;
+			return WinError.S_OK;
 		}
 
 		public static int GetAlgId(out uint AlgId, string OID, uint GroupId)
@@ -415,7 +415,7 @@ namespace TORDALOR.Crypto
 			// A null or empty OID gives E_INVALIDARG and leaves AlgId at 0.
 			if (string.IsNullOrEmpty(OID))
 			{
-				hr = (int)WinError.E_INVALIDARG;
+				hr = WinError.E_INVALIDARG;
 			}
 			else
 			{
@@ -571,7 +571,7 @@ namespace TORDALOR.Crypto
 			// exactly 300 bytes.
 			Array.Resize<byte>(ref pbEncoded, (int)pcbEncoded);
 
-			return (int)WinError.S_OK;
+			return WinError.S_OK;
 		}
 
 		private int _bufSize;
@@ -624,7 +624,7 @@ namespace TORDALOR.Crypto
 			// pin it before reading those pointers.
 			Array.Resize<byte>(ref pvStructInfo, (int)cbStructInfo);
 
-			return (int)WinError.S_OK;
+			return WinError.S_OK;
 		}
 
 		private int _bufSize;
@@ -648,7 +648,7 @@ namespace TORDALOR.Crypto
 				return AtlMethods.AtlHresultFromLastError();
 			}
 
-			return (int)WinError.S_OK;
+			return WinError.S_OK;
 		}
 	}
 }

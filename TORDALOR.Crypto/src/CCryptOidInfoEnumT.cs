@@ -22,7 +22,7 @@ namespace TORDALOR.Crypto
             // S_FALSE rather than as an error.
             if (NativeMethods.CryptEnumOIDInfo(dwGroupId, 0, IntPtr.Zero, callback) == false)
             {
-                return (int)WinError.S_FALSE;
+                return WinError.S_FALSE;
             }
 
             return 0;

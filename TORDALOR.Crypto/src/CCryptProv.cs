@@ -117,7 +117,7 @@ namespace TORDALOR.Crypto
             // cert must not be null, since its Handle is read without a check.
             if (!NativeMethods.CryptAcquireCertificatePrivateKey(
                 cert.Handle,
-                (UInt32)dwFlags,
+                dwFlags,
                 IntPtr.Zero,
                 out m_hProv,
                 out dwKeySpec,
@@ -173,7 +173,7 @@ namespace TORDALOR.Crypto
                 null,
                 szProvider,
                 dwProviderType,
-                (UInt32)(NativeMethods.CRYPT_VERIFYCONTEXT | dwFlags)))
+                NativeMethods.CRYPT_VERIFYCONTEXT | dwFlags))
             {
                 return AtlMethods.AtlHresultFromLastError();
             }
@@ -196,7 +196,7 @@ namespace TORDALOR.Crypto
                 szContainer,
                 szProvider,
                 dwProviderType,
-                (uint)(NativeMethods.CRYPT_NEWKEYSET | dwFlags)))
+                NativeMethods.CRYPT_NEWKEYSET | dwFlags))
             {
                 return AtlMethods.AtlHresultFromLastError();
             }
@@ -216,7 +216,7 @@ namespace TORDALOR.Crypto
                 szContainer,
                 szProvider,
                 dwProviderType,
-                (UInt32)(NativeMethods.CRYPT_DELETEKEYSET | dwFlags)))
+                NativeMethods.CRYPT_DELETEKEYSET | dwFlags))
             {
                 return AtlMethods.AtlHresultFromLastError();
             }
@@ -269,7 +269,7 @@ namespace TORDALOR.Crypto
                 ref dwSize,
                 dwFlags))
             {
-                if ((Int32)Win32Error.ERROR_MORE_DATA == Marshal.GetLastWin32Error())
+                if (Win32Error.ERROR_MORE_DATA == Marshal.GetLastWin32Error())
                 {
                     Array.Resize(ref pbData, (int)dwSize);
                     if (!NativeMethods.CryptGetProvParam(m_hProv,
@@ -337,7 +337,7 @@ namespace TORDALOR.Crypto
                 ref dwSize,
                 dwFlags))
             {
-                if ((Int32)Win32Error.ERROR_MORE_DATA == Marshal.GetLastWin32Error())
+                if (Win32Error.ERROR_MORE_DATA == Marshal.GetLastWin32Error())
                 {
                     // The size reported by the first call becomes the builder's capacity before
                     // the retry.
@@ -357,7 +357,7 @@ namespace TORDALOR.Crypto
                 }
             }
 
-            pbData = (string)pStr.ToString();
+            pbData = pStr.ToString();
 
             return 0;
         }
@@ -575,7 +575,7 @@ namespace TORDALOR.Crypto
                 pInfo,
                 ref cbInfo))
             {
-                if ((Int32)Win32Error.ERROR_MORE_DATA == Marshal.GetLastWin32Error())
+                if (Win32Error.ERROR_MORE_DATA == Marshal.GetLastWin32Error())
                 {
                     Array.Resize<byte>(ref pInfo, (int)cbInfo);
                     if (!NativeMethods.CryptExportPublicKeyInfo(
@@ -713,7 +713,7 @@ namespace TORDALOR.Crypto
                 pbSignature,
                 ref cbSignature))
             {
-                if ((Int32)Win32Error.ERROR_MORE_DATA == Marshal.GetLastWin32Error())
+                if (Win32Error.ERROR_MORE_DATA == Marshal.GetLastWin32Error())
                 {
                     Array.Resize<byte>(ref pbSignature, (int)cbSignature);
                     if (!NativeMethods.CryptSignCertificate(m_hProv,
@@ -764,7 +764,7 @@ namespace TORDALOR.Crypto
                 pbEncoded,
                 ref cbEncoded))
             {
-                if ((Int32)Win32Error.ERROR_MORE_DATA == Marshal.GetLastWin32Error())
+                if (Win32Error.ERROR_MORE_DATA == Marshal.GetLastWin32Error())
                 {
                     Array.Resize<byte>(ref pbEncoded, (int)cbEncoded);
                     if (!NativeMethods.CryptSignAndEncodeCertificate(m_hProv,

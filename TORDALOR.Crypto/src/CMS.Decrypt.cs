@@ -32,27 +32,27 @@ namespace TORDALOR.Crypto
                           IntPtr.Zero,                                        // pRecipientInfo, not used
                           IntPtr.Zero))                                       // pStreamInfo
                 {
-                    if (msg.IsInvalid) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                    if (msg.IsInvalid) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
 
-                    if (!NativeMethods.CryptMsgUpdate(msg, EncodedTimeStamp, (uint)EncodedTimeStamp.Length, true)) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                    if (!NativeMethods.CryptMsgUpdate(msg, EncodedTimeStamp, (uint)EncodedTimeStamp.Length, true)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
 
                     uint signerInfoCount = 0;
                     uint signerInfoCountSize = (uint)Marshal.SizeOf(typeof(uint));
-                    if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_SIGNER_COUNT_PARAM, 0, ref signerInfoCount, ref signerInfoCountSize)) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                    if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_SIGNER_COUNT_PARAM, 0, ref signerInfoCount, ref signerInfoCountSize)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
                     // A timestamp token must carry exactly one signer. Zero or several signers are
                     // rejected rather than picking one, so index 0 below is unambiguous.
                     if (signerInfoCount != 1) throw new Exception("GetTimeStampCMSG_SIGNER_INFO(): TimeStamp signer count is not equal to one");
 
                     pbEncodedTimeStamp = IntPtr.Zero;
                     cbEncodedTimeStamp = 0;
-                    if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_ENCODED_SIGNER, 0, pbEncodedTimeStamp, ref cbEncodedTimeStamp)) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                    if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_ENCODED_SIGNER, 0, pbEncodedTimeStamp, ref cbEncodedTimeStamp)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
 
                     // CryptoAPI's two-call size pattern: the first call, with a null buffer, only
                     // reports the byte count, and this allocation receives the second call's
                     // output.
                     pbEncodedTimeStamp = AllocHGlobal((int)cbEncodedTimeStamp, PointersToRelease);
 
-                    if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_ENCODED_SIGNER, 0, pbEncodedTimeStamp, ref cbEncodedTimeStamp)) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                    if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_ENCODED_SIGNER, 0, pbEncodedTimeStamp, ref cbEncodedTimeStamp)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
                 }
 
                 // The encoded signer bytes are copied out of unmanaged memory after the message
@@ -77,11 +77,11 @@ namespace TORDALOR.Crypto
                 IntPtr pbComputedHash = IntPtr.Zero;
                 uint cbComputedHash = 0;
 
-                if (!NativeMethods.CryptMsgGetParam(HCRYPTMSG, NativeMethods.CMSG_HASH_ALGORITHM_PARAM, 0, pbComputedHash, ref cbComputedHash)) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                if (!NativeMethods.CryptMsgGetParam(HCRYPTMSG, NativeMethods.CMSG_HASH_ALGORITHM_PARAM, 0, pbComputedHash, ref cbComputedHash)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
 
                 pbComputedHash = AllocHGlobal((int)cbComputedHash, PointersToRelease);
 
-                if (!NativeMethods.CryptMsgGetParam(HCRYPTMSG, NativeMethods.CMSG_HASH_ALGORITHM_PARAM, 0, pbComputedHash, ref cbComputedHash)) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                if (!NativeMethods.CryptMsgGetParam(HCRYPTMSG, NativeMethods.CMSG_HASH_ALGORITHM_PARAM, 0, pbComputedHash, ref cbComputedHash)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
 
                 byte[] ComputedHash = new byte[(int)cbComputedHash];
                 Marshal.Copy(pbComputedHash, ComputedHash, 0, (int)cbComputedHash);
@@ -92,13 +92,13 @@ namespace TORDALOR.Crypto
                 IntPtr pcbComputedHash = AllocHGlobal(Marshal.SizeOf(typeof(long)), PointersToRelease);
                 Marshal.WriteInt64(pcbComputedHash, 0);
 
-                if (!NativeMethods.CryptMsgGetParam(HCRYPTMSG, NativeMethods.CMSG_HASH_ALGORITHM_PARAM, 0, pbComputedHash, pcbComputedHash)) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                if (!NativeMethods.CryptMsgGetParam(HCRYPTMSG, NativeMethods.CMSG_HASH_ALGORITHM_PARAM, 0, pbComputedHash, pcbComputedHash)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
 
                 int hashLen = Marshal.ReadInt32(pcbComputedHash);
 
                 pbComputedHash = AllocHGlobal(hashLen, PointersToRelease);
 
-                if (!NativeMethods.CryptMsgGetParam(HCRYPTMSG, NativeMethods.CMSG_HASH_ALGORITHM_PARAM, 0, pbComputedHash, pcbComputedHash)) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                if (!NativeMethods.CryptMsgGetParam(HCRYPTMSG, NativeMethods.CMSG_HASH_ALGORITHM_PARAM, 0, pbComputedHash, pcbComputedHash)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
 
                 ComputedHash = new byte[hashLen];
                 Marshal.Copy(pbComputedHash, ComputedHash, 0, hashLen);
@@ -138,7 +138,7 @@ namespace TORDALOR.Crypto
                           IntPtr.Zero,                                        // pRecipientInfo, not used
                           pStreamInfo))
                 {
-                    if (msg.IsInvalid) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                    if (msg.IsInvalid) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
 
                     // determine which index we need
                     DecryptCallbackData callbackData = new DecryptCallbackData();
@@ -214,7 +214,7 @@ namespace TORDALOR.Crypto
                           IntPtr.Zero,                                        // pRecipientInfo, not used
                           StructureToPtr(streamInfo, PointersToRelease)))       //pStreamInfo
                 {
-                    if (msg.IsInvalid) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                    if (msg.IsInvalid) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
 
                     // determine which index we need
                     DecryptCallbackData callbackData = new DecryptCallbackData();
@@ -268,7 +268,7 @@ namespace TORDALOR.Crypto
                           IntPtr.Zero,                                        // pRecipientInfo, not used
                           pStreamInfo))
                 {
-                    if (msg.IsInvalid) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                    if (msg.IsInvalid) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
 
                     callbackData.GetRecipientsOnly = true;
                     callbackData.PointersToRelease = PointersToRelease;
@@ -306,7 +306,7 @@ namespace TORDALOR.Crypto
                     if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_RECIPIENT_COUNT_PARAM, 0, ref cRecipients, ref cRecipientSize))
                     {
                         // this is a real error
-                        if (unchecked((int)0x80091010) != AtlMethods.AtlHresultFromLastError()) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                        if (unchecked((int)0x80091010) != AtlMethods.AtlHresultFromLastError()) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
                     }
                     else // header is ready
                     {
@@ -323,9 +323,9 @@ namespace TORDALOR.Crypto
                         {
                             IntPtr pbRecipientInfo = IntPtr.Zero;
                             cbRecipientInfo = 0;
-                            if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_RECIPIENT_INFO_PARAM, i, pbRecipientInfo, ref cbRecipientInfo)) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                            if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_RECIPIENT_INFO_PARAM, i, pbRecipientInfo, ref cbRecipientInfo)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
                             pbRecipientInfo = AllocHGlobal((int)cbRecipientInfo, data.PointersToRelease);
-                            if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_RECIPIENT_INFO_PARAM, i, pbRecipientInfo, ref cbRecipientInfo)) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                            if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_RECIPIENT_INFO_PARAM, i, pbRecipientInfo, ref cbRecipientInfo)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
 
                             if (data.GetRecipientsOnly)
                             {
@@ -399,7 +399,7 @@ namespace TORDALOR.Crypto
                         // the plaintext goes through CmsgStreamOutputCallback to m_outStream.
                         if (!NativeMethods.CryptMsgControl(msg, 0, NativeMethods.CMSG_CTRL_DECRYPT, pDecryptPara))
                         {
-                            ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                            ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
                         }
                     }
                 }
@@ -452,7 +452,7 @@ namespace TORDALOR.Crypto
                     if (null != buffer)
                     {
                         // write buffer
-                        if (!NativeMethods.CryptMsgUpdate(msg, buffer, (uint)buffer.Length, 0 == nextBuffer.Length)) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                        if (!NativeMethods.CryptMsgUpdate(msg, buffer, (uint)buffer.Length, 0 == nextBuffer.Length)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
 
                         processedBytes += buffer.Length;
 
@@ -582,34 +582,34 @@ namespace TORDALOR.Crypto
                                                                                                                         IntPtr.Zero, // pszInnerContentObjID
                                                                                                                         IntPtr.Zero)) // pStreamInfo
                     {
-                        if (msg.IsInvalid) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                        if (msg.IsInvalid) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
 
                         // The message is detached and fed no content, so CryptoAPI signs an empty
                         // body. That signer is removed below and replaced with one over the
                         // caller's precomputed hash.
-                        if (!NativeMethods.CryptMsgUpdate(msg, null, 0, true)) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                        if (!NativeMethods.CryptMsgUpdate(msg, null, 0, true)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
 
                         SignedCms = null;
                         cbSignedBlob = 0;
-                        if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_CONTENT_PARAM, 0, SignedCms, ref cbSignedBlob)) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                        if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_CONTENT_PARAM, 0, SignedCms, ref cbSignedBlob)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
                         SignedCms = new byte[(int)cbSignedBlob];
-                        if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_CONTENT_PARAM, 0, SignedCms, ref cbSignedBlob)) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                        if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_CONTENT_PARAM, 0, SignedCms, ref cbSignedBlob)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
                     }
 
                     // The encoded message is decoded again so its signer list can be edited. The
                     // encode handle does not allow that.
                     using (HCRYPTMSG msg = NativeMethods.CryptMsgOpenToDecode(CMS.ENCODING_TYPE_DER, NativeMethods.CMSG_DETACHED_FLAG, 0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero))
                     {
-                        if (msg.IsInvalid) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                        if (msg.IsInvalid) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
 
-                        if (!NativeMethods.CryptMsgUpdate(msg, SignedCms, (uint)SignedCms.Length, true)) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                        if (!NativeMethods.CryptMsgUpdate(msg, SignedCms, (uint)SignedCms.Length, true)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
 
                         IntPtr co = AllocHGlobal(IntPtr.Size, PointersToRelease);
                         // The control parameter points at a DWORD signer index of zero, which
                         // removes the only signer.
                         Marshal.WriteIntPtr(co, IntPtr.Zero);
 
-                        if (!NativeMethods.CryptMsgControl(msg, 0, NativeMethods.CMSG_CTRL_DEL_SIGNER, co)) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                        if (!NativeMethods.CryptMsgControl(msg, 0, NativeMethods.CMSG_CTRL_DEL_SIGNER, co)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
 
                         using (CCryptUniHash hash = new CCryptUniHash())
                         {
@@ -652,15 +652,15 @@ namespace TORDALOR.Crypto
                             Marshal.Copy(arS, 0, cmsSignerInfo.EncryptedHash.pbData, arS.Length);
 
                             IntPtr pcmsSignerInfo = StructureToPtr(cmsSignerInfo, PointersToRelease);
-                            if (!NativeMethods.CryptMsgControl(msg, 0, NativeMethods.CMSG_CTRL_ADD_CMS_SIGNER_INFO, pcmsSignerInfo)) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                            if (!NativeMethods.CryptMsgControl(msg, 0, NativeMethods.CMSG_CTRL_ADD_CMS_SIGNER_INFO, pcmsSignerInfo)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
 
                             SignedCms = null;
                             cbSignedBlob = 0;
                             // Two-call pattern again: the size first, then the full re-encoded
                             // message with the new signer.
-                            if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_ENCODED_MESSAGE, 0, SignedCms, ref cbSignedBlob)) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                            if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_ENCODED_MESSAGE, 0, SignedCms, ref cbSignedBlob)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
                             SignedCms = new byte[(int)cbSignedBlob];
-                            if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_ENCODED_MESSAGE, 0, SignedCms, ref cbSignedBlob)) ThrowIfFailed((int)AtlMethods.AtlHresultFromLastError());
+                            if (!NativeMethods.CryptMsgGetParam(msg, NativeMethods.CMSG_ENCODED_MESSAGE, 0, SignedCms, ref cbSignedBlob)) ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
                         }
                     }
                 }

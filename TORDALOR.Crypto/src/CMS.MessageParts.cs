@@ -378,7 +378,7 @@ namespace TORDALOR.Crypto
 
 				Org.BouncyCastle.Asn1.Asn1Sequence aSeq =
 					Org.BouncyCastle.Asn1.Asn1Sequence.GetInstance(
-						new ContentInfoParser((Asn1SequenceParser)aParser.ReadObject()).GetContent((int)Asn1Tags.Sequence).ToAsn1Object());
+						new ContentInfoParser((Asn1SequenceParser)aParser.ReadObject()).GetContent(Asn1Tags.Sequence).ToAsn1Object());
 
 				SignedData aSignedData = SignedData.GetInstance(aSeq);
 				Dictionary<string, DerSequence> newSet = new Dictionary<string, DerSequence>();
@@ -459,7 +459,7 @@ namespace TORDALOR.Crypto
 
 				Org.BouncyCastle.Asn1.Asn1Sequence aSeq =
 					Org.BouncyCastle.Asn1.Asn1Sequence.GetInstance(
-						new ContentInfoParser((Asn1SequenceParser)aParser.ReadObject()).GetContent((int)Asn1Tags.Sequence).ToAsn1Object()
+						new ContentInfoParser((Asn1SequenceParser)aParser.ReadObject()).GetContent(Asn1Tags.Sequence).ToAsn1Object()
 						);
 
 				SignedData aSignedData = SignedData.GetInstance(aSeq);

@@ -715,8 +715,8 @@ namespace TORDALOR.Crypto
                         // the signer's issuer and serial number.
                         if (tsaCertificate == null && certificates != null) {
                             var selector = new Org.BouncyCastle.X509.Store.X509CertStoreSelector();
-                            selector.Issuer = ((Org.BouncyCastle.X509.Store.X509CertStoreSelector)TimeStampToken.SignerID).Issuer;
-                            selector.SerialNumber = ((Org.BouncyCastle.X509.Store.X509CertStoreSelector)TimeStampToken.SignerID).SerialNumber;
+                            selector.Issuer = TimeStampToken.SignerID.Issuer;
+                            selector.SerialNumber = TimeStampToken.SignerID.SerialNumber;
                             foreach (Org.BouncyCastle.X509.X509Certificate cert in certificates) {
                                 if (selector.Match(cert)) {
                                     tsaCertificate = cert;

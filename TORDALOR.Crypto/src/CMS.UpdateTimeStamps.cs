@@ -379,7 +379,7 @@ namespace TORDALOR.Crypto {
 
     X509Certificate2Enumerator _certCollectionEnum = certificates.GetEnumerator();
     while( _certCollectionEnum.MoveNext() ) {
-     X509Certificate2 cert = (X509Certificate2) _certCollectionEnum.Current;
+     X509Certificate2 cert = _certCollectionEnum.Current;
      X509Chain chain = new X509Chain();
 
      // AllFlags ignores chain validity errors and revocation is never checked, so Build here
@@ -396,7 +396,7 @@ namespace TORDALOR.Crypto {
 
        X509ChainElementEnumerator _certElementEnum = chain.ChainElements.GetEnumerator();
        while( _certElementEnum.MoveNext() ) {
-        X509ChainElement element = (X509ChainElement) _certElementEnum.Current;
+        X509ChainElement element = _certElementEnum.Current;
 
         if( !rCertCollection.Contains( element.Certificate ) )
          rCertCollection.Add( element.Certificate );

@@ -76,7 +76,7 @@ namespace TORDALOR.Crypto
                         {
                             if (!CadesMsgVerifySignature(HCRYPTMSG, (uint)Signature.Index, pCADES_VERIFICATION_PARA, pPtrToPtr))
                             {
-                                pVerificationInfo = (IntPtr)Marshal.ReadIntPtr(pPtrToPtr);
+                                pVerificationInfo = Marshal.ReadIntPtr(pPtrToPtr);
                                 CMS._CMS.CADES_VERIFICATION_INFO VerificationInfo = (CMS._CMS.CADES_VERIFICATION_INFO)Marshal.PtrToStructure(pVerificationInfo, typeof(CMS._CMS.CADES_VERIFICATION_INFO));
 
                                 // The exception text is the name of the verification status. Any
@@ -145,7 +145,7 @@ namespace TORDALOR.Crypto
                         {
                             if (!CadesMsgVerifyCountersignatureEncoded(System.IntPtr.Zero, CMS.ENCODING_TYPE_DER, Signature.Parent.CMSG_SIGNER_INFO, (uint)Signature.Parent.CMSG_SIGNER_INFO.Length, Signature.CMSG_SIGNER_INFO, (uint)Signature.CMSG_SIGNER_INFO.Length, System.IntPtr.Zero, pCADES_VERIFICATION_PARA, pPtrToPtr))
                             {
-                                pVerificationInfo = (IntPtr)Marshal.ReadIntPtr(pPtrToPtr);
+                                pVerificationInfo = Marshal.ReadIntPtr(pPtrToPtr);
                                 // A failed call that returns no verification info has no status to
                                 // report, so the last error is used instead, or a generic message
                                 // when that is not a failure.
@@ -235,7 +235,7 @@ namespace TORDALOR.Crypto
                 // signers.
                 for (uint i = 0; i < signerCount; i++)
                 {
-                    if (!NativeMethods.CryptMsgControl(HCRYPTMSG, (uint)0, NativeMethods.CMSG_CTRL_DEL_SIGNER, pSignerIndex))
+                    if (!NativeMethods.CryptMsgControl(HCRYPTMSG, 0, NativeMethods.CMSG_CTRL_DEL_SIGNER, pSignerIndex))
                     {
                         ThrowIfFailed(AtlMethods.AtlHresultFromLastError());
                     }
@@ -377,7 +377,7 @@ namespace TORDALOR.Crypto
                 // order.
                 int CounterSignatureIdx = 0;
                 List<CMS._CMS.CRYPT_ATTRIBUTE> newSignerInfoAttributes = new List<_CMS.CRYPT_ATTRIBUTE>();
-                for (int i = 0; i < (long)SignerInfo.UnauthAttrs.cAttr; i++)
+                for (int i = 0; i < SignerInfo.UnauthAttrs.cAttr; i++)
                 {
                     IntPtr ptrCRYPT_ATTRIBUTE = new IntPtr(((System.IntPtr)SignerInfo.UnauthAttrs.rgAttr).ToInt64() + Marshal.SizeOf(typeof(CMS._CMS.CRYPT_ATTRIBUTE)) * i);
                     CMS._CMS.CRYPT_ATTRIBUTE attribute = (CMS._CMS.CRYPT_ATTRIBUTE)Marshal.PtrToStructure(ptrCRYPT_ATTRIBUTE, typeof(CMS._CMS.CRYPT_ATTRIBUTE));
@@ -386,7 +386,7 @@ namespace TORDALOR.Crypto
                     {
                         List<CRYPT_DATA_BLOB> Attr_newValues = new List<CRYPT_DATA_BLOB>();
 
-                        for (int j = 0; j < (long)attribute.cValue; j++)
+                        for (int j = 0; j < attribute.cValue; j++)
                         {
                             IntPtr ptrCRYPT_ATTR_BLOB = new IntPtr(((System.IntPtr)attribute.rgValue).ToInt64() + Marshal.SizeOf(typeof(CRYPT_DATA_BLOB)) * j);
                             CRYPT_DATA_BLOB Attr_newValue = (CRYPT_DATA_BLOB)Marshal.PtrToStructure(ptrCRYPT_ATTR_BLOB, typeof(CRYPT_DATA_BLOB));
@@ -543,7 +543,7 @@ namespace TORDALOR.Crypto
                         if (!NativeMethods.CryptEnumProviderTypes((UInt32)dwIndex, System.IntPtr.Zero, 0, ref dwProvType, System.IntPtr.Zero, ref dwProvTypeLen))
                         {
                             int hr;
-                            if ((hr = AtlMethods.AtlHresultFromLastError()) == (int)WinError.HRESULT_FROM_WIN32((uint)Win32Error.ERROR_NO_MORE_ITEMS))
+                            if ((hr = AtlMethods.AtlHresultFromLastError()) == WinError.HRESULT_FROM_WIN32(Win32Error.ERROR_NO_MORE_ITEMS))
                             {
                                 break;
                             }
@@ -562,10 +562,10 @@ namespace TORDALOR.Crypto
                             // The first PP_ENUMALGS call with CRYPT_FIRST sizes the buffer. Each
                             // later call with flag 0 fetches the next algorithm into the same
                             // buffer, and the loop ends when the provider reports no more.
-                            if (NativeMethods.CryptGetProvParam(hProv, (UInt32)WinCrypt.PP_ENUMALGS, pList, ref cbList, NativeMethods.CRYPT_FIRST))
+                            if (NativeMethods.CryptGetProvParam(hProv, WinCrypt.PP_ENUMALGS, pList, ref cbList, NativeMethods.CRYPT_FIRST))
                             {
                                 pList = AllocHGlobal((int)cbList, ptrsToRelease);
-                                if (NativeMethods.CryptGetProvParam(hProv, (UInt32)WinCrypt.PP_ENUMALGS, pList, ref cbList, NativeMethods.CRYPT_FIRST))
+                                if (NativeMethods.CryptGetProvParam(hProv, WinCrypt.PP_ENUMALGS, pList, ref cbList, NativeMethods.CRYPT_FIRST))
                                 {
                                     do
                                     {
@@ -580,7 +580,7 @@ namespace TORDALOR.Crypto
                                             providers.Add(hProv);
                                         }
 
-                                    } while (NativeMethods.CryptGetProvParam(hProv, (uint)WinCrypt.PP_ENUMALGS, pList, ref cbList, 0 /*CRYPT_NEXT*/));
+                                    } while (NativeMethods.CryptGetProvParam(hProv, WinCrypt.PP_ENUMALGS, pList, ref cbList, 0 /*CRYPT_NEXT*/));
                                 }
                             }
                         }
@@ -595,10 +595,10 @@ namespace TORDALOR.Crypto
                     {
                         IntPtr pList = System.IntPtr.Zero;
                         UInt32 cbList = 0;
-                        if (NativeMethods.CryptGetProvParam(hProv, (uint)WinCrypt.PP_ENUMALGS, pList, ref cbList, NativeMethods.CRYPT_FIRST))
+                        if (NativeMethods.CryptGetProvParam(hProv, WinCrypt.PP_ENUMALGS, pList, ref cbList, NativeMethods.CRYPT_FIRST))
                         {
                             pList = AllocHGlobal((int)cbList, ptrsToRelease);
-                            if (NativeMethods.CryptGetProvParam(hProv, (uint)WinCrypt.PP_ENUMALGS, pList, ref cbList, NativeMethods.CRYPT_FIRST))
+                            if (NativeMethods.CryptGetProvParam(hProv, WinCrypt.PP_ENUMALGS, pList, ref cbList, NativeMethods.CRYPT_FIRST))
                             {
                                 do
                                 {
@@ -620,7 +620,7 @@ namespace TORDALOR.Crypto
                                         }
                                         return oidInfo.pszOID;
                                     }
-                                } while (NativeMethods.CryptGetProvParam(hProv, (uint)WinCrypt.PP_ENUMALGS, pList, ref cbList, 0 /*CRYPT_NEXT*/));
+                                } while (NativeMethods.CryptGetProvParam(hProv, WinCrypt.PP_ENUMALGS, pList, ref cbList, 0 /*CRYPT_NEXT*/));
                             }
                         }
                     }
@@ -660,7 +660,7 @@ namespace TORDALOR.Crypto
                     if (!NativeMethods.CryptEnumProviderTypes((UInt32)dwIndex, System.IntPtr.Zero, 0, ref dwProvType, System.IntPtr.Zero, ref dwProvTypeLen))
                     {
                         int hr;
-                        if ((hr = AtlMethods.AtlHresultFromLastError()) == (int)WinError.HRESULT_FROM_WIN32((uint)Win32Error.ERROR_NO_MORE_ITEMS))
+                        if ((hr = AtlMethods.AtlHresultFromLastError()) == WinError.HRESULT_FROM_WIN32(Win32Error.ERROR_NO_MORE_ITEMS))
                         {
                             break;
                         }
@@ -673,10 +673,10 @@ namespace TORDALOR.Crypto
                     {
                         IntPtr pList = System.IntPtr.Zero;
                         UInt32 cbList = 0;
-                        if (NativeMethods.CryptGetProvParam(hProv, (uint)WinCrypt.PP_ENUMALGS, pList, ref cbList, NativeMethods.CRYPT_FIRST))
+                        if (NativeMethods.CryptGetProvParam(hProv, WinCrypt.PP_ENUMALGS, pList, ref cbList, NativeMethods.CRYPT_FIRST))
                         {
                             pList = AllocHGlobal((int)cbList, ptrsToRelease);
-                            if (NativeMethods.CryptGetProvParam(hProv, (uint)WinCrypt.PP_ENUMALGS, pList, ref cbList, NativeMethods.CRYPT_FIRST))
+                            if (NativeMethods.CryptGetProvParam(hProv, WinCrypt.PP_ENUMALGS, pList, ref cbList, NativeMethods.CRYPT_FIRST))
                             {
                                 do
                                 {
@@ -692,7 +692,7 @@ namespace TORDALOR.Crypto
                                         // the caller takes ownership of it.
                                         return new CCryptProv(hProv);
                                     }
-                                } while (NativeMethods.CryptGetProvParam(hProv, (uint)WinCrypt.PP_ENUMALGS, pList, ref cbList, 0 /*CRYPT_NEXT*/));
+                                } while (NativeMethods.CryptGetProvParam(hProv, WinCrypt.PP_ENUMALGS, pList, ref cbList, 0 /*CRYPT_NEXT*/));
                             }
                         }
                     }
@@ -766,7 +766,7 @@ namespace TORDALOR.Crypto
                 IntPtr pEncodeInfo = StructureToPtr(encodeInfo, ptrsToRelease);
 
 
-                using (HCRYPTMSG msg = NativeMethods.CryptMsgOpenToEncode(CMS.ENCODING_TYPE_DER, 0, (uint)WinCrypt.CMSG_ENVELOPED, pEncodeInfo, IntPtr.Zero, pStreamInfo))
+                using (HCRYPTMSG msg = NativeMethods.CryptMsgOpenToEncode(CMS.ENCODING_TYPE_DER, 0, WinCrypt.CMSG_ENVELOPED, pEncodeInfo, IntPtr.Zero, pStreamInfo))
                 {
                     if (msg.IsInvalid)
                     {

@@ -1117,8 +1117,8 @@ namespace TORDALOR.Crypto
         {
           IssuerSerial = new X509IssuerSerial()
           {
-            IssuerName = new X500DistinguishedName(((X509CertStoreSelector)signer.SignerID).Issuer.GetDerEncoded()).Name,
-            SerialNumber = ByteArrayToString(((X509CertStoreSelector)signer.SignerID).SerialNumber.ToByteArray()).Trim(),
+            IssuerName = new X500DistinguishedName(signer.SignerID.Issuer.GetDerEncoded()).Name,
+            SerialNumber = ByteArrayToString(signer.SignerID.SerialNumber.ToByteArray()).Trim(),
           },
           TimeStamps = new List<SignatureTimeStamp.TimeStampInfo>()
         };

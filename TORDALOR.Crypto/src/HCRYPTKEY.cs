@@ -105,7 +105,7 @@ namespace TORDALOR.Crypto
 
         public static int CryptImportKey(
                             [In] HCRYPTPROV hProv,
-                            [In, MarshalAs(UnmanagedType.LPArray, SizeConst = (int)0)] byte[] pbData,
+                            [In, MarshalAs(UnmanagedType.LPArray, SizeConst = 0)] byte[] pbData,
                             [In] uint dwDataLen, 
                             [In] HCRYPTKEY hPubKey,
                             [In] uint dwFlags, 

@@ -164,8 +164,8 @@ namespace TORDALOR.Crypto
       return GetContainerFriendlyName(
                             crypt_key_prov_info.pwszContainerName,
                             crypt_key_prov_info.pwszProvName,
-                            (uint)crypt_key_prov_info.dwProvType,
-                            (uint)crypt_key_prov_info.dwFlags);
+                            crypt_key_prov_info.dwProvType,
+                            crypt_key_prov_info.dwFlags);
     }
 
     /// <summary>

@@ -88,8 +88,8 @@ namespace TORDALOR.Crypto.CryptoRoutines20
             Base64Chars[cntr++] = (byte)'/';
             Base64Chars[cntr++] = (byte)'=';
 
-            CRLFChars[0] = (byte)13;
-            CRLFChars[1] = (byte)10;
+            CRLFChars[0] = 13;
+            CRLFChars[1] = 10;
 
             m_Stream = stream;
             m_StreamType = StreamType.Unknown;
@@ -583,8 +583,8 @@ namespace TORDALOR.Crypto.CryptoRoutines20
                                 // this stream.
                                 if (m_OutputBytes % 80 == 0)
                                 {
-                                    m_Stream.WriteByte((byte)13);
-                                    m_Stream.WriteByte((byte)10);
+                                    m_Stream.WriteByte(13);
+                                    m_Stream.WriteByte(10);
                                 }
                                 cnt = 0;
                             }

@@ -195,10 +195,10 @@ namespace TORDALOR.Crypto.FZ63
                 // The bits follow BouncyCastle KeyUsage constants: 1 is EncipherOnly, 8 is
                 // KeyAgreement, 32768 is DecipherOnly. EncipherOnly and DecipherOnly are only
                 // meaningful when KeyAgreement is set.
-                if (((((DerBitString)ku).IntValue & 1) == 1) && ((((DerBitString)ku).IntValue & 8) != 8))
+                if (((ku.IntValue & 1) == 1) && ((ku.IntValue & 8) != 8))
                     throw new FZ63Exception("Значение поля EncipherOnly дополнения KeyUsage (2.5.29.15) равно 1, но значение поля KeyAgreement равно 0.", FZ63Exception.SeverityType.Error);
 
-                if (((((DerBitString)ku).IntValue & 32768) == 32768) && ((((DerBitString)ku).IntValue & 8) != 8))
+                if (((ku.IntValue & 32768) == 32768) && ((ku.IntValue & 8) != 8))
                     throw new FZ63Exception("Значение поля DecipherOnly дополнения KeyUsage (2.5.29.15) равно 1), но значение поля KeyAgreement равно 0.", FZ63Exception.SeverityType.Error);
             }
             catch (FZ63Exception ex)
@@ -675,7 +675,7 @@ namespace TORDALOR.Crypto.FZ63
         {
             DerNumericString inn = null, innLE = null;
 
-            foreach (Org.BouncyCastle.Asn1.Asn1Set asn1Set in ((DerSequence)DerSequence))
+            foreach (Org.BouncyCastle.Asn1.Asn1Set asn1Set in DerSequence)
             {
                 DerSequence derSequence = (DerSequence)((DerSet)asn1Set)[0];
                 DerObjectIdentifier attr = (DerObjectIdentifier)derSequence[0];
@@ -718,7 +718,7 @@ namespace TORDALOR.Crypto.FZ63
         {
             DerNumericString snils = null;
 
-            foreach (Org.BouncyCastle.Asn1.Asn1Set asn1Set in ((DerSequence)DerSequence))
+            foreach (Org.BouncyCastle.Asn1.Asn1Set asn1Set in DerSequence)
             {
                 DerSequence derSequence = (DerSequence)((DerSet)asn1Set)[0];
                 DerObjectIdentifier oid = (DerObjectIdentifier)derSequence[0];
@@ -751,7 +751,7 @@ namespace TORDALOR.Crypto.FZ63
         {
             DerNumericString found = null;
 
-            foreach (Org.BouncyCastle.Asn1.Asn1Set asn1Set in ((DerSequence)derSequence))
+            foreach (Org.BouncyCastle.Asn1.Asn1Set asn1Set in derSequence)
             {
                 DerSequence derSeq = (DerSequence)((DerSet)asn1Set)[0];
                 DerObjectIdentifier curOid = (DerObjectIdentifier)derSeq[0];
@@ -917,10 +917,10 @@ namespace TORDALOR.Crypto.FZ63
                 // The same KeyUsage bit rules apply as for certificates.
                 KeyUsage ku = KeyUsage.GetInstance(keyUsageExtension);
 
-                if (((((DerBitString)ku).IntValue & 1) == 1) && ((((DerBitString)ku).IntValue & 8) != 8))
+                if (((ku.IntValue & 1) == 1) && ((ku.IntValue & 8) != 8))
                     throw new FZ63Exception("В сертификате присутствует расширение KeyUsage (2.5.29.15) и значение его поля EncipherOnly равно 1, но значение поля KeyAgreement равно 0.", FZ63Exception.SeverityType.Error);
 
-                if (((((DerBitString)ku).IntValue & 32768) == 32768) && ((((DerBitString)ku).IntValue & 8) != 8))
+                if (((ku.IntValue & 32768) == 32768) && ((ku.IntValue & 8) != 8))
                     throw new FZ63Exception("В сертификате присутствует расширение KeyUsage (2.5.29.15) и значение его поля DecipherOnly равно 1, но значение поля KeyAgreement равно 0.", FZ63Exception.SeverityType.Error);
             }
             catch (FZ63Exception ex)
@@ -984,7 +984,7 @@ namespace TORDALOR.Crypto.FZ63
 
                 DerStringBase inn = null, innLE = null;
 
-                foreach (Org.BouncyCastle.Asn1.Asn1Set asn1Set in ((DerSequence)Subject))
+                foreach (Org.BouncyCastle.Asn1.Asn1Set asn1Set in Subject)
                 {
                     DerSequence derSequence = (DerSequence)((DerSet)asn1Set)[0];
                     DerObjectIdentifier attr = (DerObjectIdentifier)derSequence[0];
