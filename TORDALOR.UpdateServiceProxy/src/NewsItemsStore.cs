@@ -146,13 +146,13 @@ namespace TORDALOR.UpdateServiceProxy
 						}
 
 						// формируем полное имя файла для сохранения
-						string backupFileName =
+						string tempFileName =
 								Path.Combine(
 										Path.GetDirectoryName(filePath), Path.GetFileNameWithoutExtension(filePath) + @".tmp");
 
 						// Writes to a .tmp file beside the target first, so a failure while
 						// writing leaves the existing file untouched.
-						using (Stream stream = File.Create(backupFileName, 4096))
+						using (Stream stream = File.Create(tempFileName, 4096))
 						{
 								using (XmlWriter wr = XmlWriter.Create(stream))
 								{
@@ -170,7 +170,7 @@ namespace TORDALOR.UpdateServiceProxy
 						// File.Move fails if the target exists, so the old file is deleted first;
 						// between these two calls no store file exists.
 						File.Delete(filePath);
-						File.Move(backupFileName, filePath);
+						File.Move(tempFileName, filePath);
 				}
 
 				/// <summary>

@@ -60,7 +60,7 @@ namespace TORDALOR.UI.WinForms
 			toolStrip.Cursor = Cursors.Hand;
 			// The renderer receives this control, so it can read the control's state while
 			// painting.
-			toolStrip.Renderer = new X509CertificateBoxRendered( this );
+			toolStrip.Renderer = new X509CertificateBoxRenderer( this );
 
 			SetupViewForMode();
 			ClearView();
@@ -401,8 +401,8 @@ namespace TORDALOR.UI.WinForms
 			}
 
 			Label newCurrent = Mode == X509CertificateBoxMode.Run
-							   ? (Label)thumbprintLabel
-							   : (Label)thumbprintLinkLabel;
+							   ? thumbprintLabel
+							   : thumbprintLinkLabel;
 
 			if ( object.ReferenceEquals( newCurrent, _currentLabel ) )
 			{
@@ -766,7 +766,7 @@ namespace TORDALOR.UI.WinForms
 		/// </summary>
 		private string LocalizeStore()
 		{
-			return GdiUtil.FindLocalizedName( Store.ToString() );
+			return Crypt32Util.FindLocalizedName( Store.ToString() );
 		}
 
 

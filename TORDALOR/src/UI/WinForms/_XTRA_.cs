@@ -287,15 +287,15 @@ namespace TORDALOR.UI.WinForms {
         /// </summary>
         private static System.Drawing.Imaging.ColorMatrix RemapBlackAndWhitePreserveTransparentMatrix(Color replaceBlack, Color replaceWhite)
         {
-            var blackR = (float)replaceBlack.R / 255.0F;
-            var blackG = (float)replaceBlack.G / 255.0F;
-            var blackB = (float)replaceBlack.B / 255.0F;
-            var blackA = (float)replaceBlack.A / 255.0F; // for future use.
+            var blackR = replaceBlack.R / 255.0F;
+            var blackG = replaceBlack.G / 255.0F;
+            var blackB = replaceBlack.B / 255.0F;
+            var blackA = replaceBlack.A / 255.0F; // for future use.
 
-            var whiteR = (float)replaceWhite.R / 255.0F;
-            var whiteG = (float)replaceWhite.G / 255.0F;
-            var whiteB = (float)replaceWhite.B / 255.0F;
-            var whiteA = (float)replaceWhite.A / 255.0F; // for future use.
+            var whiteR = replaceWhite.R / 255.0F;
+            var whiteG = replaceWhite.G / 255.0F;
+            var whiteB = replaceWhite.B / 255.0F;
+            var whiteA = replaceWhite.A / 255.0F; // for future use.
 
             var matrix = new System.Drawing.Imaging.ColorMatrix();
 

@@ -89,7 +89,7 @@ namespace TORDALOR.UI.WinForms.CertificateStore
 				DataGridViewRow[] Rows = new DataGridViewRow[this.dataGridView.SelectedRows.Count];
 				this.dataGridView.SelectedRows.CopyTo(Rows, 0);
 
-				Array.Sort<DataGridViewRow>(Rows, new DataGridViewRowReverseComparer());
+				Array.Sort<DataGridViewRow>(Rows, new DataGridViewRowIndexComparer());
 
 				return new List<DataGridViewRow>(Rows);
 			}
@@ -669,7 +669,7 @@ namespace TORDALOR.UI.WinForms.CertificateStore
 		public void SelectRow(int Index)
 		{
 			// An out-of-range index clears the selection instead of throwing.
-			if (Index < 0 || Index >= this.dataGridView.Rows.Count) { this.SelectRow((DataGridViewRow)null); return; }
+			if (Index < 0 || Index >= this.dataGridView.Rows.Count) { this.SelectRow(null); return; }
 			this.SelectRow(this.dataGridView.Rows[Index]);
 		}
 
@@ -731,7 +731,7 @@ namespace TORDALOR.UI.WinForms.CertificateStore
 		}
 
 
-		private class DataGridViewRowReverseComparer : IComparer<DataGridViewRow>
+		private class DataGridViewRowIndexComparer : IComparer<DataGridViewRow>
 		{
 			/// <summary>
 			/// Ascending by Index, which puts rows in top-to-bottom order.

@@ -7,7 +7,7 @@ namespace TORDALOR.UI.WinForms
 	/// <summary>
 	/// Содержит функции crypt32 для локализации названий хранилищ.
 	/// </summary>
-	internal static class GdiUtil
+	internal static class Crypt32Util
 	{
 		/// <summary>
 		/// Ищет локализацию названия хранилища.

@@ -7,7 +7,7 @@ namespace TORDALOR.UI.WinForms
 	/// Предоставляет возможность рендеринга элементов панели X509CertificateBox
 	/// без рамок кнопок.
 	/// </summary>
-	internal sealed class X509CertificateBoxRendered : ToolStripProfessionalRenderer
+	internal sealed class X509CertificateBoxRenderer : ToolStripProfessionalRenderer
 	{
 		// Панель на которой находится рендерер
 		private X509CertificateBox box;
@@ -15,7 +15,7 @@ namespace TORDALOR.UI.WinForms
 		/// <summary>
 		/// Инициализирует экземпляр класса.
 		/// </summary>
-		public X509CertificateBoxRendered(X509CertificateBox cbox) : base()
+		public X509CertificateBoxRenderer(X509CertificateBox cbox) : base()
 		{
 			// Square corners, so the background fill below covers the whole strip.
 			RoundedEdges = false;
