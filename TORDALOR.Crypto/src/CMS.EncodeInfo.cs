@@ -182,10 +182,8 @@ namespace TORDALOR.Crypto {
                 IntPtr startPtr;
                 CMSG_SIGNED_ENCODE_INFO CMSG_SIGNED_ENCODE_INFO = new CMSG_SIGNED_ENCODE_INFO();
                 CMSG_SIGNED_ENCODE_INFO.cbSize = (uint)Marshal.SizeOf(typeof(CMSG_SIGNED_ENCODE_INFO));
-                int tmp;
-                tmp = Signatures.Count;
-                uint cSigners = (uint)tmp;
-                CMSG_SIGNED_ENCODE_INFO.cSigners = (uint)tmp;
+                uint cSigners = (uint)Signatures.Count;
+                CMSG_SIGNED_ENCODE_INFO.cSigners = cSigners;
                 if (cSigners > 0)
                 {
                     CMSG_SIGNED_ENCODE_INFO.rgSigners = AllocHGlobal(
@@ -240,9 +238,8 @@ namespace TORDALOR.Crypto {
                 // cSigners is reused here to hold the certificate count. Certificates are attached
                 // only when the collection is non-empty; otherwise rgCertEncoded keeps its default
                 // value.
-                tmp = AnnexCertificates.Count;
-                cSigners = (uint)tmp;
-                CMSG_SIGNED_ENCODE_INFO.cCertEncoded = (uint)tmp;
+                cSigners = (uint)AnnexCertificates.Count;
+                CMSG_SIGNED_ENCODE_INFO.cCertEncoded = cSigners;
                 if (cSigners > 0)
                 {
                     bytes = GetArrayOfEncodedCertificate(AnnexCertificates, PointersToRelease);

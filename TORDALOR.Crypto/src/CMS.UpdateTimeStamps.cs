@@ -606,9 +606,8 @@ namespace TORDALOR.Crypto {
       Marshal.Copy( rgSigners, 0, encodedSignedInfo.rgSigners, rgSigners.Length );
      }
 
-     int encCount = chainCertCollection.Count;
-     uint count = (uint) encCount;
-     encodedSignedInfo.cCertEncoded = (uint) encCount;
+     uint count = (uint) chainCertCollection.Count;
+     encodedSignedInfo.cCertEncoded = count;
      if( count > 0 ) {
       rgSigners = GetArrayOfEncodedCertificate( chainCertCollection, pointersToRelease );
       encodedSignedInfo.rgCertEncoded = AllocHGlobal( rgSigners.Length, pointersToRelease );

@@ -84,8 +84,7 @@ namespace TORDALOR.Crypto
                                 // exception only if the last error is a failure HRESULT.
                                 string exText = Enum.GetName(typeof(CMS.CADES_VERIFICATION_INFO_Status), VerificationInfo.dwStatus);
                                 int lastHr = AtlMethods.AtlHresultFromLastError();
-                                int hr = lastHr;
-                                throw new CryptographicException(exText, WinError.FAILED(lastHr) ? new Win32Exception(hr) : null);
+                                throw new CryptographicException(exText, WinError.FAILED(lastHr) ? new Win32Exception(lastHr) : null);
                             }
                         }
                         finally
@@ -164,8 +163,7 @@ namespace TORDALOR.Crypto
 
                                 string exText = Enum.GetName(typeof(CMS.CADES_VERIFICATION_INFO_Status), VerificationInfo.dwStatus);
                                 int lastHr = AtlMethods.AtlHresultFromLastError();
-                                int hr = lastHr;
-                                throw new CryptographicException(exText, WinError.FAILED(lastHr) ? new Win32Exception(hr) : null);
+                                throw new CryptographicException(exText, WinError.FAILED(lastHr) ? new Win32Exception(lastHr) : null);
                             }
                         }
                         finally
@@ -412,9 +410,7 @@ namespace TORDALOR.Crypto
                                 throw new Exception("EncodeSignerInfoWithoutDeleted(): Can not find Countersignature by index");
                             }
 
-                            Byte[] SignerInfo2 = new byte[(int)Attr_newValue.cbData];
-                            Marshal.Copy(Attr_newValue.pbData, SignerInfo2, 0, SignerInfo2.Length);
-                            SignerInfo2 = this.EncodeSignerInfoWithoutDeleted(CounterSignature, DeleteSignatures);
+                            Byte[] SignerInfo2 = this.EncodeSignerInfoWithoutDeleted(CounterSignature, DeleteSignatures);
                             // A countersignature that came back empty was deleted and is left out
                             // of the new value list.
                             if (SignerInfo2.Length != 0)
@@ -777,8 +773,7 @@ namespace TORDALOR.Crypto
 
                 // The delegate is kept alive until encoding ends so the native side never calls a
                 // collected callback.
-                NativeMethods.PFN_CMSG_STREAM_OUTPUT fn = cmsgStreamInfo.pfnStreamOutput;
-                GC.KeepAlive(fn);
+                GC.KeepAlive(cmsgStreamInfo.pfnStreamOutput);
 
                 GC.KeepAlive(ptrsToRelease);
 

@@ -113,8 +113,7 @@ namespace TORDALOR.Crypto
 
                 // Produces uppercase hex without separators, for example bytes 0A 1B become
                 // "0A1B".
-                var result = BitConverter.ToString(thumbprint).Replace(@"-", string.Empty);
-                return result;
+                return BitConverter.ToString(thumbprint).Replace(@"-", string.Empty);
             }
         }
 

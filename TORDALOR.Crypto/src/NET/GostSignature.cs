@@ -88,8 +88,7 @@ namespace TORDALOR.Crypto.NET
          ThrowIfFailed(_cHash.SetValue(rgbHash));
          // Any nonzero native result, whether a bad signature or a call failure, gives false
          // instead of throwing.
-         var result = (0 == _cHash.VerifySignature(rgbSignature, _cPubKey, 0));
-         return result;
+         return 0 == _cHash.VerifySignature(rgbSignature, _cPubKey, 0);
       }
 
       public CspKeyContainerInfo CspKeyContainerInfo
