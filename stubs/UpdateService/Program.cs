@@ -1,4 +1,4 @@
-// Stand-in for the remote update service that 003's UpdateServiceClient calls: hosts the operations the client is
+// Stand-in for the remote update service that TORDALOR.UpdateServiceProxyUpdate's UpdateServiceClient calls: hosts the operations the client is
 // tried with over BasicHttpBinding on 127.0.0.1 and answers them from the files of one folder:
 //   <folder>/<productID>/UpdateInfo.xml   update info (UpdateInfoEx.SaveToString) and, beside it, the update file it names
 //   <folder>/news.xml                     news (NewsItemsStore); critical versions are news of that category

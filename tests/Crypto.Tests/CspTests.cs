@@ -81,7 +81,7 @@ namespace Crypto.Tests
         }
 
         [Theory]
-        [InlineData("1.2.643.2.2.19", "1.2.643.2.2.9", "1.2.643.2.2.3", 71u)]
+        [InlineData("1.2.643.2.2.19", "1.2.643.2.2.9", "1.2.643.2.2.3", WinCryptEx.PROV_GOST_94_DH)]
         [InlineData("1.2.643.7.1.1.1.1", "1.2.643.7.1.1.2.2", "1.2.643.7.1.1.3.2", 80u)]
         [InlineData("1.2.643.7.1.1.1.2", "1.2.643.7.1.1.2.3", "1.2.643.7.1.1.3.3", 81u)]
         public void OidLookupsJoinKeyHashAndSignature(string key, string hash, string signature, uint type)
@@ -150,24 +150,24 @@ namespace Crypto.Tests
         [Fact]
         public void SignatureOfAHashVerifiesAndFailsForAChangedHash()
         {
-            string name = NewContainer(75);
+            string name = NewContainer(WinCryptEx.PROV_GOST_2001_DH);
             byte[] digest = new GostHash().ComputeHash(M1), blob, signature;
             using (var prov = new CCryptProv())
             using (var key = new CCryptUserSigKey())
             using (var hash = new CCryptGOST3411Hash())
             {
-                Assert.Equal(0, prov.Initialize(75, name, null, 0));
+                Assert.Equal(0, prov.Initialize(WinCryptEx.PROV_GOST_2001_DH, name, null, 0));
                 Assert.Equal(0, key.Initialize(prov));
                 Assert.Equal(0, key.ExportPublicKeyBlob(out blob));
                 Assert.Equal(0, hash.Initialize(prov));
                 Assert.Equal(0, hash.SetValue(digest));
-                Assert.Equal(0, hash.Sign(out signature, 0, 2 /*AT_SIGNATURE*/));
+                Assert.Equal(0, hash.Sign(out signature, 0, WinCrypt.AT_SIGNATURE));
             }
-            Assert.Equal(0, CCryptProv.DeleteKeySet(75, name, null, 0));
+            Assert.Equal(0, CCryptProv.DeleteKeySet(WinCryptEx.PROV_GOST_2001_DH, name, null, 0));
             using (var prov = new CCryptProv())
             using (var pub = new CCryptImportKey())
             {
-                Assert.Equal(0, prov.InitVerifyContext(75, null, 0));
+                Assert.Equal(0, prov.InitVerifyContext(WinCryptEx.PROV_GOST_2001_DH, null, 0));
                 Assert.Equal(0, pub.Initialize(prov, blob, new CCryptKey(), 0));
                 foreach (bool changed in new[] { false, true })
                     using (var hash = new CCryptGOST3411Hash())
