@@ -69,6 +69,10 @@ namespace UI.Tests
         X509Certificate2 Make(string n, AsymmetricCipherKeyPair ca, bool withKey)
         {
             AsymmetricCipherKeyPair key = NewKey();
+            // Mono does not find the stored key of a certificate when a private part of that key
+            // begins with a zero byte, so such a key is drawn again.
+            while (withKey && LeadingZero(DotNetUtilities.ToRSAParameters((RsaPrivateCrtKeyParameters)key.Private)))
+                key = NewKey();
             var gen = new X509V3CertificateGenerator();
             gen.SetSerialNumber(new BigInteger(62, Random).Add(BigInteger.One));
             gen.SetIssuerDN(new X509Name("CN=uitest-ca-" + Token));
@@ -87,6 +91,8 @@ namespace UI.Tests
             }
             return new X509Certificate2(cert.GetEncoded());
         }
+
+        static bool LeadingZero(RSAParameters p) => new[] { p.D, p.P, p.Q, p.DP, p.DQ, p.InverseQ }.Any(x => x[0] == 0);
 
         static void Put(StoreName name, bool add, params X509Certificate2[] certs)
         {
