@@ -257,7 +257,8 @@ namespace TORDALOR.Crypto
             {
                 if ((long)WinError.ERROR_MORE_DATA == Marshal.GetLastWin32Error())
                 {
-                    sb.EnsureCapacity((int)dw);
+                    cchNameString = NativeMethods.CertGetNameString(m_pUserCert, dwType, dwFlags, ref pvTypePara, null, 0);
+                    sb.EnsureCapacity((int)cchNameString);
                     dw = NativeMethods.CertGetNameString(m_pUserCert, //_In_  PCCERT_CONTEXT pCertContext,
                                                     dwType,      //_In_  DWORD dwType,
                                                     dwFlags,     //_In_  DWORD dwFlags,
@@ -303,7 +304,8 @@ namespace TORDALOR.Crypto
             {
                 if ((long)WinError.ERROR_MORE_DATA == Marshal.GetLastWin32Error())
                 {
-                    sb.EnsureCapacity((int)dw);
+                    cchNameString = NativeMethods.CertGetNameString(m_pUserCert, dwType, dwFlags, typPara, null, 0);
+                    sb.EnsureCapacity((int)cchNameString);
                     dw = NativeMethods.CertGetNameString(m_pUserCert, //_In_  PCCERT_CONTEXT pCertContext,
                                                     dwType,      //_In_  DWORD dwType,
                                                     dwFlags,     //_In_  DWORD dwFlags,

@@ -270,8 +270,9 @@ namespace TORDALOR.Crypto
 						}
 					}
 				}
-				// No GC.KeepAlive on PointersToRelease here, unlike the other methods; its
-				// finalizers free every unmanaged buffer allocated above.
+				// Keeps the native buffers alive until the signer has been added and the message
+				// encoded.
+				GC.KeepAlive(PointersToRelease);
 				return result;
 			}
 

@@ -144,7 +144,7 @@ namespace TORDALOR.Crypto
             return Data;
         }
         
-        public static void InstallCertificate(String PKCS7Base64)
+        public static void InstallCertificate(String PKCS7Base64, bool MachineKeyset = false)
         {
             // Must follow the same OS split as CreateRequest, since each API installs into the
             // request state it created.
@@ -157,9 +157,10 @@ namespace TORDALOR.Crypto
             {
                 CX509Enrollment Enrollment = new CX509Enrollment();
 
-                // Always installs into the user context, even for requests made with
+                // Installs into the context the request was made in, as CreateRequest chose it from
                 // MachineKeyset.
-                Enrollment.Initialize(X509CertificateEnrollmentContext.ContextUser);
+                Enrollment.Initialize(MachineKeyset ?
+                    X509CertificateEnrollmentContext.ContextMachine : X509CertificateEnrollmentContext.ContextUser);
                 Enrollment.InstallResponse(InstallResponseRestrictionFlags.AllowUntrustedRoot, PKCS7Base64, EncodingType.XCN_CRYPT_STRING_BASE64, null);               
             }
         }

@@ -217,8 +217,12 @@ namespace Crypto.Tests
             byte[] der = Pki.Cert(Subject, Subject, Pki.Key.Public).GetEncoded();
             var text = new MemoryStream();
             var writer = new Base64BinaryStream(text, Base64BinaryStream.ConvertType.ToBase64);
+            // a flush between writes, as a writer with autoflush makes, pads nothing mid-stream
             for (int i = 0; i < der.Length; i += chunk)
+            {
                 writer.Write(der, i, Math.Min(chunk, der.Length - i));
+                writer.Flush();
+            }
             writer.Close(false);
             string b64 = Convert.ToBase64String(der);
             string expected = string.Concat(Enumerable.Range(0, (b64.Length + 79) / 80)

@@ -350,23 +350,30 @@ namespace UI.Tests
         [Fact]
         public void GridDrawsHeaderImageDisabledCheckBoxAndLink()
         {
-            using (var form = new Form { ClientSize = new Size(300, 120) })
+            using (var form = new Form { ClientSize = new Size(400, 120) })
             using (var red = new Bitmap(8, 8))
             {
                 using (Graphics g = Graphics.FromImage(red)) g.Clear(Color.Red);
                 var grid = new DataGridViewEx { Dock = DockStyle.Fill };
                 var image = new DataGridViewImageColumn_WithHeaderImage { HeaderImage = red, HeaderText = "", Width = 40 };
                 var check = new DataGridViewCheckBoxColumn { FlatStyle = FlatStyle.Flat, CellTemplate = new DataGridViewCheckBoxCellEx() };
-                grid.Columns.AddRange(image, check, new DataGridViewLinkColumn_ColorFix());
+                var plainLinks = new DataGridViewLinkColumnEx();
+                grid.Columns.AddRange(image, check, new DataGridViewLinkColumn_ColorFix(), plainLinks);
+                plainLinks.LinkColor = Color.Green;
                 form.Controls.Add(grid);
                 form.Show();
-                grid.Rows.Add(null, true, null);
+                grid.Rows.Add(null, true, null, "off");
                 ((DataGridViewCheckBoxCellEx)grid.Rows[0].Cells[1]).Enabled = false;
                 // a link cell painted before its value arrives is a link once it has one
                 var link = (DataGridViewLinkCellEx)grid.Rows[0].Cells[2];
+                // a link painted while disabled is drawn as a link again once enabled
+                var disabled = (DataGridViewLinkCellEx)grid.Rows[0].Cells[3];
+                disabled.LinkEnabled = false;
                 using (var before = new Bitmap(grid.Width, grid.Height))
                     grid.DrawToBitmap(before, grid.ClientRectangle);
+                Assert.Equal(LinkBehavior.NeverUnderline, disabled.LinkBehavior);
                 link.Value = "link";
+                disabled.LinkEnabled = true;
                 Assert.True(link.LinkEnabled);
 
                 using (var shot = new Bitmap(grid.Width, grid.Height))
@@ -375,6 +382,8 @@ namespace UI.Tests
                     Rectangle header = grid.GetCellDisplayRectangle(0, -1, false);
                     Assert.Equal(Color.Red.ToArgb(), shot.GetPixel(header.X + header.Width / 2, header.Y + header.Height / 2).ToArgb());
                 }
+                Assert.Equal(Color.Green, disabled.LinkColor);
+                Assert.Equal(plainLinks.LinkBehavior, disabled.LinkBehavior);
                 grid.SetColumnVisible(0, false);
                 Assert.Equal(1, grid.GetFirstVisibleColumnIndex());
             }
@@ -393,6 +402,18 @@ namespace UI.Tests
             Assert.Equal("TORDALOR Крипто Клиент 2", names[Product.TORDALORCryptoClient2]);
             Assert.Equal("NoProductCheck", names[Product.NoProductCheck]);
             Assert.Equal("Закрыть мастер?", new FriendlyNameAttribute("TORDALOR.UI.WinForms.Wizard.UIStrings", typeof(License), "QCloseWizard").FriendlyName);
+            // an attribute without an id takes the string named by the type, or by Type_Property
+            Assert.Equal("Выбор сертификата", FriendlyNameAttribute.TypeFriendlyName(typeof(CertificateSelection)));
+            Assert.Equal("Есть закрытый ключ", FriendlyNameAttribute.PropFriendlyName(typeof(DataGridViewCell_PrivateKey), "HasPrivateKey"));
+        }
+
+        [FriendlyName(typeof(UIStrings))]
+        class CertificateSelection { }
+
+        class DataGridViewCell_PrivateKey
+        {
+            [FriendlyName(typeof(UIStrings))]
+            public bool HasPrivateKey { get; set; }
         }
 
         [Theory]

@@ -49,6 +49,10 @@ namespace TORDALOR.Crypto.CryptoRoutines20
         //флаг конца данных Base64 при чтении
         private bool m_Base64End;
 
+        // Set by Dispose and Close(false): only then does Flush emit the pending bytes as the final
+        // padded quad, so a Flush between writes leaves them for the next Write.
+        private bool m_Closing;
+
         /// <summary>
         /// Конструктор класса
         /// </summary>
@@ -105,6 +109,7 @@ namespace TORDALOR.Crypto.CryptoRoutines20
             {
                 // Flush runs before closing so that 1 to 3 pending bytes from Write are emitted as
                 // a final padded Base64 quad.
+                m_Closing = true;
                 Flush();
                 m_Stream.Close();
                 m_Stream = null;
@@ -179,13 +184,14 @@ namespace TORDALOR.Crypto.CryptoRoutines20
             }
             else
             {
+                m_Closing = true;
                 Flush();
             }
         }
 
         public override void Flush()
         {
-            if (!LastOperationIsRead)
+            if (!LastOperationIsRead && m_Closing)
             {
                 if (m_buffer.Count > 0)
                 {
@@ -235,8 +241,8 @@ namespace TORDALOR.Crypto.CryptoRoutines20
                 return 0;
             }
 
-            // Switching from write to read discards bytes still waiting to be encoded, so Flush
-            // must be called before reading back.
+            // Switching from write to read discards bytes still waiting to be encoded, so
+            // Close(false) must be called before reading back.
             if (!LastOperationIsRead)
             {
                 m_buffer.Clear();

@@ -21,7 +21,8 @@ namespace TORDALOR.UI.WinForms
         /// <summary>
         /// Disable or enable link.
         /// Adds "link.Value!=null" condition whether the link must be actived.
-        /// When link is disabled, it is painted with the cell text colors and without underline.
+        /// When link is disabled, it is painted with the cell text colors and without underline;
+        /// enabled again, it takes back the link colors and underline of its column's template.
         /// </summary>
         [DefaultValue(true)]
         public bool LinkEnabled
@@ -37,6 +38,8 @@ namespace TORDALOR.UI.WinForms
             }
         }
         private bool link = true;
+        // Set while the link colours are replaced by the plain text ones.
+        private bool plain;
 
         /// <summary>
         /// Standard event handler with disabling link painting.
@@ -56,6 +59,16 @@ namespace TORDALOR.UI.WinForms
                 ActiveLinkColor = (selected) ? cellStyle.SelectionForeColor : cellStyle.ForeColor;
                 VisitedLinkColor = (selected) ? cellStyle.SelectionForeColor : cellStyle.ForeColor;
                 LinkBehavior = LinkBehavior.NeverUnderline;
+                plain = true;
+            }
+            else if (plain)
+            {
+                DataGridViewLinkCell template = OwningColumn?.CellTemplate as DataGridViewLinkCell ?? new DataGridViewLinkCell();
+                LinkColor = template.LinkColor;
+                ActiveLinkColor = template.ActiveLinkColor;
+                VisitedLinkColor = template.VisitedLinkColor;
+                LinkBehavior = template.LinkBehavior;
+                plain = false;
             }
 
             base.Paint(graphics, clipBounds, cellBounds, rowIndex, cellState, value,

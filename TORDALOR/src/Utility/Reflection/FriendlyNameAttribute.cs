@@ -241,6 +241,9 @@ namespace TORDALOR.Utility.Reflection
             if ((atrs != null) && (1 == atrs.Length))
             {
                 FriendlyNameAttribute fna = (FriendlyNameAttribute)atrs[0];
+                // As in EnumFriendlyName, an attribute without an id names the string by the type.
+                if (fna._resID == null)
+                    fna._resID = Type.Name;
                 return fna.FriendlyName;
             }
             return Type.Name;
@@ -264,6 +267,9 @@ namespace TORDALOR.Utility.Reflection
                         break;
                     }
                     FriendlyNameAttribute fna = (FriendlyNameAttribute)atrs[0];
+                    // An attribute without an id names the string Type_Property.
+                    if (fna._resID == null)
+                        fna._resID = string.Format("{0}_{1}", type.Name, propName);
                     name = fna.FriendlyName;
                     break;
                 }
